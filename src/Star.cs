@@ -1,0 +1,17 @@
+using System;
+using UnityEngine;
+
+public class Star : Item
+{
+  public override int Identity => 4;
+  protected override void execute(int _playerIndex)
+  {
+    AudioManager.Play3dSoundAtCamera(
+        "EatStar", 1f, isPitchLow: false);
+    PlayerController playerTarget = MapManager.GetPlayer(_playerIndex);
+    // Affects only the player who picked it up, and only if not immune.
+    if (!playerTarget.IsImmuneToItem)
+      playerTarget.ChangeStatus(Item.Type.Star);
+    m_Manager.OnItemUsed(Identity);
+  }
+}
