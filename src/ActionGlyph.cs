@@ -59,7 +59,7 @@ public class ActionGlyph : MonoBehaviour {
 	/// </summary>
 	private void changeImageSprite(InputDevice device, JoystickType joystickType) {
 		switch (device) {
-			case InputDevice.Keyboard:
+			case InputDevice.MouseAndKeyboard:
 				m_Image.sprite = m_Data.KeyboardGlyph;
 				break;
 			case InputDevice.Joystick:

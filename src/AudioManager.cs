@@ -159,7 +159,7 @@ public class AudioManager : MonoBehaviour
 		Instance.m_MusicSources[Instance.m_ActiveMusicSourceIndex].volume = Instance.MusicVolumePercent * Instance.MasterVolumePercent;
 	}
 
-	public static void PlayTitleSceneMusic(int index)
+	public static void PlayTitleSceneMusic(int index = -1)
 	{
 		var clip = Instance.m_SoundTable.GetBgmClipFromScene(SceneLoadingManager.SceneID.Title);
 		// The same-clip check means calling this again while the title music plays does not
@@ -167,7 +167,7 @@ public class AudioManager : MonoBehaviour
 		playMusic(clip, 0.5f, true, true);
 	}
 
-	public static void PlayLevelEditorSceneMusic(int index)
+	public static void PlayLevelEditorSceneMusic(int index = -1)
 	{
 		var clip = Instance.m_SoundTable.GetBgmClipFromScene(SceneLoadingManager.SceneID.Tutorial);
 		playMusic(clip, 0f, true, false);

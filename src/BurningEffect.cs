@@ -19,7 +19,7 @@ public class BurningEffect : GridEffect
     /// </summary>
     public void OnPlayerEnterGrid(int identity)
     {
-        MapManager.GetPlayer(identity).ChangeStatus((int)StatusManager.StatusIdentity.Burning);
+        MapManager.GetPlayer(identity).ChangeStatus((int)StatusManager.StatusIdentity.Dead);
     }
 
     public void OnPlayerLeaveGrid(int identity)
@@ -28,7 +28,7 @@ public class BurningEffect : GridEffect
 
     public void OnPlayerStayGrid(int identity)
     {
-			MapManager.GetPlayer(identity).ChangeStatus((int)StatusManager.StatusIdentity.Burning);
+			MapManager.GetPlayer(identity).ChangeStatus((int)StatusManager.StatusIdentity.Dead);
     }
 
     public void OnPlayerTakeOverGrid(int identity)

@@ -12,7 +12,7 @@ public class Coin : Item
   protected override void execute(int _playerIndex)
   {
     AudioManager.Play3dSoundAtCamera("CoinEaten0",
-                                     Random.Range(0.8f, 1.2f), isPitchLow: false);
+                                     Random.Range(0.8f, 1.2f), queue: false);
     // Value goes both to the per-match player count and to the persistent currency.
     MapManager.GetPlayer(_playerIndex).CoinCount += m_CoinValue;
     // Add currency.
@@ -23,7 +23,7 @@ public class Coin : Item
   {
     AudioManager.Play3dSoundAtCameraWithRefPoint(
         "Coin0", itemInstance.transform.position,
-        Random.Range(0.8f, 1.2f), isPitchLow: false);
+        Random.Range(0.8f, 1.2f), queue: false);
     // The coin rests 0.2 above its spawn point; e.g. spawned at y 1.0, it drops from y 4.2 to y
     // 1.2.
     Vector3 targetPos = itemInstance.transform.position + Vector3.up * 0.2f;
@@ -31,26 +31,26 @@ public class Coin : Item
     // coin lands before it is full size.
     TweenManager.Instance.Tween(
         EasingFunction.Ease.EaseOutSine, /*time=*/2.5f,
-        updateHandler: (progress) => {
+        onUpdate: (progress) => {
           // The instance may be destroyed mid-tween when picked up, so every handler checks for
           // null.
           if (itemInstance != null)
             itemInstance.transform.localScale =
                 Vector3.zero * (1 - progress) + Vector3.one * progress;
         },
-        updateEndHandler: () => {
+        onEnd: () => {
           if (itemInstance != null)
             itemInstance.transform.localScale = Vector3.one;
         });
     TweenManager.Instance.Tween(
         EasingFunction.Ease.EaseOutBounce, /*time=*/1f,
-        updateHandler: (progress) => {
+        onUpdate: (progress) => {
           if (itemInstance != null)
             itemInstance.transform.position =
                 Vector3.LerpUnclamped(targetPos + Vector3.up * 3, targetPos,
                                      progress);
         },
-        updateEndHandler: () => {
+        onEnd: () => {
           if (itemInstance != null)
             itemInstance.transform.position = targetPos;
         });

@@ -45,7 +45,7 @@ public class CollapseController : GridComponent
     {
         var player = MapManager.GetPlayer(identity);
         // Only departures by a player who is not idle use up a step.
-        if (player.GetCurrentStatusID() != StatusManager.StatusIdentity.Idle)
+        if (player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Idle)
         {
             NumOfStepsLeft -= 1;
 

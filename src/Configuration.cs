@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Vexe.FileSystem;
 
 /// <summary>
 /// Static front for one lazily created INI file. Call Open before any Get/Set so reads and writes
@@ -68,7 +67,17 @@ public class Configuration
         "Jump", "Hook", "Break", "Item"
     };
 
-    public static readonly KeyCode[,] s_Control_KeyboardKey;
+    /// <summary>
+    /// Default keys of the first four button maps (Up, Left, Down, Right) of each player's
+    /// "Default" keyboard map; rows are players P1..P4.
+    /// </summary>
+    public static readonly KeyCode[,] s_Control_KeyboardKey = new KeyCode[4, 4]
+    {
+        { KeyCode.W, KeyCode.A, KeyCode.S, KeyCode.D },
+        { KeyCode.UpArrow, KeyCode.LeftArrow, KeyCode.DownArrow, KeyCode.RightArrow },
+        { KeyCode.I, KeyCode.J, KeyCode.K, KeyCode.L },
+        { KeyCode.Keypad8, KeyCode.Keypad4, KeyCode.Keypad5, KeyCode.Keypad6 }
+    };
 
     private static Configuration s_Instance = null;
 	private INIParser m_Cfg;

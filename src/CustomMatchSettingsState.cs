@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UI.Common;
 
 /// <summary>
 /// Pre-start state where the host builds a custom match from a hand-made or generated level, its

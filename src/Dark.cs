@@ -10,7 +10,7 @@ public class Dark : Item
   protected override void execute(int _playerIndex)
   {
     AudioManager.Play3dSoundAtCamera(
-        "Dark1", 1f, isPitchLow: false);
+        "Dark1", 1f, queue: false);
     ShakeCamera.Instance.Shake(0.6f, 0.5f);
     PlayerController playerSelf = MapManager.GetPlayer(_playerIndex);
     var players = MapManager.GetPlayersNotImmuneToItem();
@@ -20,7 +20,7 @@ public class Dark : Item
       if (players[i].Identity == _playerIndex)
         continue;
       // A kill is credited only when ChangeStatus reports the status took effect.
-      if (players[i].ChangeStatus(Item.Type.Dark))
+      if (players[i].ChangeStatus(StatusManager.StatusIdentity.Dead))
         playerSelf.OnPlayerKill(players[i].Identity, typeof(Dark));
     }
     m_Manager.OnItemUsed(Identity);

@@ -12,7 +12,7 @@ public class DeathWave : Item
   protected override void execute(int _playerIndex)
   {
     AudioManager.Play3dSoundAtCamera(
-        "Dark1", 1f, isPitchLow: false);
+        "Dark1", 1f, queue: false);
     ShakeCamera.Instance.Shake(0.6f, 0.5f);
     // Spawn instance.
     Vector3 pos = MapManager.GetPlayer(_playerIndex).transform.position;

@@ -145,7 +145,7 @@ public class DeathWaveInstance : MonoBehaviour {
     private void executePlayer(PlayerController player) {
         // A kill is reported only when the status change succeeds and the firing player still
         // exists.
-        if (player.ChangeStatus((int) PlayerStatusType.Deny) && m_Executer) {
+        if (player.ChangeStatus((int) StatusManager.StatusIdentity.Dead) && m_Executer) {
             // 送殺人訊息
             m_Executer.OnPlayerKill(player.Identity, typeof(DeathWaveInstance));
         }

@@ -109,7 +109,7 @@ public class GameManager : GameUpdater
 
         // Stops updating once the room is lost, but not while a scene fade is running, when being
         // out of the room is expected.
-        if (MatchManager.Instance.IsOnlineMatch && NetworkMgr.Ins.InRoom == false && SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.FadeState.None)
+        if (MatchManager.Instance.IsOnlineMatch && NetworkMgr.Ins.InRoom == false && SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneState.None)
         {
             //如果網路連線中斷
             MessageMgr.Ins.ShowDisconnectMessage();

@@ -251,7 +251,7 @@ public class Ghost : MonoBehaviour
                                 Vector2Int nextPos = Position + moveDirection;
                                 foreach (PlayerController player in MapManager.GetPlayers())
                                 {
-                                    if (player.Position.x == nextPos.x && player.Position.y == nextPos.y && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Dead && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Ungrounded)
+                                    if (player.Position.x == nextPos.x && player.Position.y == nextPos.y && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Dead && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Idle)
                                     {
                                         player.ChangeStatus(StatusManager.StatusIdentity.Dead);
                                         m_HasKilledSomeone = true;

@@ -138,7 +138,7 @@ public class GhostMode : ModeParent
         List<Vector2Int> minPath = null;
         foreach (var player in MapManager.GetPlayers())
         {
-            if (player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Dead && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Ungrounded )
+            if (player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Dead && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Idle )
             {
                 // The Manhattan distance filter avoids running A* toward players who are far away.
                 if (HDis(player.Position, m_Ghosts[index].Position) <= 20)
@@ -363,7 +363,7 @@ public class GhostMode : ModeParent
             {
                 foreach (var player in MapManager.GetPlayers())
                 {
-                    if (player.Position.x == m_Ghosts[index].Position.x && player.Position.y == m_Ghosts[index].Position.y && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Dead && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Ungrounded)
+                    if (player.Position.x == m_Ghosts[index].Position.x && player.Position.y == m_Ghosts[index].Position.y && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Dead && player.GetCurrentStatusID() != (int)StatusManager.StatusIdentity.Idle)
                     {
                         Debug.Log("Ghost-> Killer: Ghost Victim: " + player.Identity);
                         player.ChangeStatus(StatusManager.StatusIdentity.Dead);

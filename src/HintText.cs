@@ -1,10 +1,10 @@
-using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class HintText : MonoBehaviour {
+	public enum HintTextType { CustomMatch_NeedMorePlayers, CustomMatch_CanMoveToNextPage, RoundMatch_Begin }
 	[SerializeField]
 	private List<TextOption> textOptionList;
 	[SerializeField]

@@ -11,7 +11,7 @@ public class Holy : Item
   {
     // Find players that should be affected.
     AudioManager.Play3dSoundAtCamera(
-        "Holy1", 1f, isPitchLow: false);
+        "Holy1", 1f, queue: false);
     PlayerController playerSelf = MapManager.GetPlayer(_playerIndex);
     var players = MapManager.GetPlayersNotImmuneToItem();
     for (int i = 0; i < players.Count; ++i)
@@ -20,7 +20,7 @@ public class Holy : Item
       if (players[i].Identity == _playerIndex)
         continue;
       // One bulb per affected player flies from the user to that player over 2 seconds.
-      players[i].ChangeStatus(Item.Type.Holy);
+      players[i].ChangeStatus(StatusManager.StatusIdentity.Confused);
       // Spawn item bulb.
       ItemBulb instance =
           Instantiate(m_ItemBulbPrefab.gameObject,

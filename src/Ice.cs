@@ -11,7 +11,7 @@ public class Ice : Item
   protected override void execute(int _playerIndex)
   {
     AudioManager.Play3dSoundAtCamera(
-        "Ice0", 1f, isPitchLow: false);
+        "Ice0", 1f, queue: false);
     PlayerController playerSelf = MapManager.GetPlayer(_playerIndex);
     var players = MapManager.GetPlayersNotImmuneToItem();
     for (int i = 0; i < players.Count; ++i)
@@ -20,7 +20,7 @@ public class Ice : Item
         continue;
       // Each other non-immune player gets the status and a bulb flying from the user to them over
       // 2 seconds.
-      players[i].ChangeStatus(Item.Type.Ice);
+      players[i].ChangeStatus(StatusManager.StatusIdentity.Slow);
       ItemBulb instance =
           Instantiate(m_ItemBulbPrefab.gameObject,
                       playerSelf.transform.position, Quaternion.identity)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Rewired;
-using Rewired.Platforms.Nintendo;
 using Rewired.Integration.UnityUI;
 using UnityEngine.SceneManagement;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FileSystem = FIleSystemUtils.FileSystemUtils;
 
 public static class LevelAssetHelper
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json;
 using System.Linq;
-using Rabbit;
 
 /// <summary>
 /// Per-match rules, serialized opt-in, so only [JsonProperty] members are written.

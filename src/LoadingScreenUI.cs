@@ -90,7 +90,7 @@ public class LoadingScreenUI : MonoBehaviour
         if (state == SceneLoadingManager.SceneState.FadingOut) {
             m_PreLoadingUICanvas.enabled = true;
         }
-        else if (state == SceneLoadingManager.SceneState.Ready) {
+        else if (state == SceneLoadingManager.SceneState.None) {
             // Resetting both the bar and the target means the next load starts from 0% instead of
             // easing down from the previous value.
             m_ProgressBarImage.fillAmount = 0f;
@@ -140,7 +140,7 @@ public class LoadingScreenUI : MonoBehaviour
     /// </summary>
     private void handleOnSceneStateChanged_Normal(SceneLoadingManager.SceneState state)
     {
-        if (state == SceneLoadingManager.SceneState.Ready) {
+        if (state == SceneLoadingManager.SceneState.None) {
             m_ProgressBarImage.fillAmount = 0f;
             m_ProgressBarText.text = string.Format("{0}%", 0);
             handleOnLoadingProgressChanged(0f);

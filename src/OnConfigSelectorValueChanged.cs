@@ -1,4 +1,3 @@
-using Tweener;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -324,7 +324,7 @@ public class PlayerPointer : MonoBehaviour
     m_IsSpawnPlayer = false;
 
     m_PointerStatusBackImage.color = Color.white;
-    if (status.Identity != StatusIdentity.None)
+    if (status.Identity != (int)StatusManager.StatusIdentity.Alive)
     {
       // Takes the status hue but keeps the image's own alpha, so inspector-set transparency
       // survives status changes.
@@ -350,14 +350,14 @@ public class PlayerPointer : MonoBehaviour
       m_StatusColor = color;
     }
 
-    if (status.Identity == StatusIdentity.None)
+    if (status.Identity == (int)StatusManager.StatusIdentity.Alive)
     {
       SetPointerAlpha(1.0f);
       // Status None restores full opacity and scale; CMD dims to 0.5 and shrinks to 0.95. Any
       // other status leaves both as they were.
       transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
     }
-    else if (status.Identity == StatusIdentity.CMD)
+    else if (status.Identity == (int)StatusManager.StatusIdentity.Dead)
     {
       SetPointerAlpha(0.5f);
       transform.localScale = new Vector3(0.95f, 0.95f, 0.95f);

@@ -1,6 +1,5 @@
 using Rewired;
 using System.Collections.Generic;
-using Tweener;
 using UnityEngine;
 using UnityEngine.UI;
 

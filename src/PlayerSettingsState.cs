@@ -262,7 +262,7 @@ public class PlayerSettingsState : PreStartState
         if (MatchManager.Instance.IsOnlineMatch)
         {
             int count = 0;
-            for (int i = 0, length = NetworkMgr.Ins.PlayerData.Count; i < length; i++)
+            for (int i = 0, length = NetworkMgr.Ins.PlayerData.Length; i < length; i++)
             {
                 NetworkPlayerData d = NetworkMgr.Ins.PlayerData[i];
                 if (d.isReady && !d.isAI)

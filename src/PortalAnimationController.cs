@@ -247,7 +247,7 @@ public class PortalAnimationController : GridComponent
         if (set)
         {
             openPortalAnimation();
-            TweenManager.Instance.Tween(duration: 1.2f, easing: EasingFunction.Ease.Linear, updateDelegate: progress =>
+            TweenManager.Instance.Tween(duration: 1.2f, ease: EasingFunction.Ease.Linear, onUpdate: progress =>
             {
                 // The tween can still be running after the renderer is destroyed, so each tick
                 // checks it first.
@@ -257,7 +257,7 @@ public class PortalAnimationController : GridComponent
                 m_PortalPropertyBlock.SetColor(m_EmissionPropertyId, Color.Lerp(Color.white, Color.black, progress));
                 m_PortalRenderer.SetPropertyBlock(m_PortalPropertyBlock);
             });
-            TweenManager.Instance.Tween(duration: 1.2f, easing: EasingFunction.Ease.EaseOutExpo, updateDelegate: progress =>
+            TweenManager.Instance.Tween(duration: 1.2f, ease: EasingFunction.Ease.EaseOutExpo, onUpdate: progress =>
             {
                 if (m_PortalRenderer == null)
                     return;
@@ -269,7 +269,7 @@ public class PortalAnimationController : GridComponent
         else
         {
             closePortalAnimation();
-            TweenManager.Instance.Tween(duration: 1.2f, easing: EasingFunction.Ease.EaseOutExpo, updateDelegate: progress =>
+            TweenManager.Instance.Tween(duration: 1.2f, ease: EasingFunction.Ease.EaseOutExpo, onUpdate: progress =>
             {
                 var s = m_PortalRenderer.transform.localScale;
                 m_PortalRenderer.transform.localScale = new Vector3(s.x, Mathf.Lerp(c_PortalOpenScaleY, c_PortalCloseScaleY, progress), s.z);

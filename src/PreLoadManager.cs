@@ -72,7 +72,7 @@ public class PreLoadManager : MonoBehaviour
         
         SceneLoadingManager.OnLoadingSceneComplete += handleOnLoadingSceneComplete;
 
-        SceneLoadingManager.LoadSceneWithID(SceneLoadingManager.SceneID.Title, 0.5f);
+        SceneLoadingManager.LoadSceneWithID(SceneLoadingManager.SceneID.Title, 0.5f, null, true);
     }
 
     private void Update()

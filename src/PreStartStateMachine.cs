@@ -208,7 +208,7 @@ public class PreStartStateMachine : SceneBehaviour
     // and disconnected with host,
     // back to title
     if (MatchManager.Instance.IsOnlineMatch && !NetworkMgr.Ins.InRoom &&
-       SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneLoadingState.Idle)
+       SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneState.None)
     {
       MessageMgr.Ins.ShowDisconnectMessage();
 

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using Spine.Unity;
 
 /// <summary>
 /// 对战模式选关状态

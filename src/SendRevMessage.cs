@@ -569,7 +569,7 @@ public class SendRevMessage
             return;
         MoveDirection aMoveDir = (MoveDirection)reader.ReadByte();
         int aPlayerNum = NetworkMgr.Ins.GetActorPlayerNum(NetworkMgr.Ins.ActorHostID);
-        if (aPlayerNum < 0 || aPlayerNum >= PlayerSettingsState.Ins.PlayerSettingsUIs.Length)
+        if (aPlayerNum < 0 || aPlayerNum >= PlayerSettingsState.Ins.PlayerSettingsUIs.Count)
             return;
         Vector2 aDirection = new Vector2();
         switch (aMoveDir)

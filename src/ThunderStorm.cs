@@ -3,7 +3,6 @@ using System;
 using System.Collections.ObjectModel;
 using UnityEngine;
 using UnityEngine.UI;
-using TouhouPizzaParty;
 
 /// <summary>
 /// Rain round cycle: DISABLE waits nowInterval, STARTING darkens over startDuration and then spawns
@@ -223,7 +222,7 @@ public class ThunderStorm : ModeParent
 
     private bool StrikePlayer(int identity)
     {
-        return MapManager.GetPlayer(identity).ChangeStatus(PlayerController.PlayerStatus.STRICKEN);
+        return MapManager.GetPlayer(identity).ChangeStatus(StatusManager.StatusIdentity.Dead);
     }
 
     private void SpawnUmbrella()

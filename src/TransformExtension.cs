@@ -15,4 +15,9 @@ public static class TransformExtension {
             t.RecursivelySetChildrenLayers(layerName);
         }
     }
+
+    public static RectTransform AsRT(this Transform trans)
+    {
+        return trans as RectTransform;
+    }
 }

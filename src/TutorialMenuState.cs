@@ -268,13 +268,13 @@ public class TutorialMenuState : TitleMenuState
         m_ShowExplainTextTwner = TweenManager.Instance
                          .Tween(EasingFunction.Ease.EaseOutElastic,
                                 duration: 1.25f,
-                                updater: (float progress) =>
+                                onUpdate: (float progress) =>
                                 {
                                     // Only X scales, from 0 to 1 with an elastic overshoot, so the
                                     // text springs open sideways.
                                     m_ExplainText.transform.localScale = new Vector3(progress, 1f, 1f);
                                 },
-                                ender: null);
+                                onEnd: null);
 
         // Clears the field when the tween ends, so a finished tween is not aborted later.
         m_ShowExplainTextTwner.OnTerminateCallback += () =>

@@ -34,29 +34,29 @@ public abstract class UnlockableItem : Item
   {
     AudioManager.Play3dSoundAtCameraWithRefPoint(
         "Coin0", itemInstance.transform.position,
-        m_pitch, isPitchLow: false);
+        m_pitch, queue: false);
     // Same drop as Coin: lands 0.2 above the spawn point after falling from 3 units higher.
     Vector3 targetPos = itemInstance.transform.position + Vector3.up * 0.2f;
     TweenManager.Instance.Tween(
         EasingFunction.Ease.EaseOutSine, /*time=*/2.5f,
-        updateHandler: (progress) => {
+        onUpdate: (progress) => {
           if (itemInstance != null)
             itemInstance.transform.localScale =
                 Vector3.zero * (1 - progress) + Vector3.one * progress;
         },
-        updateEndHandler: () => {
+        onEnd: () => {
           if (itemInstance != null)
             itemInstance.transform.localScale = Vector3.one;
         });
     TweenManager.Instance.Tween(
         EasingFunction.Ease.EaseOutBounce, /*time=*/1f,
-        updateHandler: (progress) => {
+        onUpdate: (progress) => {
           if (itemInstance != null)
             itemInstance.transform.position =
                 Vector3.LerpUnclamped(targetPos + Vector3.up * 3, targetPos,
                                      progress);
         },
-        updateEndHandler: () => {
+        onEnd: () => {
           if (itemInstance != null)
             itemInstance.transform.position = targetPos;
         });

@@ -7,12 +7,12 @@ public class Wind : Item
   protected override void execute(int _playerIndex)
   {
     AudioManager.Play3dSoundAtCamera(
-        "Wind0", 1f, isPitchLow: false);
+        "Wind0", 1f, queue: false);
     // Status changes.
     PlayerController playerTarget = MapManager.GetPlayer(_playerIndex);
     // Targets the picker, not opponents, unless the picker is immune.
     if (!playerTarget.IsImmuneToItem)
-      playerTarget.ChangeStatus(Item.Type.Wind);
+      playerTarget.ChangeStatus(StatusManager.StatusIdentity.Fast);
     // Notify manager.
     m_Manager.OnItemUsed(Identity);
   }

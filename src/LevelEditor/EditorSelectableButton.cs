@@ -1,4 +1,3 @@
-using Fenrozo.VisualEffects;
 using System;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -200,7 +200,7 @@ namespace LevelEditor
 
         private void handleLastActiveInputDeviceChanged(InputDevice device)
         {
-            if (device == InputDevice.KeyboardAndMouse)
+            if (device == InputDevice.MouseAndKeyboard)
             {
                 m_EditorMouse.UseHardwarePointerPosition = true;
                 // Switching to the mouse always clears UI selection, even with the UI open.

@@ -1,5 +1,3 @@
-using Fenrozo.VisualEffects;
-using Fenrozo.VisualEffects.Tween;
 using Rewired;
 using Rewired.Integration.UnityUI;
 using System;

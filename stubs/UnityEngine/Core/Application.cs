@@ -1,0 +1,96 @@
+// Stand-in for Unity's UnityEngine.Application (engine not available here): paths (persistentDataPath is a
+// temporary folder unless the host sets one), platform facts of the machine, and Quit (sends OnApplicationQuit).
+using System;
+using System.Globalization;
+using System.IO;
+
+namespace UnityEngine
+{
+    public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+    public static class Application
+    {
+        internal static string s_PersistentDataPath;
+        internal static SystemLanguage? s_SystemLanguage;
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (s_PersistentDataPath == null)
+                    s_PersistentDataPath = Path.Combine(Path.GetTempPath(), "unity-standin-" + Environment.ProcessId, "persistent");
+                Directory.CreateDirectory(s_PersistentDataPath);
+                return s_PersistentDataPath;
+            }
+        }
+
+        public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
+        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
+        public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "Cache"); } }
+
+        public static bool isPlaying { get { return true; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isFocused { get { return true; } }
+        public static bool isMobilePlatform { get { return false; } }
+        public static string version { get; set; } = "1.0";
+        public static string productName { get; set; } = "Game";
+        public static string companyName { get; set; } = "Company";
+        public static string unityVersion { get { return "stand-in"; } }
+        public static int targetFrameRate { get; set; } = -1;
+        public static bool runInBackground { get; set; }
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+
+        public static RuntimePlatform platform
+        {
+            get
+            {
+                string n = OperatingSystem.IsWindows() ? "WindowsPlayer" : OperatingSystem.IsMacOS() ? "OSXPlayer" : "LinuxPlayer";
+                return Enum.TryParse(n, out RuntimePlatform p) ? p : default(RuntimePlatform);
+            }
+        }
+
+        // The machine's UI language (the host may set another through EngineHost.SystemLanguage).
+        public static SystemLanguage systemLanguage
+        {
+            get
+            {
+                if (s_SystemLanguage.HasValue) return s_SystemLanguage.Value;
+                CultureInfo c = CultureInfo.CurrentUICulture;
+                string n = c.Name.StartsWith("zh", StringComparison.OrdinalIgnoreCase)
+                    ? (c.Name.Contains("Hant") || c.Name.EndsWith("TW") || c.Name.EndsWith("HK") ? "ChineseTraditional" : "ChineseSimplified")
+                    : c.TwoLetterISOLanguageName == "iv" ? "English" : c.Parent.EnglishName.Split(' ')[0];
+                if (Enum.TryParse(n, out SystemLanguage l)) return l;
+                return Enum.TryParse("English", out l) ? l : default(SystemLanguage);
+            }
+        }
+
+        public static event LogCallback logMessageReceived;
+
+        internal static void RaiseLog(string message, string stackTrace, LogType type)
+        {
+            LogCallback cb = logMessageReceived;
+            if (cb != null) cb(message, stackTrace, type);
+        }
+
+        public static void Quit() { Quit(0); }
+
+        public static void Quit(int exitCode)
+        {
+            Engine.SendToAll("OnApplicationQuit");
+            PlayerPrefs.Save();
+            EngineHost.QuitRequested = true;
+            EngineHost.ExitCode = exitCode;
+        }
+
+        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
+
+        internal static void Reset()
+        {
+            logMessageReceived = null;
+            s_SystemLanguage = null;
+            targetFrameRate = -1;
+            runInBackground = false;
+            backgroundLoadingPriority = ThreadPriority.Normal;
+        }
+    }
+}

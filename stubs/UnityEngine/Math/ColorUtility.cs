@@ -1,0 +1,94 @@
+// Stand-in for Unity's UnityEngine.ColorUtility (engine not available here): parses "#RGB", "#RGBA", "#RRGGBB",
+// "#RRGGBBAA" and Unity's named colours; writes hex strings.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        private static readonly Dictionary<string, Color32> s_Named = new Dictionary<string, Color32>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "red", new Color32(255, 0, 0, 255) },
+            { "cyan", new Color32(0, 255, 255, 255) },
+            { "blue", new Color32(0, 0, 255, 255) },
+            { "darkblue", new Color32(0, 0, 160, 255) },
+            { "lightblue", new Color32(173, 216, 230, 255) },
+            { "purple", new Color32(128, 0, 128, 255) },
+            { "yellow", new Color32(255, 255, 0, 255) },
+            { "lime", new Color32(0, 255, 0, 255) },
+            { "fuchsia", new Color32(255, 0, 255, 255) },
+            { "white", new Color32(255, 255, 255, 255) },
+            { "silver", new Color32(192, 192, 192, 255) },
+            { "grey", new Color32(128, 128, 128, 255) },
+            { "black", new Color32(0, 0, 0, 255) },
+            { "orange", new Color32(255, 165, 0, 255) },
+            { "brown", new Color32(165, 42, 42, 255) },
+            { "maroon", new Color32(128, 0, 0, 255) },
+            { "green", new Color32(0, 128, 0, 255) },
+            { "olive", new Color32(128, 128, 0, 255) },
+            { "navy", new Color32(0, 0, 128, 255) },
+            { "teal", new Color32(0, 128, 128, 255) },
+            { "aqua", new Color32(0, 255, 255, 255) },
+            { "magenta", new Color32(255, 0, 255, 255) },
+        };
+
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = new Color(0f, 0f, 0f, 1f);
+            if (string.IsNullOrEmpty(htmlString)) return false;
+            if (htmlString[0] != '#')
+            {
+                Color32 named;
+                if (!s_Named.TryGetValue(htmlString, out named)) return false;
+                color = named;
+                return true;
+            }
+            string hex = htmlString.Substring(1);
+            foreach (char ch in hex)
+                if (!Uri.IsHexDigit(ch)) return false;
+            byte r, g, b, a = 255;
+            switch (hex.Length)
+            {
+                case 3:
+                case 4:
+                    r = Nibble(hex[0]); g = Nibble(hex[1]); b = Nibble(hex[2]);
+                    if (hex.Length == 4) a = Nibble(hex[3]);
+                    break;
+                case 6:
+                case 8:
+                    r = Byte(hex, 0); g = Byte(hex, 2); b = Byte(hex, 4);
+                    if (hex.Length == 8) a = Byte(hex, 6);
+                    break;
+                default:
+                    return false;
+            }
+            color = new Color32(r, g, b, a);
+            return true;
+        }
+
+        private static byte Nibble(char c)
+        {
+            int v = int.Parse(c.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+            return (byte)(v * 17);
+        }
+
+        private static byte Byte(string s, int start)
+        {
+            return byte.Parse(s.Substring(start, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+        }
+
+        public static string ToHtmlStringRGB(Color color)
+        {
+            Color32 c = color;
+            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
+        }
+
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
+        }
+    }
+}

@@ -1,0 +1,51 @@
+// Stand-in for Unity's UnityEngine.LayerMask (engine not available here). The project's layer table is not
+// available, so Unity's built-in layers are known by name and each other layer name gets the next free user
+// layer (8..31) the first time it is asked for; the same name always gives the same layer within a run.
+// NameToLayer gives -1 once the 24 user layers are used up.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct LayerMask
+    {
+        private static readonly string[] s_Builtin = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
+        private static readonly Dictionary<string, int> s_UserLayers = new Dictionary<string, int>();
+
+        private int m_Mask;
+
+        public int value { get { return m_Mask; } set { m_Mask = value; } }
+
+        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+        public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
+
+        public static int NameToLayer(string layerName)
+        {
+            if (string.IsNullOrEmpty(layerName)) return -1;
+            for (int i = 0; i < s_Builtin.Length; i++)
+                if (s_Builtin[i] == layerName) return i;
+            lock (s_UserLayers)
+            {
+                int layer;
+                if (s_UserLayers.TryGetValue(layerName, out layer)) return layer;
+                layer = 8 + s_UserLayers.Count;
+                if (layer > 31) return -1;
+                s_UserLayers[layerName] = layer;
+                return layer;
+            }
+        }
+
+        public static string LayerToName(int layer)
+        {
+            if (layer >= 0 && layer < s_Builtin.Length) return s_Builtin[layer] ?? "";
+            lock (s_UserLayers)
+                foreach (var kv in s_UserLayers)
+                    if (kv.Value == layer) return kv.Key;
+            return "";
+        }
+
+        internal static void ResetStandIn()
+        {
+            lock (s_UserLayers) s_UserLayers.Clear();
+        }
+    }
+}

@@ -1,0 +1,140 @@
+// Stand-in for Unity's UnityEngine.RenderTexture and UnityEngine.RenderTextureFormat (engine not available here):
+// a render target with a colour buffer in memory. Nothing draws into it except Camera.Render, which clears it to
+// the camera's background colour; ReadPixels on Texture2D copies from RenderTexture.active.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum RenderTextureFormat
+    {
+        ARGB32 = 0,
+        Depth = 1,
+        ARGBHalf = 2,
+        Shadowmap = 3,
+        RGB565 = 4,
+        ARGB4444 = 5,
+        ARGB1555 = 6,
+        Default = 7,
+        DefaultHDR = 9,
+        ARGBFloat = 11,
+        RFloat = 14,
+        R8 = 16,
+    }
+
+    public class RenderTexture : Texture
+    {
+        private static readonly List<RenderTexture> s_TemporaryPool = new List<RenderTexture>();
+
+        private Color32[] m_Buffer;
+        private bool m_Created;
+
+        public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
+
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
+        {
+            m_Width = width;
+            m_Height = height;
+            this.depth = depth;
+            this.format = format;
+        }
+
+        public static RenderTexture active { get; set; }
+
+        public int depth { get; set; }
+        public RenderTextureFormat format { get; set; }
+        public int antiAliasing { get; set; } = 1;
+
+        public override int width
+        {
+            get { return m_Width; }
+            set { m_Width = value; m_Buffer = null; }
+        }
+
+        public override int height
+        {
+            get { return m_Height; }
+            set { m_Height = value; m_Buffer = null; }
+        }
+
+        public bool Create()
+        {
+            m_Created = true;
+            EnsureBuffer();
+            return true;
+        }
+
+        public bool IsCreated() { return m_Created; }
+
+        public void Release()
+        {
+            m_Created = false;
+            m_Buffer = null;
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        {
+            return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
+        }
+
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
+        {
+            for (int i = 0; i < s_TemporaryPool.Count; i++)
+            {
+                RenderTexture rt = s_TemporaryPool[i];
+                if (rt && rt.m_Width == width && rt.m_Height == height && rt.depth == depthBuffer && rt.format == format)
+                {
+                    s_TemporaryPool.RemoveAt(i);
+                    return rt;
+                }
+            }
+            RenderTexture created = new RenderTexture(width, height, depthBuffer, format);
+            created.name = "TempBuffer " + width + "x" + height;
+            created.Create();
+            return created;
+        }
+
+        public static void ReleaseTemporary(RenderTexture temp)
+        {
+            if (temp == null || s_TemporaryPool.Contains(temp)) return;
+            s_TemporaryPool.Add(temp);
+        }
+
+        private void EnsureBuffer()
+        {
+            int n = m_Width * m_Height;
+            if (m_Buffer == null || m_Buffer.Length != n)
+            {
+                m_Buffer = new Color32[n];
+                for (int i = 0; i < n; i++) m_Buffer[i] = new Color32(0, 0, 0, 255);
+            }
+        }
+
+        internal void Clear(Color color)
+        {
+            EnsureBuffer();
+            Color32 c = color;
+            for (int i = 0; i < m_Buffer.Length; i++) m_Buffer[i] = c;
+        }
+
+        internal Color32 ReadPixel(int x, int y)
+        {
+            if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return new Color32(0, 0, 0, 255);
+            EnsureBuffer();
+            return m_Buffer[y * m_Width + x];
+        }
+
+        internal void CopyFrom(RenderTexture source)
+        {
+            EnsureBuffer();
+            for (int y = 0; y < m_Height; y++)
+                for (int x = 0; x < m_Width; x++)
+                    m_Buffer[y * m_Width + x] = source.ReadPixel(x * source.m_Width / System.Math.Max(1, m_Width), y * source.m_Height / System.Math.Max(1, m_Height));
+        }
+
+        internal static void ResetStandIn()
+        {
+            active = null;
+            s_TemporaryPool.Clear();
+        }
+    }
+}

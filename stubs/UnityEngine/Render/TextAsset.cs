@@ -1,0 +1,34 @@
+// Stand-in for Unity's UnityEngine.TextAsset (engine not available here): a file's bytes, read as UTF-8 text.
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        private readonly byte[] m_Bytes;
+
+        public TextAsset() : this("") { }
+
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+
+        internal TextAsset(string name, byte[] bytes)
+        {
+            this.name = name;
+            m_Bytes = bytes ?? new byte[0];
+        }
+
+        public byte[] bytes { get { return (byte[])m_Bytes.Clone(); } }
+
+        // Like Unity, a UTF-8 byte order mark is not part of the text.
+        public string text
+        {
+            get
+            {
+                int start = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(m_Bytes, start, m_Bytes.Length - start);
+            }
+        }
+
+        public override string ToString() { return text; }
+    }
+}
