@@ -213,7 +213,7 @@ public class AirRaid : ModeParent
             {
                 // On timed games, no new raid starts if fewer seconds remain than the pending drop
                 // timer.
-                if (m_GameManager.GameObjective == LevelSettings.GameObjectiveType.Time &&
+                if (m_GameManager.GameObjective == LevelSettings.GameObjective.Countdown &&
                     m_GameManager.CountdownTimer < m_DropTimer)
                 {
                     m_RaidState = RaidState.Finished;
@@ -240,7 +240,7 @@ public class AirRaid : ModeParent
 
             // This ends the raid for good once the remaining time is shorter than one drop
             // interval.
-            if (m_GameManager.GameObjective == LevelSettings.GameObjectiveType.Time &&
+            if (m_GameManager.GameObjective == LevelSettings.GameObjective.Countdown &&
                 m_ActiveDropDuration > m_GameManager.CountdownTimer)
             {
                 m_RaidState = RaidState.Finished;

@@ -25,7 +25,7 @@ public class ChangeServerState : OnlineLobbyMenuState
       table.Clear();
       for (int i = 0; i < c_SelectRegionText.Length; ++i)
          table.Add(LocalizationManager.GetText(c_SelectRegionText[i]));
-      m_ServerSelectRegionSelector.Set(0, init: true);
+      m_ServerSelectRegionSelector.Set(0, true, false);
 
       //UI event
       m_ConfirmBtn.onClick.AddListener(onServerSelectConfirm);

@@ -38,7 +38,7 @@ public class Coin : Item
             itemInstance.transform.localScale =
                 Vector3.zero * (1 - progress) + Vector3.one * progress;
         },
-        onEnd: () => {
+        onFinish: () => {
           if (itemInstance != null)
             itemInstance.transform.localScale = Vector3.one;
         });
@@ -50,7 +50,7 @@ public class Coin : Item
                 Vector3.LerpUnclamped(targetPos + Vector3.up * 3, targetPos,
                                      progress);
         },
-        onEnd: () => {
+        onFinish: () => {
           if (itemInstance != null)
             itemInstance.transform.position = targetPos;
         });

@@ -674,9 +674,9 @@ public class CustomMatchSettingsState : PreStartState
     private void onObjectiveSelectorValueChanged(float value)
     {
         var objective = (LevelSettings.GameObjective)((int)value);
-        // Only Nuke and Goal are accepted. Any other value is ignored and m_LevelSetup is left
+        // Only Countdown and Goal are accepted. Any other value is ignored and m_LevelSetup is left
         // unchanged.
-        if (objective != LevelSettings.GameObjective.Nuke && objective != LevelSettings.GameObjective.Goal)
+        if (objective != LevelSettings.GameObjective.Countdown && objective != LevelSettings.GameObjective.Goal)
         {
             return;
         }
@@ -705,9 +705,9 @@ public class CustomMatchSettingsState : PreStartState
 
     private void setObjectiveUI(LevelSettings.GameObjective obj)
     {
-        // Nuke shows the time setting and every other objective shows the goal setting. Navigation
+        // Countdown shows the time setting and every other objective shows the goal setting. Navigation
         // is relinked so Up and Down skip the hidden canvas.
-        if (obj == LevelSettings.GameObjective.Nuke)
+        if (obj == LevelSettings.GameObjective.Countdown)
         {
             m_TimeCanvas.enabled = true;
             m_GoalCanvas.enabled = false;

@@ -21,7 +21,7 @@ public class DeathWave : Item
     DeathWaveInstance wave =
         Instantiate(m_WaveInstancePrefab.gameObject, pos, Quaternion.identity)
             .GetComponent<DeathWaveInstance>();
-    wave.Init(pos, _playerIndex, radius: 2.3f, speed: 30f);
+    wave.Init(pos, _playerIndex, spreadTime: 2.3f, maxRadius: 30f);
     m_Waves.Add(wave);
     // Notice the manager.
     m_Manager.OnItemUsed(Identity);

@@ -379,7 +379,7 @@ public class InGameUIManager : MonoBehaviour
             followTargets.Add(player.gameObject);
             // The switch component is added once per player on each countdown enter, only when the
             // config flag is set.
-            if (Configuration.GetBool("Game", "EnableAiReplacementInGame"))
+            if (Configuration.GetBool("Game", "EnableAiReplacementInGame", true))
             {
                 player.gameObject.AddComponent<InputDriverSwitch>();
             }

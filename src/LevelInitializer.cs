@@ -13,7 +13,7 @@ public static class LevelInitializer
             MapParser.ParseLevelAdvancedData(ref lvl);
 
         // The legality check runs only on files recognised as valid maps.
-        if (lvl.FileFormatLegality == Level.FileFormat.ValidMapFile)
+        if (lvl.FileFormatLegality == MapParser.IllegalFileFormat.None)
             LevelLegalityChecker.Check(ref lvl);
 
         // Runs after parsing so the GUID is based on the parsed data.

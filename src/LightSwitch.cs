@@ -184,7 +184,7 @@ public class LightSwitch : ModeParent
             // On timed games a blackout starts only if the remaining time exceeds its duration, so
             // the lights are never left off at the end.
             if (LightCounter >= LightOnPeriod &&
-                (m_GameManager.GameObjective != LevelSettings.GameObjectiveType.Time ||
+                (m_GameManager.GameObjective != LevelSettings.GameObjective.Countdown ||
                  m_GameManager.CountdownTimer > LightOffPeriod))
             {
                 // Subtracting the period instead of resetting to zero keeps the overshoot, so the

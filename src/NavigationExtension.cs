@@ -9,7 +9,7 @@ public static class NavigationExtension {
     public static Navigation GetModifiedNavigation(
         this Navigation source, 
         NavigationDirection direction, 
-        Selectable item)
+        Selectable item = null)
     {
         switch (direction)
         {

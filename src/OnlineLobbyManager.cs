@@ -223,7 +223,7 @@ public class OnlineLobbyManager : MonoBehaviourPunCallbacks
             regionTexts.Add(LocalizationManager.GetText(SelectRegionText[i]));
         }
 
-        ServerSelectRegionSelector.Set(0, true);
+        ServerSelectRegionSelector.Set(0, true, false);
 
         m_ServerSelectPanel.SetActive(PhotonNetwork.NetworkingClient.State != ClientState.JoinedLobby &&
                                       PhotonNetwork.NetworkingClient.State != ClientState.ConnectedToMasterServer);
@@ -498,7 +498,7 @@ public class OnlineLobbyManager : MonoBehaviourPunCallbacks
                 pageSelectorTexts.Add($"{i}/{pageNum}");
             }
 
-            RoomListPageSelector.Set(0, true);
+            RoomListPageSelector.Set(0, true, false);
         }
 
         UpdateRoomItemNavigation();

@@ -673,7 +673,7 @@ public class PlayerPointer : MonoBehaviour
       {
         if (emoji != null)
         {
-          if (emoji.State != Emoji.EmojiState.Hidden)
+          if (emoji.State != Emoji.EmojiState.None)
           {
             return;
           }

@@ -80,7 +80,7 @@ public class RoundMatchSettingsState : PreStartState
     private void InitSelectLevelItem() {
         if (MatchManager.Instance.IsRoundMatch) {
 
-            GridTable gridTable = GridTypeManager.GridTable;
+            GridTypeTable gridTable = GridTypeManager.GridTable;
 
 
 

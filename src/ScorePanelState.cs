@@ -41,7 +41,7 @@ public class ScorePanelState : GameOverState {
                 StaticsBarUI targetBar = m_StateMachine.GameOverUIManager.PlayerScoreBars[i];
                 int gridCount = m_StateMachine.MatchStatsHandler.CurrGameStats.PlayerStats[i].GridCount;
 
-                if (targetBar.IsFull() && targetBar.IconState == PopState.None) {
+                if (targetBar.IsFull() && targetBar.IconState == StaticsBarUI.PopIconState.None) {
                     // A bar that fills before the counter reaches the top score belongs to a
                     // player with less than the top score; bars that fill at the top score,
                     // including ties, get the crown.

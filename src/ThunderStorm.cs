@@ -121,7 +121,7 @@ public class ThunderStorm : ModeParent
 
         switch (m_GameManager.GameObjective)
         {
-            case ObjectiveType.Escape:
+            case LevelSettings.GameObjective.Countdown:
                 // With Escape, a 60-second countdown gives an interval of 10, and the result is
                 // clamped to 6..15.
                 averageRainInterval = m_GameManager.CountdownTime / 6.0f;
@@ -319,7 +319,7 @@ public class ThunderStorm : ModeParent
                     // In Escape, the rain is skipped when too little countdown remains for it to
                     // start and finish. The counter is not reset, so this check repeats every
                     // frame.
-                    if (m_GameManager.GameObjective == ObjectiveType.Escape && m_GameManager.CountdownTimer < rainDuration + startDuration)
+                    if (m_GameManager.GameObjective == LevelSettings.GameObjective.Countdown && m_GameManager.CountdownTimer < rainDuration + startDuration)
                         break;
                     currentState = StormState.STARTING;
                     stateCounter = 0;

@@ -274,7 +274,7 @@ public class TutorialMenuState : TitleMenuState
                                     // text springs open sideways.
                                     m_ExplainText.transform.localScale = new Vector3(progress, 1f, 1f);
                                 },
-                                onEnd: null);
+                                onFinish: null);
 
         // Clears the field when the tween ends, so a finished tween is not aborted later.
         m_ShowExplainTextTwner.OnTerminateCallback += () =>

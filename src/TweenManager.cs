@@ -23,7 +23,7 @@ public class TweenManager
         private float m_Delay;
         private float m_Progress;
         private Action<float> m_OnUpdate;
-        private Action m_OnEnd;
+        private Action m_OnFinish;
         private Action m_OnStart;
         private bool m_IsActive = true;
 
@@ -32,13 +32,13 @@ public class TweenManager
         /// </summary>
         public bool IsActive { get { return m_IsActive; } }
 
-        public Tweener(EasingFunction.Ease ease, float speed, float delay, Action<float> onUpdate, Action onEnd, Action onStart)
+        public Tweener(EasingFunction.Ease ease, float speed, float delay, Action<float> onUpdate, Action onFinish, Action onStart)
         {
             m_Easing = EasingFunction.GetEasingFunction(ease);
             m_Speed = speed;
             m_Delay = delay;
             m_OnUpdate = onUpdate;
-            m_OnEnd = onEnd;
+            m_OnFinish = onFinish;
             m_OnStart = onStart;
         }
 
@@ -76,7 +76,7 @@ public class TweenManager
 
             if (m_Progress >= 1f && m_IsActive)
             {
-                if (m_OnEnd != null) m_OnEnd();
+                if (m_OnFinish != null) m_OnFinish();
                 if (m_IsActive) terminate();
             }
         }
@@ -98,17 +98,17 @@ public class TweenManager
     /// <summary>
     /// duration is taken as a speed: the progress grows by duration per second, so 2 ends in half a second.
     /// </summary>
-    public Tweener Tween(EasingFunction.Ease ease, float duration, Action<float> onUpdate, Action onEnd = null)
+    public Tweener Tween(EasingFunction.Ease ease, float duration, Action<float> onUpdate, Action onFinish = null)
     {
-        return Tween(ease, duration, 0f, onUpdate, onEnd);
+        return Tween(ease, duration, 0f, onUpdate, onFinish);
     }
 
     /// <summary>
     /// As above, after waiting delay seconds; onStart runs when the delay is over.
     /// </summary>
-    public Tweener Tween(EasingFunction.Ease ease, float duration, float delay, Action<float> onUpdate, Action onEnd = null, Action onStart = null)
+    public Tweener Tween(EasingFunction.Ease ease, float duration, float delay, Action<float> onUpdate, Action onFinish = null, Action onStart = null)
     {
-        var tweener = new Tweener(ease, duration, delay, onUpdate, onEnd, onStart);
+        var tweener = new Tweener(ease, duration, delay, onUpdate, onFinish, onStart);
         m_Tweeners.Add(tweener);
         return tweener;
     }

@@ -44,7 +44,7 @@ public abstract class UnlockableItem : Item
             itemInstance.transform.localScale =
                 Vector3.zero * (1 - progress) + Vector3.one * progress;
         },
-        onEnd: () => {
+        onFinish: () => {
           if (itemInstance != null)
             itemInstance.transform.localScale = Vector3.one;
         });
@@ -56,7 +56,7 @@ public abstract class UnlockableItem : Item
                 Vector3.LerpUnclamped(targetPos + Vector3.up * 3, targetPos,
                                      progress);
         },
-        onEnd: () => {
+        onFinish: () => {
           if (itemInstance != null)
             itemInstance.transform.position = targetPos;
         });

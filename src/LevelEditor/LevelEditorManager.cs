@@ -289,8 +289,8 @@ namespace LevelEditor
 
         private void handleOnUIStateChanged(LevelEditorUI.UIState state)
         {
-            // The brush quad is hidden whenever any UI state other than Off is active.
-            if(state != LevelEditorUI.UIState.Off)
+            // The brush quad is hidden whenever any UI state other than Closed is active.
+            if(state != LevelEditorUI.UIState.Closed)
             {
                 m_BrushQuad.gameObject.SetActive(false);            
             }

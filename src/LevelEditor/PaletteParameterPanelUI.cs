@@ -33,7 +33,7 @@ namespace LevelEditor
 			{
 				if (paramData.IsEditable)
 				{
-					ParameterUIBase paramUIItem = paramData.UIType == GridParameterUIType.Slider
+					ParameterUIBase paramUIItem = paramData.UIType == GridType.ParameterUIType.ValueSlider
 						? Instantiate(m_SliderParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>()
 						: Instantiate(m_ButtonParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>();
 
@@ -47,7 +47,7 @@ namespace LevelEditor
 			{
 				if (paramData.IsEditable)
 				{
-					ParameterUIBase paramUIItem = paramData.UIType == GridParameterUIType.Slider
+					ParameterUIBase paramUIItem = paramData.UIType == GridType.ParameterUIType.ValueSlider
 						? Instantiate(m_SliderParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>()
 						: Instantiate(m_ButtonParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>();
 

@@ -88,7 +88,7 @@ namespace LevelEditor
                 if (paramData.IsEditable)
                 {
                     // Slider UI
-                    var ui = paramData.UIType == GridType.ParameterUIType.Slider ?
+                    var ui = paramData.UIType == GridType.ParameterUIType.ValueSlider ?
                         Instantiate(m_SliderParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>() :
                         Instantiate(m_ButtonParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>();
 
@@ -106,7 +106,7 @@ namespace LevelEditor
                 if (paramData.IsEditable)
                 {
                     // Slider UI
-                    var ui = paramData.UIType == GridType.ParameterUIType.Slider ?
+                    var ui = paramData.UIType == GridType.ParameterUIType.ValueSlider ?
                         Instantiate(m_SliderParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>() :
                         Instantiate(m_ButtonParameterPrefab, m_ItemRoot).GetComponent<ParameterUIBase>();
 
@@ -175,7 +175,7 @@ namespace LevelEditor
                 float t = (1 - EasingFunction.EaseOutExpo(0, 1, progress)) * (60f);
                 m_Root.anchoredPosition = new Vector2(0, t);
                 m_CanvasGroup.alpha = Mathf.Clamp01(progress * 1.5f);
-            }, onEnd: () =>
+            }, onFinish: () =>
             {
                 m_Twner = null;
             });
@@ -209,7 +209,7 @@ namespace LevelEditor
                 float t = EasingFunction.EaseOutSine(0, 1, progress) * 30f;
                 m_Root.anchoredPosition = new Vector2(0, t);
                 m_CanvasGroup.alpha = 1f - progress;
-            }, onEnd: () =>
+            }, onFinish: () =>
             {
                 Canvas.enabled = false;
                 m_Twner = null;

@@ -137,7 +137,7 @@ namespace LevelEditor
         {
             if (m_ParameterData != null)
             {
-                if (m_ParameterData.UIType == GridType.ParameterUIType.Slider)
+                if (m_ParameterData.UIType == GridType.ParameterUIType.ValueSlider)
                 {
                     m_ParameterValueText.text = ParameterValue.ToString();
                 }

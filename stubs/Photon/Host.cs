@@ -1,7 +1,8 @@
 // HOST'S PART of the Photon stand-in (called by tests and the start, never by the game): drives the in-process server
 // (Server.cs) from outside the game. Not part of PUN.
 //
-//   PhotonHost.Reset()                          empty server; a fresh client (LoadBalancingClient.Ins) in PeerCreated.
+//   PhotonHost.Reset()                          (also run by EngineHost.Reset, after the scene objects are destroyed)
+//                                               empty server; a fresh client (LoadBalancingClient.Ins) in PeerCreated.
 //                                               Callback targets and OnAuthenticate handlers that are not
 //                                               UnityEngine.Objects (the game's NetworkMgr, registered once per process)
 //                                               stay registered; those of scene objects are dropped.
@@ -36,6 +37,16 @@ namespace Photon.Realtime
 {
     public static class PhotonHost
     {
+        static bool s_EngineResetHooked;
+
+        // Called when the client or the server first comes into use: EngineHost.Reset then resets Photon too.
+        internal static void HookEngineReset()
+        {
+            if (s_EngineResetHooked) return;
+            s_EngineResetHooked = true;
+            UnityEngine.EngineHost.AddResetHook(Reset);
+        }
+
         /// <summary>The server's answer to an authentication ticket (0 = accepted). null accepts every ticket.</summary>
         public static Func<string, int> AuthenticationCheck { get; set; }
 

@@ -12,7 +12,13 @@ namespace Photon.Realtime
     public class LoadBalancingClient
     {
         /// <summary>The process's client; PhotonNetwork.NetworkingClient is this same object.</summary>
-        public static LoadBalancingClient Ins { get; internal set; } = new LoadBalancingClient();
+        public static LoadBalancingClient Ins { get; internal set; }
+
+        static LoadBalancingClient()
+        {
+            Ins = new LoadBalancingClient();
+            PhotonHost.HookEngineReset();
+        }
 
         /// <summary>Raised with the server's answer to the authentication ticket: 0 accepted, anything else refused.</summary>
         public event Action<int> OnAuthenticate;

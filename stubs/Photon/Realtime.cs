@@ -99,13 +99,14 @@ namespace Photon.Realtime
         {
             Name = name;
             m_PlayerCount = playerCount;
-            m_MaxPlayers = maxPlayers;
+            MaxPlayers = maxPlayers;
             CustomProperties = properties ?? new Hashtable();
         }
 
-        internal int m_MaxPlayers;
-
         public string Name { get; private set; }
+
+        /// <summary>0 means no limit.</summary>
+        public int MaxPlayers { get; private set; }
 
         public Hashtable CustomProperties { get; private set; }
 

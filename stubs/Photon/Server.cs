@@ -47,6 +47,8 @@ namespace Photon.Realtime
 
         static readonly Dictionary<string, ServerRegion> s_Regions = new Dictionary<string, ServerRegion>();
 
+        static PhotonServer() { PhotonHost.HookEngineReset(); }
+
         /// <summary>Counts the resets, so that the host's actors of an earlier server know they are gone.</summary>
         internal static int Generation { get; private set; }
 

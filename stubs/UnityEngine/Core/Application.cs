@@ -6,8 +6,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
     public static class Application
     {
         internal static string s_PersistentDataPath;
@@ -26,16 +24,10 @@ namespace UnityEngine
 
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
         public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-        public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "Cache"); } }
 
         public static bool isPlaying { get { return true; } }
         public static bool isEditor { get { return false; } }
-        public static bool isFocused { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Game";
-        public static string companyName { get; set; } = "Company";
-        public static string unityVersion { get { return "stand-in"; } }
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
@@ -64,14 +56,6 @@ namespace UnityEngine
             }
         }
 
-        public static event LogCallback logMessageReceived;
-
-        internal static void RaiseLog(string message, string stackTrace, LogType type)
-        {
-            LogCallback cb = logMessageReceived;
-            if (cb != null) cb(message, stackTrace, type);
-        }
-
         public static void Quit() { Quit(0); }
 
         public static void Quit(int exitCode)
@@ -82,11 +66,8 @@ namespace UnityEngine
             EngineHost.ExitCode = exitCode;
         }
 
-        public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
-
         internal static void Reset()
         {
-            logMessageReceived = null;
             s_SystemLanguage = null;
             targetFrameRate = -1;
             runInBackground = false;

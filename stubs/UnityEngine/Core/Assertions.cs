@@ -13,13 +13,7 @@ namespace UnityEngine.Assertions
 
     public static class Assert
     {
-        public static bool raiseExceptions = true;
-
-        static void Fail(string message, string userMessage)
-        {
-            if (raiseExceptions) throw new AssertionException(message, userMessage);
-            Debug.LogAssertion(message + (userMessage == null ? "" : "\n" + userMessage));
-        }
+        static void Fail(string message, string userMessage) { throw new AssertionException(message, userMessage); }
 
         public static void IsTrue(bool condition) { IsTrue(condition, null); }
         public static void IsTrue(bool condition, string message) { if (!condition) Fail("Value was False", message); }
@@ -36,14 +30,6 @@ namespace UnityEngine.Assertions
         public static void AreNotEqual<T>(T expected, T actual, string message)
         {
             if (Same(expected, actual)) Fail("Values are equal.\nExpected: " + expected + " != " + actual, message);
-        }
-
-        public static void AreApproximatelyEqual(float expected, float actual) { AreApproximatelyEqual(expected, actual, 0.00001f, null); }
-        public static void AreApproximatelyEqual(float expected, float actual, string message) { AreApproximatelyEqual(expected, actual, 0.00001f, message); }
-        public static void AreApproximatelyEqual(float expected, float actual, float tolerance) { AreApproximatelyEqual(expected, actual, tolerance, null); }
-        public static void AreApproximatelyEqual(float expected, float actual, float tolerance, string message)
-        {
-            if (Math.Abs(actual - expected) > tolerance) Fail("Values are not close enough.\nExpected: " + expected + " == " + actual, message);
         }
 
         public static void IsNull<T>(T value) where T : class { IsNull(value, null); }

@@ -85,7 +85,6 @@ namespace UnityEngine
             map[source.transform] = go.transform;
             go.tag = source.tag;
             go.layer = source.layer;
-            go.isStatic = source.isStatic;
 
             foreach (Component c in source.m_Components)
             {

@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return m_GameObject.GetComponent(type); }
-        public bool TryGetComponent<T>(out T component) { return m_GameObject.TryGetComponent(out component); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
         public void GetComponents<T>(List<T> results) { m_GameObject.GetComponents(results); }
         public Component[] GetComponents(Type type) { return m_GameObject.GetComponents(type); }
@@ -53,11 +51,6 @@ namespace UnityEngine
         public T[] GetComponentsInParent<T>() { return m_GameObject.GetComponentsInParent<T>(false); }
         public T[] GetComponentsInParent<T>(bool includeInactive) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 
-        public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { m_GameObject.SendMessage(methodName, value, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        { m_GameObject.BroadcastMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component

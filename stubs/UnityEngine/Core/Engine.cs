@@ -66,15 +66,6 @@ namespace UnityEngine
                 Coroutines.Start(mb, routine, m.Name);
         }
 
-        internal static bool SendMessage(Component c, string name, object value)
-        {
-            MethodInfo m = value == null ? FindMethod(c.GetType(), name, 0) : null;
-            if (m == null) m = FindMethod(c.GetType(), name, 1);
-            if (m == null) return false;
-            Call(c, m, m.GetParameters().Length == 0 ? null : new[] { value });
-            return true;
-        }
-
         // Sends a message to every script on an active object (OnApplicationQuit).
         internal static void SendToAll(string name)
         {
@@ -359,7 +350,7 @@ namespace UnityEngine
             try
             {
                 Time.s_FrameCount++;
-                float scaled = Math.Min(deltaTime, Time.maximumDeltaTime) * Time.timeScale;
+                float scaled = deltaTime * Time.timeScale;
                 Time.s_UnscaledDeltaTime = deltaTime;
                 Time.s_DeltaTime = scaled;
                 Time.s_UnscaledTime += deltaTime;
@@ -370,7 +361,6 @@ namespace UnityEngine
                 while (Time.timeScale > 0f && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-6)
                 {
                     Time.s_FixedTime += Time.fixedDeltaTime;
-                    Time.s_UnscaledFixedTime += Time.fixedDeltaTime / Time.timeScale;
                     Time.s_InFixedStep = true;
                     try
                     {

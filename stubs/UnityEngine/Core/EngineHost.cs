@@ -137,7 +137,6 @@ namespace UnityEngine
                 if (type == LogType.Log) Console.WriteLine(e.ToString());
                 else Console.Error.WriteLine(e.ToString());
             }
-            Application.RaiseLog(message, stackTrace, type);
         }
     }
 }

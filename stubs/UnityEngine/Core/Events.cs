@@ -28,10 +28,6 @@ namespace UnityEngine.Events
         protected Delegate[] Snapshot() { return m_Listeners.ToArray(); }
 
         public void RemoveAllListeners() { m_Listeners.Clear(); }
-
-        public int GetPersistentEventCount() { return 0; }
-
-        internal int ListenerCount { get { return m_Listeners.Count; } }
     }
 
     [Serializable]

@@ -62,8 +62,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public Scene scene
         {
             get { return SceneManager.SceneFromHandle(transform.root.gameObject.m_SceneHandle); }
@@ -85,19 +83,6 @@ namespace UnityEngine
             foreach (Component c in m_Components)
                 if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
             return null;
-        }
-
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_Components)
-                if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
-            return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null && !IsNull(component as Object);
         }
 
         public T[] GetComponents<T>() { return Collect<T>(false, false, true).ToArray(); }
@@ -182,27 +167,6 @@ namespace UnityEngine
                 if (!c.m_Destroyed && c is T t) result.Add(t);
         }
 
-        // ---- messages ----------------------------------------------------------------------------------------
-
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            bool received = false;
-            foreach (Component c in m_Components.ToArray())
-                if (c is MonoBehaviour && !c.m_Destroyed) received |= Engine.SendMessage(c, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (Transform t in Collect<Transform>(true, false, false))
-                t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
-
         // ---- finding -----------------------------------------------------------------------------------------
 
         public static GameObject Find(string name)
@@ -222,23 +186,5 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-
-        public static GameObject FindGameObjectWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.LiveGameObjects())
-                if (go.activeInHierarchy && go.m_Tag == tag) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in Engine.LiveGameObjects())
-                if (go.activeInHierarchy && go.m_Tag == tag) list.Add(go);
-            return list.ToArray();
-        }
     }
-
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
             set { m_Name = value ?? ""; }
         }
 
-        public HideFlags hideFlags { get; set; }
-
         public int GetInstanceID() { return m_InstanceID; }
 
         internal void NewIdentity() { m_InstanceID = System.Threading.Interlocked.Decrement(ref s_NextInstanceID); m_Destroyed = false; }
@@ -122,8 +120,4 @@ namespace UnityEngine
             return new List<Object>(Engine.FindObjects(type, includeInactive)).ToArray();
         }
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 }

@@ -5,7 +5,6 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
         Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
@@ -13,17 +12,11 @@ namespace UnityEngine
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; hasChanged = true; } }
-        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; hasChanged = true; } }
-        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; hasChanged = true; } }
-        public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; hasChanged = true; } }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); m_LocalPosition = new Vector3(0f, 0f, value.z); }
-        }
+        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
+        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
+        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
+        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
+        public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
 
         // The parent's rectangle in its own space (none when the parent is not a RectTransform).
         Rect ParentRect
@@ -55,7 +48,6 @@ namespace UnityEngine
                 Vector2 a = AnchorReference;
                 m_AnchoredPosition = new Vector2(value.x - a.x, value.y - a.y);
                 m_LocalPosition = new Vector3(0f, 0f, value.z);
-                hasChanged = true;
             }
         }
 
@@ -103,7 +95,7 @@ namespace UnityEngine
                 sizeDelta = new Vector2(m_SizeDelta.x, size - pr.height * (m_AnchorMax.y - m_AnchorMin.y));
         }
 
-        public void GetLocalCorners(Vector3[] fourCornersArray)
+        void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
             fourCornersArray[0] = new Vector3(r.x, r.y, 0f);

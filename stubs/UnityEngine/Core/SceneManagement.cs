@@ -19,11 +19,8 @@ namespace UnityEngine.SceneManagement
         public int handle { get { return m_Handle; } }
         public int buildIndex { get { return Info == null ? -1 : Info.BuildIndex; } }
         public string name { get { return Info == null ? null : Info.Name; } }
-        public string path { get { return Info == null ? null : "Assets/Scenes/" + Info.Name + ".unity"; } }
         public bool isLoaded { get { return Info != null && Info.IsLoaded; } }
         public bool IsValid() { return Info != null; }
-
-        public int rootCount { get { return GetRootGameObjects().Length; } }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -71,11 +68,9 @@ namespace UnityEngine.SceneManagement
         static int s_ActiveHandle;
         static int s_BuildingHandle;
         static int s_DontDestroyHandle;
-        internal static double s_LoadTime;
 
         public static event UnityAction<Scene, Scene> activeSceneChanged;
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         // The scene a new GameObject goes to: the one being built, else the active one.
         internal static int ActiveHandle
@@ -145,30 +140,11 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() { return new Scene(EnsureActive()); }
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded || scene.buildIndex < 0) return false;
-            Scene old = GetActiveScene();
-            s_ActiveHandle = scene.handle;
-            if (old != scene) Raise(activeSceneChanged, d => d(old, scene));
-            return true;
-        }
-
-        public static Scene GetSceneAt(int index) { EnsureActive(); return new Scene(s_Loaded[index].Handle); }
-
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             EnsureActive();
             foreach (SceneInfo s in s_Loaded)
                 if (s.BuildIndex == buildIndex) return new Scene(s.Handle);
-            return new Scene(0);
-        }
-
-        public static Scene GetSceneByName(string name)
-        {
-            EnsureActive();
-            foreach (SceneInfo s in s_Loaded)
-                if (s.Name == name) return new Scene(s.Handle);
             return new Scene(0);
         }
 
@@ -235,15 +211,10 @@ namespace UnityEngine.SceneManagement
                     foreach (GameObject root in new Scene(s.Handle).GetRootGameObjects()) Engine.DestroyNow(root);
                     s.IsLoaded = false;
                     s_Loaded.Remove(s);
-                    Raise(sceneUnloaded, d => d(new Scene(s.Handle)));
                 }
             }
             SceneInfo info = NewScene(r.BuildIndex);
-            if (r.Mode == LoadSceneMode.Single)
-            {
-                s_ActiveHandle = info.Handle;
-                s_LoadTime = Time.s_Time;
-            }
+            if (r.Mode == LoadSceneMode.Single) s_ActiveHandle = info.Handle;
             Action build = s_Registered[r.BuildIndex].Build;
             s_BuildingHandle = info.Handle;
             try { if (build != null) build(); }
@@ -273,10 +244,8 @@ namespace UnityEngine.SceneManagement
             s_Loaded.Clear();
             s_Requests.Clear();
             s_ActiveHandle = s_BuildingHandle = s_DontDestroyHandle = 0;
-            s_LoadTime = 0;
             activeSceneChanged = null;
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
     }
 }

@@ -46,8 +46,11 @@ namespace UnityEngine
             if (allowCollection && IsList(t)) return IsSerializableType(t.GetGenericArguments()[0], false);
             if (typeof(Delegate).IsAssignableFrom(t) || t.IsInterface || t.IsPointer) return false;
             if (t.IsValueType) return t.IsSerializable || t.Assembly == s_StandIns;
-            return t.IsSerializable && !t.IsAbstract && !(t.IsGenericType && t.Namespace != null && t.Namespace.StartsWith("System"));
+            if (typeof(UnityEventBase).IsAssignableFrom(t)) return !t.IsAbstract;
+            return t.IsSerializable && !t.IsAbstract && !IsSystem(t);
         }
+
+        static bool IsSystem(Type t) { return t.Namespace != null && t.Namespace.StartsWith("System"); }
 
         static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 
@@ -66,7 +69,7 @@ namespace UnityEngine
                 if (value == null)
                 {
                     if (t.IsArray) value = Array.CreateInstance(t.GetElementType(), 0);
-                    else if (IsList(t) || (t.IsSerializable && !t.IsAbstract)) value = Engine.NewInstance(t);
+                    else if (IsList(t) || IsSerializableType(t, false)) value = Engine.NewInstance(t);
                     else continue;
                     f.SetValue(target, value);
                 }
@@ -129,7 +132,7 @@ namespace UnityEngine
                 }
                 return copy;
             }
-            if (t.IsSerializable && !t.IsAbstract && !(t.Namespace != null && t.Namespace.StartsWith("System")))
+            if (t.IsSerializable && !t.IsAbstract && !IsSystem(t))
             {
                 object copy = Engine.NewInstance(t);
                 CopyFields(v, copy, map, depth + 1);

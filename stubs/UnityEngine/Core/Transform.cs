@@ -16,8 +16,6 @@ namespace UnityEngine
         internal Quaternion m_LocalRotation = Quaternion.identity;
         internal Vector3 m_LocalScale = new Vector3(1f, 1f, 1f);
 
-        public bool hasChanged { get; set; }
-
         // ---- hierarchy ---------------------------------------------------------------------------------------
 
         public Transform parent
@@ -56,7 +54,6 @@ namespace UnityEngine
                 Vector3 ps = ReferenceEquals(p, null) ? new Vector3(1f, 1f, 1f) : p.lossyScale;
                 m_LocalScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
-            hasChanged = true;
             Engine.OnActiveChanged(gameObject, wasActive);
         }
 
@@ -95,18 +92,11 @@ namespace UnityEngine
             return current;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
-
         public bool IsChildOf(Transform p)
         {
             for (Transform t = this; !ReferenceEquals(t, null); t = t.m_Parent)
                 if (ReferenceEquals(t, p)) return true;
             return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true);
         }
 
         List<Transform> Siblings
@@ -140,19 +130,19 @@ namespace UnityEngine
         public virtual Vector3 localPosition
         {
             get { return m_LocalPosition; }
-            set { m_LocalPosition = value; hasChanged = true; }
+            set { m_LocalPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = value; hasChanged = true; }
+            set { m_LocalRotation = value; }
         }
 
         public Vector3 localScale
         {
             get { return m_LocalScale; }
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; }
         }
 
         public Vector3 localEulerAngles
@@ -210,18 +200,6 @@ namespace UnityEngine
             set { rotation = Quaternion.FromToRotation(new Vector3(0f, 1f, 0f), value); }
         }
 
-        public void SetPositionAndRotation(Vector3 pos, Quaternion rot)
-        {
-            rotation = rot;
-            position = pos;
-        }
-
-        public void GetPositionAndRotation(out Vector3 pos, out Quaternion rot)
-        {
-            pos = position;
-            rot = rotation;
-        }
-
         // ---- space conversions -------------------------------------------------------------------------------
 
         public Vector3 TransformPoint(Vector3 p)
@@ -231,34 +209,13 @@ namespace UnityEngine
             return p;
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
-
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (!ReferenceEquals(m_Parent, null)) p = m_Parent.InverseTransformPoint(p);
             return DivV(Quaternion.Inverse(m_LocalRotation) * (p - localPosition), m_LocalScale);
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
-
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-        public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-
-        public Vector3 TransformVector(Vector3 v)
-        {
-            for (Transform t = this; !ReferenceEquals(t, null); t = t.m_Parent)
-                v = t.m_LocalRotation * Mul(t.m_LocalScale, v);
-            return v;
-        }
-
-        public Vector3 InverseTransformVector(Vector3 v)
-        {
-            if (!ReferenceEquals(m_Parent, null)) v = m_Parent.InverseTransformVector(v);
-            return DivV(Quaternion.Inverse(m_LocalRotation) * v, m_LocalScale);
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get
@@ -267,8 +224,6 @@ namespace UnityEngine
                 return ReferenceEquals(m_Parent, null) ? m : m_Parent.localToWorldMatrix * m;
             }
         }
-
-        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
 
         // ---- movement ----------------------------------------------------------------------------------------
 
@@ -281,11 +236,6 @@ namespace UnityEngine
 
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
         public void Translate(float x, float y, float z, Space relativeTo) { Translate(new Vector3(x, y, z), relativeTo); }
-
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position = position + (ReferenceEquals(relativeTo, null) ? translation : relativeTo.TransformDirection(translation));
-        }
 
         public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 

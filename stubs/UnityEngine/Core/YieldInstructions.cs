@@ -80,33 +80,17 @@ namespace UnityEngine
     {
         internal bool m_IsDone;
         internal float m_Progress;
-        bool m_AllowSceneActivation = true;
 
         public bool isDone { get { return m_IsDone; } }
         public float progress { get { return m_Progress; } }
-        public int priority { get; set; }
 
-        public bool allowSceneActivation
-        {
-            get { return m_AllowSceneActivation; }
-            set { m_AllowSceneActivation = value; }
-        }
-
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_IsDone) value(this); else m_Completed += value; }
-            remove { m_Completed -= value; }
-        }
-
-        Action<AsyncOperation> m_Completed;
+        // While false, a scene load stops at progress 0.9.
+        public bool allowSceneActivation { get; set; } = true;
 
         internal void Finish()
         {
             m_Progress = 1f;
             m_IsDone = true;
-            Action<AsyncOperation> c = m_Completed;
-            m_Completed = null;
-            if (c != null) c(this);
         }
     }
 }

@@ -25,29 +25,29 @@ namespace UnityEngine.EventSystems
         /// <summary>Reads input and sends the events; called by the EventSystem each frame while active.</summary>
         public abstract void Process();
 
-        public virtual bool IsModuleSupported() { return true; }
+        /// <summary>
+        /// Called when the EventSystem makes this its active module. As Unity's standalone modules do, it selects
+        /// the EventSystem's firstSelectedGameObject when nothing is selected yet.
+        /// </summary>
+        public virtual void ActivateModule()
+        {
+            EventSystem es = eventSystem;
+            if (es == null || es.currentSelectedGameObject != null || es.firstSelectedGameObject == null)
+                return;
+            es.SetSelectedGameObject(es.firstSelectedGameObject, GetBaseEventData());
+        }
 
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
-
-        public virtual void ActivateModule() { }
-
+        /// <summary>Called when the EventSystem stops using this module.</summary>
         public virtual void DeactivateModule() { }
 
-        public virtual void UpdateModule() { }
-
-        /// <summary>Move direction of an axis pair: the larger axis wins; inside deadZone it is None.</summary>
-        protected static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
+        // The larger axis gives the direction; inside deadZone it is None.
+        static MoveDirection DetermineMoveDirection(float x, float y, float deadZone)
         {
             if (new Vector2(x, y).sqrMagnitude < deadZone * deadZone)
                 return MoveDirection.None;
             if (Mathf.Abs(x) > Mathf.Abs(y))
                 return x > 0 ? MoveDirection.Right : MoveDirection.Left;
             return y > 0 ? MoveDirection.Up : MoveDirection.Down;
-        }
-
-        protected static MoveDirection DetermineMoveDirection(float x, float y)
-        {
-            return DetermineMoveDirection(x, y, 0.6f);
         }
 
         /// <summary>Reused axis event data, reset and filled with the move vector and its direction.</summary>

@@ -31,11 +31,6 @@ namespace UnityEngine.EventSystems
 
         public virtual void Reset() { m_Used = false; }
 
-        public BaseInputModule currentInputModule
-        {
-            get { return m_EventSystem != null ? m_EventSystem.currentInputModule : null; }
-        }
-
         /// <summary>The selection of the event system this data belongs to; setting it selects through that system.</summary>
         public GameObject selectedObject
         {
@@ -55,31 +50,10 @@ namespace UnityEngine.EventSystems
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-        public int pointerId { get; set; }
-
         /// <summary>Screen position of the pointer (origin bottom-left).</summary>
         public Vector2 position { get; set; }
 
-        /// <summary>Pointer movement since the last update.</summary>
-        public Vector2 delta { get; set; }
-
-        public Vector2 scrollDelta { get; set; }
-
         public InputButton button { get; set; }
-
-        public int clickCount { get; set; }
-
-        public GameObject pointerEnter { get; set; }
-
-        public GameObject pointerPress { get; set; }
-
-        public GameObject pointerDrag { get; set; }
-
-        public RaycastResult pointerCurrentRaycast { get; set; }
-
-        public bool dragging { get; set; }
-
-        public bool useDragThreshold { get; set; } = true;
     }
 
     public class AxisEventData : BaseEventData

@@ -55,8 +55,6 @@ namespace UnityEngine.EventSystems
             set { m_sendNavigationEvents = value; }
         }
 
-        public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
-
         /// <summary>True while SetSelectedGameObject is delivering its OnDeselect/OnSelect.</summary>
         public bool alreadySelecting { get { return m_SelectionGuard; } }
 
@@ -112,59 +110,32 @@ namespace UnityEngine.EventSystems
         }
 
         /// <summary>
-        /// Only the current event system works in a frame: it updates its input modules, activates the first one
-        /// that wants to be active (that frame it does not process), otherwise lets the active one process input.
+        /// Only the current event system works in a frame: it lets the first enabled input module on its GameObject
+        /// process input. A module that has just become the active one is activated instead, and processes from
+        /// the next frame on.
         /// </summary>
         protected virtual void Update()
         {
             if (current != this)
                 return;
 
-            List<BaseInputModule> modules = new List<BaseInputModule>();
+            BaseInputModule active = null;
             foreach (BaseInputModule module in GetComponents<BaseInputModule>())
             {
                 if (module != null && module.IsActive())
-                    modules.Add(module);
-            }
-
-            foreach (BaseInputModule module in modules)
-                module.UpdateModule();
-
-            BaseInputModule wanted = null;
-            foreach (BaseInputModule module in modules)
-            {
-                if (module.IsModuleSupported() && module.ShouldActivateModule())
                 {
-                    wanted = module;
+                    active = module;
                     break;
                 }
             }
-            if (wanted == null && m_CurrentInputModule == null)
-            {
-                foreach (BaseInputModule module in modules)
-                {
-                    if (module.IsModuleSupported())
-                    {
-                        wanted = module;
-                        break;
-                    }
-                }
-            }
 
-            if (wanted != null && wanted != m_CurrentInputModule)
+            if (active != m_CurrentInputModule)
             {
                 if (m_CurrentInputModule != null)
                     m_CurrentInputModule.DeactivateModule();
-                m_CurrentInputModule = wanted;
-                m_CurrentInputModule.ActivateModule();
-                return;
-            }
-
-            if (m_CurrentInputModule != null && !modules.Contains(m_CurrentInputModule))
-            {
-                // The active module was disabled or removed since the last frame.
-                m_CurrentInputModule.DeactivateModule();
-                m_CurrentInputModule = null;
+                m_CurrentInputModule = active;
+                if (m_CurrentInputModule != null)
+                    m_CurrentInputModule.ActivateModule();
                 return;
             }
 

@@ -16,22 +16,19 @@ namespace UnityEngine.EventSystems
         PointerUp = 3,
         PointerClick = 4,
         Drag = 5,
-        Scroll = 7,
-        UpdateSelected = 8,
         Select = 9,
         Deselect = 10,
         Move = 11,
         InitializePotentialDrag = 12,
         BeginDrag = 13,
-        EndDrag = 14,
         Submit = 15,
         Cancel = 16
     }
 
     public class EventTrigger : MonoBehaviour,
         IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler,
-        IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler,
-        IUpdateSelectedHandler, ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler, ICancelHandler
+        IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler,
+        ISelectHandler, IDeselectHandler, IMoveHandler, ISubmitHandler, ICancelHandler
     {
         [Serializable]
         public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -54,7 +51,6 @@ namespace UnityEngine.EventSystems
                     m_Delegates = new List<Entry>();
                 return m_Delegates;
             }
-            set { m_Delegates = value; }
         }
 
         // Invokes, in list order, every entry registered for id. The list is read by index, so a callback that
@@ -77,9 +73,6 @@ namespace UnityEngine.EventSystems
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { Execute(EventTriggerType.InitializePotentialDrag, eventData); }
         public virtual void OnBeginDrag(PointerEventData eventData) { Execute(EventTriggerType.BeginDrag, eventData); }
         public virtual void OnDrag(PointerEventData eventData) { Execute(EventTriggerType.Drag, eventData); }
-        public virtual void OnEndDrag(PointerEventData eventData) { Execute(EventTriggerType.EndDrag, eventData); }
-        public virtual void OnScroll(PointerEventData eventData) { Execute(EventTriggerType.Scroll, eventData); }
-        public virtual void OnUpdateSelected(BaseEventData eventData) { Execute(EventTriggerType.UpdateSelected, eventData); }
         public virtual void OnSelect(BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
         public virtual void OnDeselect(BaseEventData eventData) { Execute(EventTriggerType.Deselect, eventData); }
         public virtual void OnMove(AxisEventData eventData) { Execute(EventTriggerType.Move, eventData); }

@@ -10,8 +10,8 @@ namespace UnityEngine.EventSystems
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
-        /// <summary>The data cast to T; a mismatch is an error of the caller.</summary>
-        public static T ValidateEventData<T>(BaseEventData data) where T : class
+        // The data cast to T; a mismatch is an error of the caller.
+        static T ValidateEventData<T>(BaseEventData data) where T : class
         {
             T result = data as T;
             if (result == null)
@@ -43,15 +43,6 @@ namespace UnityEngine.EventSystems
 
         public static EventFunction<IDragHandler> dragHandler { get; } =
             (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-
-        public static EventFunction<IEndDragHandler> endDragHandler { get; } =
-            (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-
-        public static EventFunction<IScrollHandler> scrollHandler { get; } =
-            (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d));
-
-        public static EventFunction<IUpdateSelectedHandler> updateSelectedHandler { get; } =
-            (h, d) => h.OnUpdateSelected(d);
 
         public static EventFunction<ISelectHandler> selectHandler { get; } =
             (h, d) => h.OnSelect(d);
@@ -106,36 +97,6 @@ namespace UnityEngine.EventSystems
                 }
             }
             return handlers.Count > 0;
-        }
-
-        /// <summary>Executes on the first GameObject from root upwards that handles T; returns it, or null.</summary>
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
-        {
-            if (root == null) return null;
-            for (Transform t = root.transform; t != null; t = t.parent)
-            {
-                if (Execute(t.gameObject, eventData, callbackFunction))
-                    return t.gameObject;
-            }
-            return null;
-        }
-
-        /// <summary>True when go has an active component implementing T.</summary>
-        public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-        {
-            return GetHandlers<T>(go).Count > 0;
-        }
-
-        /// <summary>The first GameObject from root upwards that can handle T, or null.</summary>
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            if (root == null) return null;
-            for (Transform t = root.transform; t != null; t = t.parent)
-            {
-                if (CanHandleEvent<T>(t.gameObject))
-                    return t.gameObject;
-            }
-            return null;
         }
     }
 }

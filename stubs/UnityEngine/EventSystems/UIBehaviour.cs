@@ -20,8 +20,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnTransformParentChanged() { }
 
         protected virtual void OnCanvasGroupChanged() { }
-
-        /// <summary>True once the component has been destroyed (Unity's null rule).</summary>
-        public bool IsDestroyed() { return this == null; }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Unity's UnityEngine.Animator and UnityEngine.RuntimeAnimatorController (engine not available
 // here): no state machine runs and nothing moves. The animator keeps its parameters (bool, int, float, trigger)
 // by name and reads them back; a trigger stays set until ResetTrigger, since no transition consumes it. Play
-// records the state asked for.
+// records the state asked for and ForceStateNormalizedTime the point of its cycle.
 using System;
 using System.Collections.Generic;
 
@@ -26,6 +26,7 @@ namespace UnityEngine
 
         private List<Parameter> m_Parameters = new List<Parameter>();
         private string m_CurrentState;
+        private float m_NormalizedTime;
 
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
@@ -62,6 +63,13 @@ namespace UnityEngine
 
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
         public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
-        public void Play(string stateName, int layer, float normalizedTime) { m_CurrentState = stateName; }
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            m_CurrentState = stateName;
+            if (!float.IsNegativeInfinity(normalizedTime)) m_NormalizedTime = normalizedTime;
+        }
+
+        // Unity's old call that jumps the current state to a point of its cycle.
+        public void ForceStateNormalizedTime(float normalizedTime) { m_NormalizedTime = normalizedTime; }
     }
 }

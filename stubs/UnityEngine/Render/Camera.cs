@@ -17,6 +17,15 @@ namespace UnityEngine
         Nothing = 4,
     }
 
+    [Flags]
+    public enum DepthTextureMode
+    {
+        None = 0,
+        Depth = 1,
+        DepthNormals = 2,
+        MotionVectors = 4,
+    }
+
     public class Camera : Behaviour
     {
         private float m_FieldOfView = 60f;
@@ -32,6 +41,7 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
+        public DepthTextureMode depthTextureMode { get; set; }
 
         // Normalized viewport rectangle on the target.
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);

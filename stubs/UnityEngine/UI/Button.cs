@@ -15,11 +15,7 @@ namespace UnityEngine.UI
         [SerializeField]
         ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get { return m_OnClick; }
-            set { m_OnClick = value; }
-        }
+        public ButtonClickedEvent onClick { get { return m_OnClick; } }
 
         void Press()
         {

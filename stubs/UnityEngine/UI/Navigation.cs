@@ -32,7 +32,7 @@ namespace UnityEngine.UI
 
         public Selectable selectOnRight { get { return m_SelectOnRight; } set { m_SelectOnRight = value; } }
 
-        public static Navigation defaultNavigation
+        internal static Navigation defaultNavigation
         {
             get { return new Navigation { m_Mode = Mode.Automatic }; }
         }

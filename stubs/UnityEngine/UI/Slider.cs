@@ -22,6 +22,7 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
+        // Set as the scene sets it: which axis the slider lies along and which end is the minimum.
         [SerializeField]
         Direction m_Direction = Direction.LeftToRight;
 
@@ -31,20 +32,15 @@ namespace UnityEngine.UI
         [SerializeField]
         float m_MaxValue = 1f;
 
+        // Set as the scene sets it: values are rounded to whole numbers.
         [SerializeField]
         bool m_WholeNumbers = false;
 
         [SerializeField]
-        protected float m_Value;
+        float m_Value;
 
         [SerializeField]
         SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public Direction direction
-        {
-            get { return m_Direction; }
-            set { m_Direction = value; }
-        }
 
         /// <summary>Changing a bound re-clamps the value, raising onValueChanged if that changes it.</summary>
         public float minValue
@@ -69,39 +65,13 @@ namespace UnityEngine.UI
             }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set
-            {
-                if (m_WholeNumbers == value) return;
-                m_WholeNumbers = value;
-                Set(m_Value);
-            }
-        }
-
         public virtual float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
             set { Set(value); }
         }
 
-        /// <summary>The value as a 0..1 share of the range (0 when the range is empty).</summary>
-        public float normalizedValue
-        {
-            get
-            {
-                if (Mathf.Approximately(m_MinValue, m_MaxValue)) return 0f;
-                return Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            }
-            set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-        }
-
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
+        public SliderEvent onValueChanged { get { return m_OnValueChanged; } }
 
         float ClampValue(float input)
         {
@@ -212,11 +182,8 @@ namespace UnityEngine.UI
         /// <summary>No track to measure the pointer against here, so the value is left as it is.</summary>
         public virtual void OnDrag(PointerEventData eventData) { }
 
-        /// <summary>A slider reacts to a drag at once, without the drag threshold.</summary>
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData)
-        {
-            eventData.useDragThreshold = false;
-        }
+        /// <summary>Nothing to prepare without a track to drag along.</summary>
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
 
         public virtual void Rebuild(CanvasUpdate executing) { }
 
