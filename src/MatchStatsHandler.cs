@@ -18,7 +18,7 @@ public class MatchStatsHandler : ScriptableObject
     [SerializeField]
     private List<int> m_RewardPoint;
 
-    private List<PlayerMatchStats> m_PlayerMatchStats;
+    private List<PlayerMatchStats> m_PlayerMatchStats = new List<PlayerMatchStats>();
     public ReadOnlyCollection<int> RewardPoint { get { return m_RewardPoint.AsReadOnly(); } }
     public ReadOnlyCollection<PlayerMatchStats> PlayerMatchStats { get { return m_PlayerMatchStats.AsReadOnly(); } }
     public OneGameStats CurrGameStats { get; private set; }

@@ -356,6 +356,8 @@ namespace UnityEngine
                 Time.s_UnscaledTime += deltaTime;
                 Time.s_Time += scaled;
 
+                // The input devices are read once at the start of a frame (Rewired stand-in).
+                Guard(Rewired.ReInput.Host.Update);
                 Guard(SceneManager_ProcessLoads);
 
                 while (Time.timeScale > 0f && Time.s_FixedTime + Time.fixedDeltaTime <= Time.s_Time + 1e-6)

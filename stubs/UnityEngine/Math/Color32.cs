@@ -26,12 +26,6 @@ namespace UnityEngine
 
         private static byte ToByte(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
 
-        public static Color32 Lerp(Color32 a, Color32 b, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color32((byte)(a.r + (b.r - a.r) * t), (byte)(a.g + (b.g - a.g) * t), (byte)(a.b + (b.b - a.b) * t), (byte)(a.a + (b.a - a.a) * t));
-        }
-
         public override bool Equals(object other) { return other is Color32 c && Equals(c); }
         public bool Equals(Color32 other) { return r == other.r && g == other.g && b == other.b && a == other.a; }
         public override int GetHashCode() { return (r << 24) | (g << 16) | (b << 8) | a; }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.ColorUtility (engine not available here): parses "#RGB", "#RGBA", "#RRGGBB",
-// "#RRGGBBAA" and Unity's named colours; writes hex strings.
+// "#RRGGBBAA" and Unity's named colours.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -77,18 +77,6 @@ namespace UnityEngine
         private static byte Byte(string s, int start)
         {
             return byte.Parse(s.Substring(start, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-        }
-
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
-        }
-
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return string.Format(CultureInfo.InvariantCulture, "{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
         }
     }
 }

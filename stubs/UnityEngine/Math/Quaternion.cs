@@ -51,14 +51,12 @@ namespace UnityEngine
             return new Quaternion(-rotation.x / n, -rotation.y / n, -rotation.z / n, rotation.w / n);
         }
 
-        public static Quaternion Normalize(Quaternion q)
+        internal static Quaternion Normalize(Quaternion q)
         {
             float mag = (float)Math.Sqrt(Dot(q, q));
             if (mag < Mathf.Epsilon) return identity;
             return new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
         }
-
-        public Quaternion normalized { get { return Normalize(this); } }
 
         public static float Angle(Quaternion a, Quaternion b)
         {
@@ -133,7 +131,7 @@ namespace UnityEngine
             if (r.sqrMagnitude < 1E-10f)
             {
                 // Forward parallel to up: keep the world right axis when looking straight up or down.
-                Vector3 alt = Math.Abs(f.z) < 0.9f ? (f.y >= 0f ? Vector3.back : Vector3.forward) : Vector3.up;
+                Vector3 alt = Math.Abs(f.z) < 0.9f ? (f.y >= 0f ? new Vector3(0f, 0f, -1f) : Vector3.forward) : Vector3.up;
                 r = Vector3.Cross(alt, f);
             }
             r = r.normalized;
@@ -142,7 +140,7 @@ namespace UnityEngine
         }
 
         // Rotation whose matrix has the given columns (right, up, forward).
-        internal static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2)
+        private static Quaternion FromBasis(Vector3 c0, Vector3 c1, Vector3 c2)
         {
             float m00 = c0.x, m10 = c0.y, m20 = c0.z;
             float m01 = c1.x, m11 = c1.y, m21 = c1.z;
@@ -185,38 +183,6 @@ namespace UnityEngine
             }
             Vector3 c = Vector3.Cross(a, b);
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
-        }
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f) b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            return Normalize(new Quaternion(
-                a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) { return SlerpUnclamped(a, b, Mathf.Clamp01(t)); }
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            a = Normalize(a);
-            b = Normalize(b);
-            float cos = Dot(a, b);
-            if (cos < 0f) { b = new Quaternion(-b.x, -b.y, -b.z, -b.w); cos = -cos; }
-            if (cos > 0.9995f) return LerpUnclamped(a, b, t);
-            float theta = (float)Math.Acos(Math.Min(cos, 1f));
-            float sin = (float)Math.Sin(theta);
-            float wa = (float)Math.Sin((1f - t) * theta) / sin;
-            float wb = (float)Math.Sin(t * theta) / sin;
-            return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-        }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-        {
-            float angle = Angle(from, to);
-            if (angle == 0f) return to;
-            return SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / angle));
         }
 
         public override bool Equals(object other) { return other is Quaternion q && Equals(q); }

@@ -29,7 +29,7 @@ namespace UnityEngine
         }
 
         // Uniform in [0, 1], both ends included.
-        public static float value { get { return (NextUInt() & 0x7FFFFFu) / 8388607f; } }
+        private static float value { get { return (NextUInt() & 0x7FFFFFu) / 8388607f; } }
 
         public static int Range(int minInclusive, int maxExclusive)
         {
@@ -57,22 +57,6 @@ namespace UnityEngine
                 float radius = (float)Math.Sqrt(value);
                 return new Vector2((float)Math.Cos(angle) * radius, (float)Math.Sin(angle) * radius);
             }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float z = value * 2f - 1f;
-                float angle = value * Mathf.PI * 2f;
-                float r = (float)Math.Sqrt(Math.Max(0f, 1f - z * z));
-                return new Vector3((float)Math.Cos(angle) * r, (float)Math.Sin(angle) * r, z);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get { return onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0); }
         }
     }
 }

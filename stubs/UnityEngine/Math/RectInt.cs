@@ -22,25 +22,15 @@ namespace UnityEngine
         public int width { get { return m_Width; } set { m_Width = value; } }
         public int height { get { return m_Height; } set { m_Height = value; } }
 
-        public int xMin { get { return Math.Min(m_XMin, m_XMin + m_Width); } set { int old = xMax; m_XMin = value; m_Width = old - m_XMin; } }
-        public int yMin { get { return Math.Min(m_YMin, m_YMin + m_Height); } set { int old = yMax; m_YMin = value; m_Height = old - m_YMin; } }
-        public int xMax { get { return Math.Max(m_XMin, m_XMin + m_Width); } set { m_Width = value - m_XMin; } }
-        public int yMax { get { return Math.Max(m_YMin, m_YMin + m_Height); } set { m_Height = value - m_YMin; } }
-
         public Vector2Int position { get { return new Vector2Int(m_XMin, m_YMin); } set { m_XMin = value.x; m_YMin = value.y; } }
         public Vector2Int size { get { return new Vector2Int(m_Width, m_Height); } set { m_Width = value.x; m_Height = value.y; } }
-        public Vector2Int min { get { return new Vector2Int(xMin, yMin); } set { xMin = value.x; yMin = value.y; } }
-        public Vector2Int max { get { return new Vector2Int(xMax, yMax); } set { xMax = value.x; yMax = value.y; } }
-        public Vector2 center { get { return new Vector2(x + m_Width / 2f, y + m_Height / 2f); } }
+        public Vector2Int min { get { return new Vector2Int(Math.Min(m_XMin, m_XMin + m_Width), Math.Min(m_YMin, m_YMin + m_Height)); } }
+        public Vector2Int max { get { return new Vector2Int(Math.Max(m_XMin, m_XMin + m_Width), Math.Max(m_YMin, m_YMin + m_Height)); } }
 
         public bool Contains(Vector2Int position)
         {
-            return position.x >= xMin && position.y >= yMin && position.x < xMax && position.y < yMax;
-        }
-
-        public bool Overlaps(RectInt other)
-        {
-            return other.xMin < xMax && other.xMax > xMin && other.yMin < yMax && other.yMax > yMin;
+            Vector2Int lo = min, hi = max;
+            return position.x >= lo.x && position.y >= lo.y && position.x < hi.x && position.y < hi.y;
         }
 
         public PositionEnumerator allPositionsWithin { get { return new PositionEnumerator(min, max); } }
@@ -62,27 +52,22 @@ namespace UnityEngine
 
             public bool MoveNext()
             {
-                if (m_Current.y >= m_Max.y) return false;
-                int nx = m_Current.x + 1;
-                int ny = m_Current.y;
+                if (m_Min.x >= m_Max.x || m_Current.y >= m_Max.y) return false;
+                int nx = m_Current.x + 1, ny = m_Current.y;
                 if (nx >= m_Max.x)
                 {
                     nx = m_Min.x;
                     ny++;
-                    if (ny >= m_Max.y || m_Min.x >= m_Max.x) { m_Current = new Vector2Int(nx, m_Max.y); return false; }
                 }
                 m_Current = new Vector2Int(nx, ny);
-                return true;
+                return ny < m_Max.y;
             }
 
             public void Reset() { m_Current = new Vector2Int(m_Min.x - 1, m_Min.y); }
             public Vector2Int Current { get { return m_Current; } }
             object IEnumerator.Current { get { return m_Current; } }
-            public void Dispose() { }
+            void IDisposable.Dispose() { }
         }
-
-        public static bool operator ==(RectInt lhs, RectInt rhs) { return lhs.Equals(rhs); }
-        public static bool operator !=(RectInt lhs, RectInt rhs) { return !lhs.Equals(rhs); }
 
         public override bool Equals(object other) { return other is RectInt r && Equals(r); }
         public bool Equals(RectInt other)

@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public sealed class AnimationClip : Object
     {
-        public bool legacy { get; set; } = true;
     }
 
     // Serializable so that Instantiate gives a cloned Animation its own states.
@@ -72,8 +71,6 @@ namespace UnityEngine
             if (existing != null) m_States.Remove(existing);
             m_States.Add(new AnimationState(newName, clip));
         }
-
-        public int GetClipCount() { return m_States.Count; }
 
         public bool Play() { return m_Clip != null && Play(m_Clip.name); }
 

@@ -1,16 +1,12 @@
-// Stand-in for Unity's UnityEngine.Animator and UnityEngine.RuntimeAnimatorController (engine not available
-// here): no state machine runs and nothing moves. The animator keeps its parameters (bool, int, float, trigger)
-// by name and reads them back; a trigger stays set until ResetTrigger, since no transition consumes it. Play
-// records the state asked for and ForceStateNormalizedTime the point of its cycle.
+// Stand-in for Unity's UnityEngine.Animator (engine not available here): no state machine runs and nothing moves.
+// The animator keeps its parameters (bool, int, float, trigger) by name and reads them back; a trigger stays set,
+// since no transition consumes it. Play records the state asked for and ForceStateNormalizedTime the point of its
+// cycle.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
-    {
-    }
-
     public class Animator : Behaviour
     {
         private enum Kind { Bool, Int, Float, Trigger }
@@ -29,7 +25,6 @@ namespace UnityEngine
         private float m_NormalizedTime;
 
         public float speed { get; set; } = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
         private void Set(string name, Kind kind, float value)
         {
@@ -59,7 +54,6 @@ namespace UnityEngine
         public float GetFloat(string name) { return Get(name, Kind.Float); }
 
         public void SetTrigger(string name) { Set(name, Kind.Trigger, 1f); }
-        public void ResetTrigger(string name) { Set(name, Kind.Trigger, 0f); }
 
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
         public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }

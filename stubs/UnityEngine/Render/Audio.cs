@@ -67,13 +67,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool UnloadAudioData()
-        {
-            m_Data = null;
-            m_LoadState = AudioDataLoadState.Unloaded;
-            return true;
-        }
-
         // offsetSamples counts sample frames (one value per channel each).
         public bool GetData(float[] data, int offsetSamples)
         {
@@ -128,7 +121,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public float spatialBlend { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
 
         public bool isPlaying { get { return (m_Playing && !m_Paused) || m_OneShotsLeft.Count > 0; } }
@@ -159,8 +151,6 @@ namespace UnityEngine
         {
             if (m_Playing) m_Paused = true;
         }
-
-        public void UnPause() { m_Paused = false; }
 
         public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
 

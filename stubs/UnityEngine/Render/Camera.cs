@@ -37,7 +37,6 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
@@ -73,7 +72,6 @@ namespace UnityEngine
             }
         }
 
-        public int pixelWidth { get { return (int)Math.Round(pixelRect.width); } }
         public int pixelHeight { get { return (int)Math.Round(pixelRect.height); } }
 
         public float aspect
@@ -86,8 +84,6 @@ namespace UnityEngine
             }
             set { m_Aspect = value; }
         }
-
-        public void ResetAspect() { m_Aspect = -1f; }
 
         // Half extents of the view volume at distance z along the view direction.
         private float HalfHeightAt(float z)
@@ -136,17 +132,6 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 
         public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
-
-        // ---- rays --------------------------------------------------------------------------------------------
-
-        public Ray ViewportPointToRay(Vector3 position)
-        {
-            Vector3 origin = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            if (orthographic) return new Ray(origin, transform.forward);
-            return new Ray(origin, origin - transform.position);
-        }
-
-        public Ray ScreenPointToRay(Vector3 position) { return ViewportPointToRay(ScreenToViewportPoint(position)); }
 
         // ---- drawing -----------------------------------------------------------------------------------------
 

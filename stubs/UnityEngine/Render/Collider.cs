@@ -5,7 +5,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
 
         internal virtual Bounds LocalBounds { get { return new Bounds(); } }
 

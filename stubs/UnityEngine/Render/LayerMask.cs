@@ -11,13 +11,6 @@ namespace UnityEngine
         private static readonly string[] s_Builtin = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
         private static readonly Dictionary<string, int> s_UserLayers = new Dictionary<string, int>();
 
-        private int m_Mask;
-
-        public int value { get { return m_Mask; } set { m_Mask = value; } }
-
-        public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-        public static implicit operator LayerMask(int intVal) { return new LayerMask { m_Mask = intVal }; }
-
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
@@ -32,15 +25,6 @@ namespace UnityEngine
                 s_UserLayers[layerName] = layer;
                 return layer;
             }
-        }
-
-        public static string LayerToName(int layer)
-        {
-            if (layer >= 0 && layer < s_Builtin.Length) return s_Builtin[layer] ?? "";
-            lock (s_UserLayers)
-                foreach (var kv in s_UserLayers)
-                    if (kv.Value == layer) return kv.Key;
-            return "";
         }
 
         internal static void ResetStandIn()

@@ -19,11 +19,9 @@ namespace UnityEngine
             }
         }
 
-        public int vertexCount { get { return m_Vertices.Length; } }
-
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
 
-        public void RecalculateBounds()
+        private void RecalculateBounds()
         {
             if (m_Vertices.Length == 0) { m_Bounds = new Bounds(); return; }
             Vector3 min = m_Vertices[0], max = m_Vertices[0];

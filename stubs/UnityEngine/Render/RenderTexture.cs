@@ -63,8 +63,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool IsCreated() { return m_Created; }
-
         public void Release()
         {
             m_Created = false;

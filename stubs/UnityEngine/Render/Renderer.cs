@@ -2,8 +2,8 @@
 // TrailRenderer, ParticleSystemRenderer) (engine not available here): nothing is drawn; each keeps what is set on
 // it. `material` gives the renderer its own copy of its shared material the first time it is read (named
 // "<name> (Instance)"); a renderer with no material gets a fresh "Default-Material" instance. `bounds` is the world
-// box around the local bounds (the MeshFilter's mesh for a MeshRenderer, the sprite for a SpriteRenderer, a unit
-// cube otherwise) placed by the transform.
+// box around the local bounds (the MeshFilter's mesh for a MeshRenderer, the points of a LineRenderer, a unit cube
+// otherwise) placed by the transform.
 using System;
 using System.Collections.Generic;
 
@@ -12,65 +12,36 @@ namespace UnityEngine
     public class Renderer : Component
     {
         private bool m_Enabled = true;
-        private Material[] m_Materials = new Material[0];
-        private Material m_OwnedInstance;   // the copy this renderer made (slot 0), if any
+        private Material m_Material;
+        private Material m_OwnedInstance;   // the copy this renderer made, if it still uses it
         private MaterialProperties m_PropertyBlock;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
-        public bool isVisible { get { return m_Enabled && gameObject != null && gameObject.activeInHierarchy; } }
-
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-
         public Material sharedMaterial
         {
-            get { return m_Materials.Length > 0 ? m_Materials[0] : null; }
-            set
-            {
-                if (m_Materials.Length == 0) m_Materials = new Material[1];
-                m_Materials[0] = value;
-                m_OwnedInstance = null;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); m_OwnedInstance = null; }
+            get { return m_Material; }
+            set { m_Material = value; }
         }
 
         public Material material
         {
             get
             {
-                if (m_Materials.Length == 0) m_Materials = new Material[1];
-                Material current = m_Materials[0];
-                if (current == null || !ReferenceEquals(current, m_OwnedInstance))
+                if (m_Material == null || !ReferenceEquals(m_Material, m_OwnedInstance))
                 {
-                    Material copy = current != null ? new Material(current) : new Material(Shader.Find("Standard")) { name = "Default-Material" };
+                    Material copy = m_Material != null ? new Material(m_Material) : new Material(Shader.Find("Standard")) { name = "Default-Material" };
                     copy.name = copy.name + " (Instance)";
-                    m_Materials[0] = copy;
+                    m_Material = copy;
                     m_OwnedInstance = copy;
                 }
-                return m_Materials[0];
+                return m_Material;
             }
             set
             {
-                if (m_Materials.Length == 0) m_Materials = new Material[1];
-                m_Materials[0] = value;
+                m_Material = value;
                 m_OwnedInstance = value;
             }
-        }
-
-        public Material[] materials
-        {
-            get
-            {
-                if (m_Materials.Length > 0) { Material first = material; }
-                return (Material[])m_Materials.Clone();
-            }
-            set { sharedMaterials = value; }
         }
 
         public void SetPropertyBlock(MaterialPropertyBlock properties)
@@ -80,11 +51,8 @@ namespace UnityEngine
 
         public void GetPropertyBlock(MaterialPropertyBlock dest)
         {
-            if (m_PropertyBlock == null) dest.Clear();
-            else dest.m_Properties.CopyFrom(m_PropertyBlock);
+            dest.m_Properties.CopyFrom(m_PropertyBlock ?? new MaterialProperties());
         }
-
-        public bool HasPropertyBlock() { return m_PropertyBlock != null && !m_PropertyBlock.IsEmpty; }
 
         internal virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.one); } }
 
@@ -121,34 +89,12 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
-
-        internal override Bounds LocalBounds
-        {
-            get
-            {
-                if (sprite == null) return new Bounds();
-                float ppu = sprite.pixelsPerUnit > 0f ? sprite.pixelsPerUnit : 100f;
-                Rect r = sprite.rect;
-                Vector2 size = new Vector2(r.width / ppu, r.height / ppu);
-                Vector2 pivot = sprite.pivot / ppu;
-                return new Bounds(new Vector3(size.x / 2f - pivot.x, size.y / 2f - pivot.y, 0f), new Vector3(size.x, size.y, 0f));
-            }
-        }
     }
 
     public sealed class LineRenderer : Renderer
     {
-        private List<Vector3> m_Positions = new List<Vector3> { Vector3.zero, new Vector3(0f, 0f, 1f) };
-
-        public bool useWorldSpace { get; set; } = true;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
+        // Unity's default line: two points one unit apart along z.
+        private List<Vector3> m_Positions = new List<Vector3> { Vector3.zero, Vector3.forward };
 
         public int positionCount
         {
@@ -173,11 +119,6 @@ namespace UnityEngine
             m_Positions[index] = position;
         }
 
-        public void SetPositions(Vector3[] positions)
-        {
-            for (int i = 0; i < positions.Length && i < m_Positions.Count; i++) m_Positions[i] = positions[i];
-        }
-
         internal override Bounds LocalBounds
         {
             get
@@ -193,11 +134,6 @@ namespace UnityEngine
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5f;
-        public bool emitting { get; set; } = true;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-
-        public void Clear() { }
     }
 
     public sealed class ParticleSystemRenderer : Renderer

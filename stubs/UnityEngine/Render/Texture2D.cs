@@ -60,7 +60,6 @@ namespace UnityEngine
         public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D height can not be set; use Resize."); } }
 
         public TextureFormat format { get { return m_Format; } }
-        public int mipmapCount { get { return m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1; } }
 
         private static bool HasAlpha(TextureFormat f)
         {
