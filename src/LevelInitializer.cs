@@ -14,7 +14,7 @@ public static class LevelInitializer
 
         // The legality check runs only on files recognised as valid maps.
         if (lvl.FileFormatLegality == MapParser.IllegalFileFormat.None)
-            LevelLegalityChecker.Check(ref lvl);
+            lvl.LevelLegality = LevelLegalityChecker.Check(ref lvl);
 
         // Runs after parsing so the GUID is based on the parsed data.
         if (LevelAssetHelper.s_IsLegacy)

@@ -48,6 +48,13 @@ public class MessageMgr : MonoBehaviour
     void Update()
     {
         if (Ins == null) { return; }
+
+        // OK on the message panel runs the action given with the message.
+        if (m_MessageUI.activeSelf && ReInput.players.GetPlayer(0).GetButtonDown("UIConfirm"))
+        {
+            AudioManager.Play2dSound(m_ConfirmSound);
+            FEndAction();
+        }
     }
 
     public bool IsShow()

@@ -149,7 +149,7 @@ namespace LevelEditor
                     if (m_MultiplePaintCommand.PaintCount == 1)
                     {
                         m_MultiplePaintCommand.CommandName = "Paint " +
-                            m_LevelEditorManager.CurrentPaletteItem.GridDatas[0].TypeName + " at " + CurrentHoveredPlaceholder.Position;
+                            m_LevelEditorManager.CurrentPaletteItem.GridDatas[0].TypeName + " at " + m_LastHoveredPlaceholder.Position;
                     }
                     LevelEditorManager.CommandManager.ExecuteCommand(m_MultiplePaintCommand);
                     m_MultiplePaintCommand = null;
@@ -162,7 +162,7 @@ namespace LevelEditor
                 {                    
                     if (m_MultiplePaintCommand.PaintCount == 1)
                     {
-                        m_MultiplePaintCommand.CommandName = "Remove Grid at " + CurrentHoveredPlaceholder.Position;
+                        m_MultiplePaintCommand.CommandName = "Remove Grid at " + m_LastHoveredPlaceholder.Position;
                     }
                     LevelEditorManager.CommandManager.ExecuteCommand(m_MultiplePaintCommand);
                     m_MultiplePaintCommand = null;

@@ -280,7 +280,7 @@ namespace LevelEditor
                         m_EditorMouse.ToggleManualInputControl(false);
 
                     if (State == UIState.GridList)
-                        m_EventSystem.SetSelectedGameObject(m_GridListFirstSelectable.gameObject);
+                        m_EventSystem.SetSelectedGameObject(m_GridPalette.FirstSelectable.gameObject);
                     else if (State == UIState.ParameterPanel)
                         m_EventSystem.SetSelectedGameObject(m_CurrentParameterPanel.ParameterUIItems[0].gameObject);
                 }

@@ -415,6 +415,7 @@ namespace PlayerPersistentData
             m_MemoryFile.Save<int>(c_LevelKey, m_Level);
             m_MemoryFile.Save<float>(c_ExpKey, m_Exp);
             m_MemoryFile.Save<int>(c_CurrencyKey, m_Currency);
+            m_MemoryFile.Save<int>(c_AvailableUnlockableCountKey, m_AvailableUnlockableCount);
 
             var value = JsonConvert.SerializeObject(m_UnlockedLevels);
             m_MemoryFile.Save<string>(c_UnlockedLevelsKey, value);
@@ -508,6 +509,7 @@ namespace PlayerPersistentData
         /// </summary>
         public void UnlockSkin(string skinName)
         {
+            m_UnlockedSkins.Add(skinName);
             m_IsSaveDataDirty = true;
         }
 
@@ -516,6 +518,7 @@ namespace PlayerPersistentData
         /// </summary>
         public void LockSkin(string skinName)
         {
+            m_UnlockedSkins.Remove(skinName);
             m_IsSaveDataDirty = true;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Screen and UnityEngine.Resolution (engine not available here): there is no
 // window; Screen holds the size and mode last set (SetResolution, fullScreen), starting at 1920x1080 windowed.
 // currentResolution is the display's resolution; the host's part may change it with HostSetDisplay.
+// EngineHost.Reset goes back to the start values.
 using System.Globalization;
 
 namespace UnityEngine
@@ -9,11 +10,9 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
-
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "{0} x {1} @ {2}Hz", width, height, refreshRate);
+            return string.Format(CultureInfo.InvariantCulture, "{0} x {1}", width, height);
         }
     }
 
@@ -22,7 +21,9 @@ namespace UnityEngine
         private static int s_Width = 1920;
         private static int s_Height = 1080;
         private static bool s_FullScreen;
-        private static Resolution s_Display = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        private static Resolution s_Display = new Resolution { width = 1920, height = 1080 };
+
+        static Screen() { EngineHost.AddResetHook(() => HostSetDisplay(1920, 1080)); }
 
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
@@ -34,12 +35,10 @@ namespace UnityEngine
         {
             get
             {
-                if (s_FullScreen) return new Resolution { width = s_Width, height = s_Height, refreshRate = s_Display.refreshRate };
+                if (s_FullScreen) return new Resolution { width = s_Width, height = s_Height };
                 return s_Display;
             }
         }
-
-        public static Resolution[] resolutions { get { return new[] { s_Display }; } }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -51,7 +50,7 @@ namespace UnityEngine
         /// <summary>Host's part: sets the display's resolution and resets the window to fill it, windowed.</summary>
         public static void HostSetDisplay(int width, int height)
         {
-            s_Display = new Resolution { width = width, height = height, refreshRate = 60 };
+            s_Display = new Resolution { width = width, height = height };
             s_Width = width;
             s_Height = height;
             s_FullScreen = false;

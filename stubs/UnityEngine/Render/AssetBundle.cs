@@ -9,6 +9,7 @@
 //      extension, matches assetName (case-insensitive);
 //   otherwise null. Unload(true) destroys the TextAssets this bundle made; registered assets stay alive, since
 //   they belong to the host and a later load hands them out again. Unload(false) just closes the bundle.
+//   EngineHost.Reset forgets the registrations and the open bundles.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,6 +21,8 @@ namespace UnityEngine
         private static readonly Dictionary<string, Dictionary<string, Object>> s_Registered =
             new Dictionary<string, Dictionary<string, Object>>(StringComparer.Ordinal);
         private static readonly List<AssetBundle> s_Loaded = new List<AssetBundle>();
+
+        static AssetBundle() { EngineHost.AddResetHook(ResetStandIn); }
 
         private readonly string m_Path;
         private readonly List<Object> m_Made = new List<Object>();
@@ -113,7 +116,7 @@ namespace UnityEngine
             DestroyImmediate(this);
         }
 
-        internal static void ResetStandIn()
+        private static void ResetStandIn()
         {
             lock (s_Registered)
             {

@@ -120,8 +120,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float pitch { get; set; } = 1f;
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
-        public float spatialBlend { get; set; }
-        public bool playOnAwake { get; set; } = true;
 
         public bool isPlaying { get { return (m_Playing && !m_Paused) || m_OneShotsLeft.Count > 0; } }
 
@@ -169,15 +167,9 @@ namespace UnityEngine
             go.transform.position = position;
             AudioSource source = go.AddComponent<AudioSource>();
             source.clip = clip;
-            source.spatialBlend = 1f;
             source.volume = volume;
             source.Play();
             Destroy(go, clip.length * (Time.timeScale < 0.01f ? 0.01f : Time.timeScale));
-        }
-
-        private void OnEnable()
-        {
-            if (playOnAwake && m_Clip != null && !m_Playing) Play();
         }
 
         private void OnDisable()
@@ -213,8 +205,6 @@ namespace UnityEngine
 
     public sealed class AudioListener : Behaviour
     {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
     public sealed class AudioReverbFilter : Behaviour

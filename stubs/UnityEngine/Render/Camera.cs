@@ -8,22 +8,11 @@ using System;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        Color = 2,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4,
-    }
-
     [Flags]
     public enum DepthTextureMode
     {
         None = 0,
         Depth = 1,
-        DepthNormals = 2,
-        MotionVectors = 4,
     }
 
     public class Camera : Behaviour
@@ -36,14 +25,9 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float depth { get; set; }
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
         public DepthTextureMode depthTextureMode { get; set; }
-
-        // Normalized viewport rectangle on the target.
-        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public static Camera main
         {
@@ -63,24 +47,14 @@ namespace UnityEngine
         private int TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         private int TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 
-        public Rect pixelRect
-        {
-            get
-            {
-                Rect r = rect;
-                return new Rect(r.x * TargetWidth, r.y * TargetHeight, r.width * TargetWidth, r.height * TargetHeight);
-            }
-        }
-
-        public int pixelHeight { get { return (int)Math.Round(pixelRect.height); } }
+        public int pixelHeight { get { return TargetHeight; } }
 
         public float aspect
         {
             get
             {
                 if (m_Aspect > 0f) return m_Aspect;
-                Rect p = pixelRect;
-                return p.height > 0f ? p.width / p.height : 1f;
+                return TargetHeight > 0 ? (float)TargetWidth / TargetHeight : 1f;
             }
             set { m_Aspect = value; }
         }
@@ -115,16 +89,15 @@ namespace UnityEngine
 
         // ---- viewport <-> screen -----------------------------------------------------------------------------
 
-        public Vector3 ViewportToScreenPoint(Vector3 position)
+        private Vector3 ViewportToScreenPoint(Vector3 position)
         {
-            Rect p = pixelRect;
-            return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
+            return new Vector3(position.x * TargetWidth, position.y * TargetHeight, position.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
         {
-            Rect p = pixelRect;
-            return new Vector3(p.width != 0f ? (position.x - p.x) / p.width : 0f, p.height != 0f ? (position.y - p.y) / p.height : 0f, position.z);
+            float w = TargetWidth, h = TargetHeight;
+            return new Vector3(w != 0f ? position.x / w : 0f, h != 0f ? position.y / h : 0f, position.z);
         }
 
         // ---- world <-> screen --------------------------------------------------------------------------------
@@ -137,8 +110,7 @@ namespace UnityEngine
 
         public void Render()
         {
-            if (targetTexture != null && (clearFlags == CameraClearFlags.SolidColor || clearFlags == CameraClearFlags.Skybox))
-                targetTexture.Clear(backgroundColor);
+            if (targetTexture != null) targetTexture.Clear(backgroundColor);
         }
     }
 }

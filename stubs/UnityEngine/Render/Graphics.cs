@@ -1,6 +1,7 @@
 // Stand-in for Unity's UnityEngine.Graphics, UnityEngine.Gizmos and UnityEngine.RenderSettings (engine not
 // available here): nothing is drawn. Blit copies the source's pixels into the destination (the material's
-// effect is not applied); Gizmos and RenderSettings hold the values set on them.
+// effect is not applied); Gizmos and RenderSettings hold the values set on them
+// (back to the start values on EngineHost.Reset).
 namespace UnityEngine
 {
     public static class Graphics
@@ -15,6 +16,8 @@ namespace UnityEngine
 
     public static class Gizmos
     {
+        static Gizmos() { EngineHost.AddResetHook(() => color = Color.white); }
+
         public static Color color { get; set; } = Color.white;
 
         public static void DrawLine(Vector3 from, Vector3 to) { }
@@ -24,8 +27,8 @@ namespace UnityEngine
 
     public static class RenderSettings
     {
-        public static float ambientIntensity { get; set; } = 1f;
+        static RenderSettings() { EngineHost.AddResetHook(() => ambientIntensity = 1f); }
 
-        internal static void ResetStandIn() { ambientIntensity = 1f; }
+        public static float ambientIntensity { get; set; } = 1f;
     }
 }

@@ -11,6 +11,8 @@ namespace UnityEngine
         private static readonly string[] s_Builtin = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
         private static readonly Dictionary<string, int> s_UserLayers = new Dictionary<string, int>();
 
+        static LayerMask() { EngineHost.AddResetHook(ResetStandIn); }
+
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;
@@ -27,7 +29,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void ResetStandIn()
+        private static void ResetStandIn()
         {
             lock (s_UserLayers) s_UserLayers.Clear();
         }

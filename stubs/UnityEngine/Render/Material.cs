@@ -50,6 +50,7 @@ namespace UnityEngine
         private Shader m_Shader;
         private List<string> m_Keywords = new List<string>();
         private MaterialProperties m_Properties = new MaterialProperties();
+        internal Renderer m_Owner;   // the renderer that made this copy through Renderer.material
 
         public Material(Shader shader)
         {

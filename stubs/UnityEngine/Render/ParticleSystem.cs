@@ -1,10 +1,8 @@
 // Stand-in for Unity's UnityEngine.ParticleSystem (engine not available here): no particles are simulated, but
-// the play state is. Play/Stop/Pause (with children by default) set it; a system whose main.playOnAwake is set
-// starts playing when it is enabled; a non-looping system stops by itself once main.duration plus the longest
-// main.startLifetime has passed (game time scaled by main.simulationSpeed). The modules (main, emission, shape)
-// are views onto the system, as in Unity: setting a property through a copy changes the system.
-using System;
-
+// the play state is. Play/Stop/Pause act on the system and its child systems; a system whose main.playOnAwake is
+// set starts playing when it is enabled; a non-looping system stops by itself once main.duration of game time has
+// passed. The modules (main, emission, shape) are views onto the system, as in Unity: setting a property through
+// a copy changes the system.
 namespace UnityEngine
 {
     public enum ParticleSystemShapeType
@@ -27,28 +25,12 @@ namespace UnityEngine
         SpriteRenderer = 20,
     }
 
-    public enum ParticleSystemCurveMode
-    {
-        Constant = 0,
-        Curve = 1,
-        TwoCurves = 2,
-        TwoConstants = 3,
-    }
-
-    public enum ParticleSystemStopBehavior
-    {
-        StopEmittingAndClear = 0,
-        StopEmitting = 1,
-    }
-
     public sealed class ParticleSystem : Component
     {
         // main
         private float m_Duration = 5f;
         private bool m_Loop = true;
         private bool m_PlayOnAwake = true;
-        private MinMaxCurve m_StartLifetime = new MinMaxCurve(5f);
-        private float m_SimulationSpeed = 1f;
         // emission
         private bool m_EmissionEnabled = true;
         private MinMaxCurve m_RateOverTime = new MinMaxCurve(10f);
@@ -61,10 +43,6 @@ namespace UnityEngine
         private float m_Time;
 
         public bool isPlaying { get { return m_Playing && !m_Paused; } }
-        public bool isPaused { get { return m_Paused; } }
-        public bool isStopped { get { return !m_Playing && !m_Paused; } }
-        public bool isEmitting { get { return isPlaying && m_EmissionEnabled && (m_Loop || m_Time < m_Duration); } }
-        public float time { get { return m_Time; } set { m_Time = Math.Max(0f, value); } }
 
         public MainModule main { get { return new MainModule(this); } }
         public EmissionModule emission { get { return new EmissionModule(this); } }
@@ -72,22 +50,20 @@ namespace UnityEngine
 
         public void Play() { Play(true); }
 
+        // Resumes a paused system; restarts a stopped one.
         public void Play(bool withChildren)
         {
             foreach (ParticleSystem ps in Targets(withChildren))
             {
-                if (!ps.m_Paused) ps.m_Time = ps.m_Playing ? ps.m_Time : 0f;
+                if (!ps.m_Playing) ps.m_Time = 0f;
                 ps.m_Playing = true;
                 ps.m_Paused = false;
             }
         }
 
-        public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
-        public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
-
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior)
+        public void Stop()
         {
-            foreach (ParticleSystem ps in Targets(withChildren))
+            foreach (ParticleSystem ps in Targets(true))
             {
                 ps.m_Playing = false;
                 ps.m_Paused = false;
@@ -95,16 +71,11 @@ namespace UnityEngine
             }
         }
 
-        public void Pause() { Pause(true); }
-
-        public void Pause(bool withChildren)
+        public void Pause()
         {
-            foreach (ParticleSystem ps in Targets(withChildren))
+            foreach (ParticleSystem ps in Targets(true))
                 if (ps.m_Playing) ps.m_Paused = true;
         }
-
-        public void Clear() { Clear(true); }
-        public void Clear(bool withChildren) { }
 
         private ParticleSystem[] Targets(bool withChildren)
         {
@@ -127,8 +98,8 @@ namespace UnityEngine
         private void Update()
         {
             if (!m_Playing || m_Paused) return;
-            m_Time += Time.deltaTime * m_SimulationSpeed;
-            if (!m_Loop && m_Time >= m_Duration + m_StartLifetime.constantMax)
+            m_Time += Time.deltaTime;
+            if (!m_Loop && m_Time >= m_Duration)
             {
                 m_Playing = false;
                 m_Time = 0f;
@@ -137,30 +108,11 @@ namespace UnityEngine
 
         public struct MinMaxCurve
         {
-            private ParticleSystemCurveMode m_Mode;
-            private float m_ConstantMin;
             private float m_ConstantMax;
 
-            public MinMaxCurve(float constant)
-            {
-                m_Mode = ParticleSystemCurveMode.Constant;
-                m_ConstantMin = 0f;
-                m_ConstantMax = constant;
-            }
+            public MinMaxCurve(float constant) { m_ConstantMax = constant; }
 
-            public MinMaxCurve(float min, float max)
-            {
-                m_Mode = ParticleSystemCurveMode.TwoConstants;
-                m_ConstantMin = min;
-                m_ConstantMax = max;
-            }
-
-            public ParticleSystemCurveMode mode { get { return m_Mode; } set { m_Mode = value; } }
-            public float constant { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-            public float constantMin { get { return m_ConstantMin; } set { m_ConstantMin = value; } }
             public float constantMax { get { return m_ConstantMax; } set { m_ConstantMax = value; } }
-
-            public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
         }
 
         public struct MainModule
@@ -172,8 +124,6 @@ namespace UnityEngine
             public float duration { get { return m_System.m_Duration; } set { m_System.m_Duration = value; } }
             public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
             public bool playOnAwake { get { return m_System.m_PlayOnAwake; } set { m_System.m_PlayOnAwake = value; } }
-            public MinMaxCurve startLifetime { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value; } }
-            public float simulationSpeed { get { return m_System.m_SimulationSpeed; } set { m_System.m_SimulationSpeed = value; } }
         }
 
         public struct EmissionModule

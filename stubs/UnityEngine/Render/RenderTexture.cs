@@ -8,23 +8,17 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         ARGB32 = 0,
-        Depth = 1,
-        ARGBHalf = 2,
-        Shadowmap = 3,
-        RGB565 = 4,
-        ARGB4444 = 5,
-        ARGB1555 = 6,
         Default = 7,
-        DefaultHDR = 9,
-        ARGBFloat = 11,
-        RFloat = 14,
-        R8 = 16,
     }
 
     public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> s_TemporaryPool = new List<RenderTexture>();
 
+        static RenderTexture() { EngineHost.AddResetHook(ResetStandIn); }
+
+        private readonly int m_Depth;
+        private readonly RenderTextureFormat m_Format;
         private Color32[] m_Buffer;
         private bool m_Created;
 
@@ -34,27 +28,13 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            this.depth = depth;
-            this.format = format;
+            m_Depth = depth;
+            m_Format = format;
         }
 
         public static RenderTexture active { get; set; }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public int antiAliasing { get; set; } = 1;
-
-        public override int width
-        {
-            get { return m_Width; }
-            set { m_Width = value; m_Buffer = null; }
-        }
-
-        public override int height
-        {
-            get { return m_Height; }
-            set { m_Height = value; m_Buffer = null; }
-        }
 
         public bool Create()
         {
@@ -79,7 +59,7 @@ namespace UnityEngine
             for (int i = 0; i < s_TemporaryPool.Count; i++)
             {
                 RenderTexture rt = s_TemporaryPool[i];
-                if (rt && rt.m_Width == width && rt.m_Height == height && rt.depth == depthBuffer && rt.format == format)
+                if (rt && rt.m_Width == width && rt.m_Height == height && rt.m_Depth == depthBuffer && rt.m_Format == format)
                 {
                     s_TemporaryPool.RemoveAt(i);
                     return rt;
@@ -129,7 +109,7 @@ namespace UnityEngine
                     m_Buffer[y * m_Width + x] = source.ReadPixel(x * source.m_Width / System.Math.Max(1, m_Width), y * source.m_Height / System.Math.Max(1, m_Height));
         }
 
-        internal static void ResetStandIn()
+        private static void ResetStandIn()
         {
             active = null;
             s_TemporaryPool.Clear();

@@ -1,7 +1,8 @@
 // Stand-in for Unity's UnityEngine.Renderer and its kinds (MeshRenderer, SpriteRenderer, LineRenderer,
 // TrailRenderer, ParticleSystemRenderer) (engine not available here): nothing is drawn; each keeps what is set on
 // it. `material` gives the renderer its own copy of its shared material the first time it is read (named
-// "<name> (Instance)"); a renderer with no material gets a fresh "Default-Material" instance. `bounds` is the world
+// "<name> (Instance)"; an Instantiate clone makes its own copy in turn); a material assigned through `material`
+// is used as given; a renderer with no material gets a fresh "Default-Material" instance. `bounds` is the world
 // box around the local bounds (the MeshFilter's mesh for a MeshRenderer, the points of a LineRenderer, a unit cube
 // otherwise) placed by the transform.
 using System;
@@ -13,7 +14,6 @@ namespace UnityEngine
     {
         private bool m_Enabled = true;
         private Material m_Material;
-        private Material m_OwnedInstance;   // the copy this renderer made, if it still uses it
         private MaterialProperties m_PropertyBlock;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
@@ -28,19 +28,19 @@ namespace UnityEngine
         {
             get
             {
-                if (m_Material == null || !ReferenceEquals(m_Material, m_OwnedInstance))
+                if (m_Material == null || !ReferenceEquals(m_Material.m_Owner, this))
                 {
                     Material copy = m_Material != null ? new Material(m_Material) : new Material(Shader.Find("Standard")) { name = "Default-Material" };
                     copy.name = copy.name + " (Instance)";
+                    copy.m_Owner = this;
                     m_Material = copy;
-                    m_OwnedInstance = copy;
                 }
                 return m_Material;
             }
             set
             {
                 m_Material = value;
-                m_OwnedInstance = value;
+                if (value != null && value.m_Owner == null) value.m_Owner = this;
             }
         }
 

@@ -50,10 +50,5 @@ namespace UnityEngine
                 return id >= 0 && id < s_Names.Count ? s_Names[id] : "#" + id;
             }
         }
-
-        internal static void ResetStandIn()
-        {
-            lock (s_Shaders) s_Shaders.Clear();
-        }
     }
 }

@@ -22,8 +22,8 @@ namespace UnityEngine
         internal int m_Width;
         internal int m_Height;
 
-        public virtual int width { get { return m_Width; } set { m_Width = value; } }
-        public virtual int height { get { return m_Height; } set { m_Height = value; } }
+        public int width { get { return m_Width; } }
+        public int height { get { return m_Height; } }
 
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;

@@ -2,7 +2,7 @@
 // with real pixels kept as RGBA bytes, row 0 at the bottom as in Unity. Formats without alpha keep alpha at 255.
 // LoadImage decodes a PNG (BigGustave package), takes its size and exact bytes (no colour conversion) and may run
 // on any thread; EncodeToPNG writes a real PNG (top row first). GetRawTextureData/LoadRawTextureData use the
-// byte layout of the texture's format (Alpha8, RGB24, RGBA32, ARGB32, BGRA32).
+// byte layout of the texture's format (RGB24, RGBA32, ARGB32).
 using System;
 using System.IO;
 using BigGustave;
@@ -11,32 +11,15 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        Alpha8 = 1,
-        ARGB4444 = 2,
         RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
-        RGB565 = 7,
-        R16 = 9,
-        DXT1 = 10,
-        DXT5 = 12,
-        RGBA4444 = 13,
-        BGRA32 = 14,
-        RHalf = 15,
-        RGHalf = 16,
-        RGBAHalf = 17,
-        RFloat = 18,
-        RGFloat = 19,
-        RGBAFloat = 20,
-        R8 = 63,
     }
 
     public class Texture2D : Texture
     {
         private Color32[] m_Pixels;
         private TextureFormat m_Format;
-        private readonly bool m_MipChain;
-        private readonly bool m_Linear;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true, false) { }
 
@@ -49,36 +32,12 @@ namespace UnityEngine
             m_Width = width;
             m_Height = height;
             m_Format = textureFormat;
-            m_MipChain = mipChain;
-            m_Linear = linear;
             m_Pixels = new Color32[width * height];
             if (!HasAlpha(textureFormat))
                 for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i].a = 255;
         }
 
-        public override int width { get { return m_Width; } set { throw new NotSupportedException("Texture2D width can not be set; use Resize."); } }
-        public override int height { get { return m_Height; } set { throw new NotSupportedException("Texture2D height can not be set; use Resize."); } }
-
-        public TextureFormat format { get { return m_Format; } }
-
-        private static bool HasAlpha(TextureFormat f)
-        {
-            switch (f)
-            {
-                case TextureFormat.RGB24:
-                case TextureFormat.RGB565:
-                case TextureFormat.R16:
-                case TextureFormat.R8:
-                case TextureFormat.DXT1:
-                case TextureFormat.RHalf:
-                case TextureFormat.RGHalf:
-                case TextureFormat.RFloat:
-                case TextureFormat.RGFloat:
-                    return false;
-                default:
-                    return true;
-            }
-        }
+        private static bool HasAlpha(TextureFormat f) { return f != TextureFormat.RGB24; }
 
         private Color32 Store(Color32 c)
         {
@@ -132,27 +91,10 @@ namespace UnityEngine
             return result;
         }
 
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    result[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return result;
-        }
-
         public void SetPixels(Color[] colors)
         {
             CheckSize(colors.Length);
             for (int i = 0; i < colors.Length; i++) m_Pixels[i] = Store(colors[i]);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least blockWidth*blockHeight.");
-            for (int j = 0; j < blockHeight; j++)
-                for (int i = 0; i < blockWidth; i++)
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
         public Color32[] GetPixels32()
@@ -169,23 +111,10 @@ namespace UnityEngine
         // Uploads to the GPU in Unity; the pixels here are already what a reader sees.
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Resize(int width, int height)
-        {
-            m_Width = width;
-            m_Height = height;
-            m_Pixels = new Color32[width * height];
-            if (!HasAlpha(m_Format))
-                for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i].a = 255;
-            return true;
-        }
 
         // Copies from RenderTexture.active (or the screen, which holds nothing and reads as black) into this
         // texture at (destX, destY); source rows count from the bottom as in Unity.
-        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
-
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        public void ReadPixels(Rect source, int destX, int destY)
         {
             RenderTexture rt = RenderTexture.active;
             int sx = (int)source.x, sy = (int)source.y, w = (int)source.width, h = (int)source.height;
@@ -200,22 +129,7 @@ namespace UnityEngine
 
         // ---- raw data ----------------------------------------------------------------------------------------
 
-        private int BytesPerPixel
-        {
-            get
-            {
-                switch (m_Format)
-                {
-                    case TextureFormat.Alpha8:
-                    case TextureFormat.R8: return 1;
-                    case TextureFormat.RGB24: return 3;
-                    case TextureFormat.RGBA32:
-                    case TextureFormat.ARGB32:
-                    case TextureFormat.BGRA32: return 4;
-                    default: throw new NotSupportedException("Raw texture data of format " + m_Format + " is not supported by the stand-in.");
-                }
-            }
-        }
+        private int BytesPerPixel { get { return m_Format == TextureFormat.RGB24 ? 3 : 4; } }
 
         public byte[] GetRawTextureData()
         {
@@ -227,12 +141,9 @@ namespace UnityEngine
                 int o = i * bpp;
                 switch (m_Format)
                 {
-                    case TextureFormat.Alpha8: data[o] = c.a; break;
-                    case TextureFormat.R8: data[o] = c.r; break;
                     case TextureFormat.RGB24: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; break;
                     case TextureFormat.RGBA32: data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; data[o + 3] = c.a; break;
-                    case TextureFormat.ARGB32: data[o] = c.a; data[o + 1] = c.r; data[o + 2] = c.g; data[o + 3] = c.b; break;
-                    case TextureFormat.BGRA32: data[o] = c.b; data[o + 1] = c.g; data[o + 2] = c.r; data[o + 3] = c.a; break;
+                    default: data[o] = c.a; data[o + 1] = c.r; data[o + 2] = c.g; data[o + 3] = c.b; break;
                 }
             }
             return data;
@@ -246,25 +157,18 @@ namespace UnityEngine
             for (int i = 0; i < m_Pixels.Length; i++)
             {
                 int o = i * bpp;
-                Color32 c;
                 switch (m_Format)
                 {
-                    case TextureFormat.Alpha8: c = new Color32(0, 0, 0, data[o]); break;
-                    case TextureFormat.R8: c = new Color32(data[o], 0, 0, 255); break;
-                    case TextureFormat.RGB24: c = new Color32(data[o], data[o + 1], data[o + 2], 255); break;
-                    case TextureFormat.RGBA32: c = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]); break;
-                    case TextureFormat.ARGB32: c = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]); break;
-                    default: c = new Color32(data[o + 2], data[o + 1], data[o], data[o + 3]); break;
+                    case TextureFormat.RGB24: m_Pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], 255); break;
+                    case TextureFormat.RGBA32: m_Pixels[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]); break;
+                    default: m_Pixels[i] = new Color32(data[o + 1], data[o + 2], data[o + 3], data[o]); break;
                 }
-                m_Pixels[i] = c;
             }
         }
 
         // ---- PNG ---------------------------------------------------------------------------------------------
 
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length == 0) return false;
             Png png;
