@@ -31,9 +31,11 @@ internal sealed class PreStartScene
     public static PreStartScene Load(bool roundMatch, int roundCount = 2)
     {
         Boot.CreatePreLoadScene();
-        Assert.True(Boot.RunToTitle());
         // The player has unlocked one built-in level beside the custom one.
         PlayerPersistentData.PlayerProgress.Instance.UnlockLevel("Small");
+        Assert.True(Boot.RunToTitle());
+        // The skin asset's main renderer is set in its prefab.
+        foreach (var skin in GameCollectables.Skins) skin.SkinObject.MainMeshRenderer = skin.SkinObject.GetComponent<MeshRenderer>();
         var scene = new PreStartScene();
         // The broadcaster's registered event is wired to the stats handler in the inspector.
         scene.Stats = ScriptableObject.CreateInstance<MatchStatsHandler>();
@@ -443,7 +445,6 @@ public class MatchSetupTests
         using (new World())
         {
             var scene = PreStartScene.Load(roundMatch: false);
-            Assert.Fail(string.Join(";", LevelDataManager.AllLevels.Values.Select(l => l.RawLevelName + "/" + l.IsBuiltIn + "/" + l.Settings.Difficulty + "/" + PlayerPersistentData.PlayerProgress.Instance.IsLevelUnlocked(l.RawLevelName))) + " F=" + LevelDataManager.FilteredLevelIds.Count);
             PreStartScene.Press(1, "UIConfirm");
             JoinAndReady(0);
             Assert.Null(scene.Field<Selector>(scene.Panels[0], "m_ReadySelector").navigation.selectOnDown);
@@ -451,6 +452,8 @@ public class MatchSetupTests
             var head = scene.Field<Selector>(scene.Custom, "m_CustomMatchPageFirstSelector");
             Assert.Same(head, scene.Field<Selector>(scene.Panels[0], "m_ReadySelector").navigation.selectOnDown);
 
+            // The frame a panel's preview pop ends reads no input, so the press waits for the pop to end.
+            EngineHost.RunFrames(15);
             PreStartScene.Press(0, "UIConfirm");
             Assert.Same(scene.Custom, scene.Fsm.CurrState);
             PreStartScene.Press(0, "UIConfirm");          // page selector
@@ -480,6 +483,32 @@ public class MatchSetupTests
             Assert.True(MatchManager.Instance.PlayerSettings.All(s => s.IsInGame));
             EngineHost.RunFrames(20);
             Assert.Equal(SceneID.InGame, scene.Loads.Last());
+        }
+    }
+
+    // Rule: "all ready" needs at least one occupied slot and every occupied slot ready; losing it stops the
+    // count-down, so the round page is never reached.
+    [Fact]
+    public void CountdownStopsWhenReadyIsLostOrLobbyEmpties()
+    {
+        using (new World())
+        {
+            var scene = PreStartScene.Load(roundMatch: true);
+            PreStartScene.Press(0, "AddAI");
+            Assert.True(scene.Players.IsCountingDown);
+            PreStartScene.Press(0, "RemoveAI");
+            Assert.False(scene.Players.IsCountingDown);
+
+            PreStartScene.Press(0, "AddAI");
+            JoinAndReady(1);
+            Assert.True(scene.Players.IsCountingDown);
+            EngineHost.RunFrames(15);
+            PreStartScene.Press(1, "UICancel");
+            Assert.Equal("ColorSelector", scene.Selected(1).name);
+            Assert.False(scene.Players.PlayerStates[1].IsReady);
+            Assert.False(scene.Players.IsCountingDown);
+            EngineHost.RunFrames(200);
+            Assert.Same(scene.Players, scene.Fsm.CurrState);
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using PlayerPersistentData;
 using Rewired;
 using Rewired.Integration.UnityUI;
@@ -91,9 +90,12 @@ internal sealed class TitleScene : IDisposable
         return state;
     }
 
-    /// <summary>The notification toast the joystick events show (kept across scenes).</summary>
+    /// <summary>The scene's camera (whose listener hears toasts) and the notification toast the joystick events show.</summary>
     public static NotificationSystem AddNotifications()
     {
+        var camera = new GameObject("MainCamera", typeof(Camera), typeof(AudioListener));
+        camera.tag = "MainCamera";
+
         var go = new GameObject("NotificationSystem");
         go.SetActive(false);
         var system = go.AddComponent<NotificationSystem>();
@@ -214,23 +216,15 @@ internal sealed class TitleScene : IDisposable
                 Boot.Set(remapper, "m_StatusText", Add<Text>("P" + p + directions[d] + "Text", remapper.transform));
                 Boot.Set(set, "m_Keyboard" + directions[d] + "Remapper", remapper);
             }
-            Boot.Set(set, "m_PlayerName", Add<Text>("P" + p + "Name", set.transform));
-            Boot.Set(set, "m_ControllerIcon", Add<Image>("P" + p + "JoystickIcon", set.transform));
-            Boot.Set(set, "m_KeybroadIcon", Add<Image>("P" + p + "KeyboardIcon", set.transform));
+            foreach (var (field, part) in new (string, Component)[] {
+                ("m_PlayerName", Add<Text>("P" + p + "Name", set.transform)), ("m_ControllerIcon", Add<Image>("P" + p + "JoystickIcon", set.transform)),
+                ("m_KeybroadIcon", Add<Image>("P" + p + "KeyboardIcon", set.transform)), ("m_DirectionNotificationText", Add<Text>("P" + p + "DirectionText", set.transform)),
+                ("m_MainInputIconAnchor", Boot.Add<RectTransform>("MainAnchor", set.transform)), ("m_SubInputIconAnchor", Boot.Add<RectTransform>("SubAnchor", set.transform)) })
+                Boot.Set(set, field, part);
             Boot.Set(set, "m_ControllerInputSet", Add<RectTransform>("P" + p + "JoystickSet", set.transform).gameObject);
             Boot.Set(set, "m_KeybroadInputSet", Add<RectTransform>("P" + p + "KeyboardSet", set.transform).gameObject);
-            Boot.Set(set, "m_DirectionNotificationText", Add<Text>("P" + p + "DirectionText", set.transform));
-            var lines = new List<Image>();
-            var images = new List<Image>();
-            for (int d = 0; d < 4; d++)
-            {
-                lines.Add(Boot.Add<Image>("Line" + d, set.transform));
-                images.Add(Boot.Add<Image>("Grid" + d, set.transform));
-            }
-            Boot.Set(set, "m_DirectionLines", lines);
-            Boot.Set(set, "m_DirectionImages", images);
-            Boot.Set(set, "m_MainInputIconAnchor", Boot.Add<RectTransform>("MainAnchor", set.transform));
-            Boot.Set(set, "m_SubInputIconAnchor", Boot.Add<RectTransform>("SubAnchor", set.transform));
+            Boot.Set(set, "m_DirectionLines", new List<Image> { Boot.Add<Image>("Line0", set.transform), Boot.Add<Image>("Line1", set.transform), Boot.Add<Image>("Line2", set.transform), Boot.Add<Image>("Line3", set.transform) });
+            Boot.Set(set, "m_DirectionImages", new List<Image> { Boot.Add<Image>("Grid0", set.transform), Boot.Add<Image>("Grid1", set.transform), Boot.Add<Image>("Grid2", set.transform), Boot.Add<Image>("Grid3", set.transform) });
             PlayerSets[p] = set;
         }
         var listener = ControlMenu.gameObject.AddComponent<ControlSubMenuListener>();
