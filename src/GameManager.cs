@@ -256,7 +256,7 @@ public class GameManager : GameUpdater
             {
                 InputBufferMgr.Ins.DoOneAction();
 
-                m_GameTimer += GameUpdateRate * timeStep;              
+                GameTimer += timeStep;
                 doOneGamePlayerUpdate(timeStep);
                 ShakeCamera.Instance._LateUpdate(timeStep);
 
