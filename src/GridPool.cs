@@ -8,7 +8,7 @@ using UnityEngine;
 public class GridPool
 {
     private int m_InitialCountPerType;
-    private Dictionary<string, List<GameObject>> m_IdleGrids = new Dictionary<string, List<GameObject>>();
+    private Dictionary<string, GameObjectPool> m_Pools = new Dictionary<string, GameObjectPool>();
 
     /// <summary>
     /// The first request for a grid type makes initialCountPerType tiles of that type.
@@ -23,27 +23,11 @@ public class GridPool
     /// </summary>
     public GameObject GetPooledInstance(string typeName, Vector3 localPosition, Transform parent)
     {
-        List<GameObject> idle = getIdleList(typeName);
-
-        GameObject instance = null;
-        // Tiles destroyed while idle compare equal to null and are dropped.
-        while (instance == null && idle.Count > 0)
-        {
-            instance = idle[idle.Count - 1];
-            idle.RemoveAt(idle.Count - 1);
-        }
-
-        if (instance == null)
-        {
-            instance = create(typeName);
-        }
-
-        instance.transform.SetParent(parent, false);
-        instance.transform.localPosition = localPosition;
-        instance.transform.localRotation = Quaternion.identity;
-        instance.SetActive(true);
-
-        return instance;
+        GridBase grid = getPool(typeName).GetObject<GridBase>();
+        grid.transform.SetParent(parent, false);
+        grid.transform.localPosition = localPosition;
+        grid.transform.localRotation = Quaternion.identity;
+        return grid.gameObject;
     }
 
     /// <summary>
@@ -51,37 +35,19 @@ public class GridPool
     /// </summary>
     public void BackToPool(Transform grid)
     {
-        grid.gameObject.SetActive(false);
-        grid.SetParent(null);
-
-        List<GameObject> idle = getIdleList(grid.GetComponent<GridBase>().TypeName);
-        if (!idle.Contains(grid.gameObject))
-        {
-            idle.Add(grid.gameObject);
-        }
+        getPool(grid.GetComponent<GridBase>().TypeName).RecycleObject(grid.gameObject);
     }
 
-    private List<GameObject> getIdleList(string typeName)
+    private GameObjectPool getPool(string typeName)
     {
-        List<GameObject> idle;
-        if (!m_IdleGrids.TryGetValue(typeName, out idle))
+        GameObjectPool pool;
+        if (!m_Pools.TryGetValue(typeName, out pool))
         {
-            idle = new List<GameObject>();
-            m_IdleGrids.Add(typeName, idle);
-
-            for (int i = 0; i < m_InitialCountPerType; i++)
-            {
-                idle.Add(create(typeName));
-            }
+            // The type name is not part of the prefab, so each new tile is told its own.
+            GameObject prefab = GridTypeManager.GridTable.GetGridTypeByName(typeName).GridBase.gameObject;
+            pool = new GameObjectPool(prefab, m_InitialCountPerType, obj => obj.GetComponent<GridBase>().SetTypeName(typeName));
+            m_Pools.Add(typeName, pool);
         }
-        return idle;
-    }
-
-    private GameObject create(string typeName)
-    {
-        GridBase grid = Object.Instantiate(GridTypeManager.GridTable.GetGridTypeByName(typeName).GridBase);
-        grid.SetTypeName(typeName);
-        grid.gameObject.SetActive(false);
-        return grid.gameObject;
+        return pool;
     }
 }

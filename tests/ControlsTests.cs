@@ -122,7 +122,7 @@ public class ControlsTests
 
                 title.PlayerSets[2].OnControllerTypePressed();
                 Assert.Equal(1, failures);
-                Assert.Equal(LocalizationManager.GetText("JoystickUnavailiable"), title.Notifications.NotificationText.text);
+                Assert.Equal("No free controller.", title.Notifications.NotificationText.text);
                 Assert.False(input.GetPlayerInputSet(2).IsUsingJoystick);
                 Assert.True(title.Part<RectTransform>("P2KeyboardSet").gameObject.activeSelf);
 
@@ -155,7 +155,7 @@ public class ControlsTests
         {
             Boot.CreatePreLoadScene();
             Assert.True(Boot.RunToTitle());
-            TitleScene.AddNotifications();
+            NotificationTests.CreateMainCamera();
             var input = InputControlManager.Instance;
             var glyphData = new ActionGlyphData();
             var sprites = new Dictionary<string, Sprite>();

@@ -49,14 +49,10 @@ internal sealed class PreStartScene
         EngineHost.RegisterScene((int)SceneID.InGame, "InGame", null);
         SceneLoadingManager.OnWillLoadScene += scene.Loads.Add;
         SceneLoadingManager.LoadSceneWithID(SceneID.PreStart, 0.5f);
-        // Frames take real time here too: the load may queue the save file's worker-thread write.
-        Assert.True(EngineHost.RunUntil(() =>
-        {
-            System.Threading.Thread.Sleep(1);
-            return SceneLoadingManager.ActiveSceneID == SceneID.PreStart
-                && SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneState.None
-                && scene.Fsm.CurrState != null;
-        }, 3000));
+        // The load may queue the save file's worker-thread write.
+        Assert.True(Boot.RunUntil(() => SceneLoadingManager.ActiveSceneID == SceneID.PreStart
+            && SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneState.None
+            && scene.Fsm.CurrState != null, 3000));
         return scene;
     }
 

@@ -59,14 +59,9 @@ public class ProgressTests
             Assert.True(progress.IsSaveDataDirty);
 
             Assert.True(SceneLoadingManager.LoadSceneWithID(SceneLoadingManager.SceneID.PreStart));
-            // The save is written on a worker thread while frames run; each frame here lasts at least a
-            // millisecond of real time so the write is not outrun by the game's 10 s timeout.
-            Assert.True(EngineHost.RunUntil(() =>
-            {
-                System.Threading.Thread.Sleep(1);
-                return SceneLoadingManager.ActiveSceneID == SceneLoadingManager.SceneID.PreStart
-                    && SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneState.None;
-            }, 3000));
+            // The save is written on a worker thread while frames run.
+            Assert.True(Boot.RunUntil(() => SceneLoadingManager.ActiveSceneID == SceneLoadingManager.SceneID.PreStart
+                && SceneLoadingManager.Instance.LoadingState == SceneLoadingManager.SceneState.None, 3000));
             Assert.False(progress.IsSaveDataDirty);
 
             var loaded = LoadSaved();

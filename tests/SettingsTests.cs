@@ -253,9 +253,7 @@ public class SettingsTests
         using (new World())
         {
             BootToTitle();
-            var camera = Boot.Add<Camera>("Main Camera");
-            camera.gameObject.tag = "MainCamera";
-            camera.gameObject.AddComponent<AudioListener>();
+            NotificationTests.CreateMainCamera();
             var sounds = ScriptableObject.CreateInstance<SoundTable>();
             Boot.Set(sounds, "m_BgmGroups", new List<SoundTable.BgmGroup>());
             Boot.Set(sounds, "m_SfxGroups", new List<SoundTable.SoundGroup>

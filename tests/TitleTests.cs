@@ -90,31 +90,11 @@ internal sealed class TitleScene : IDisposable
         return state;
     }
 
-    /// <summary>The scene's camera (whose listener hears toasts) and the notification toast the joystick events show.</summary>
-    public static NotificationSystem AddNotifications()
-    {
-        var camera = new GameObject("MainCamera", typeof(Camera), typeof(AudioListener));
-        camera.tag = "MainCamera";
-
-        var go = new GameObject("NotificationSystem");
-        go.SetActive(false);
-        var system = go.AddComponent<NotificationSystem>();
-        var table = ScriptableObject.CreateInstance<NotificationTable>();
-        var data = new List<NotificationData>();
-        foreach (string name in new[] { "OnJoystickConnected", "OnJoystickDisconnected", "JoystickUnavailiable" })
-            data.Add(new NotificationData { Name = name, MessageKey = name });
-        Boot.Set(table, "m_NotificationDataTable", data);
-        Boot.Set(system, "m_NotificationDatas", table);
-        Boot.Set(system, "m_NotificationCanvasGroup", Boot.Add<CanvasGroup>("Toast", go.transform));
-        Boot.Set(system, "m_NotificationText", Boot.Add<Text>("ToastText", go.transform));
-        Boot.Set(system, "m_NotificationIcon", Boot.Add<Image>("ToastIcon", go.transform));
-        go.SetActive(true);
-        return system;
-    }
-
     private void Build()
     {
-        Notifications = AddNotifications();
+        // The camera whose listener hears the notification toasts the joystick events show.
+        NotificationTests.CreateMainCamera();
+        Notifications = NotificationSystem.Instance;
         var es = EventSystem.current;
         Module = es.gameObject.AddComponent<RewiredStandaloneInputModule>();
         Module.horizontalAxis = "Horizontal";

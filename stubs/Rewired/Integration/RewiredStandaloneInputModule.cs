@@ -26,8 +26,6 @@ namespace Rewired.Integration.UnityUI
         public InputManager RewiredInputManager { get { return m_RewiredInputManager; } set { m_RewiredInputManager = value; } }
 
         /// <summary>The ids of the players whose actions drive the UI.</summary>
-        public int[] RewiredPlayerIds { get { return (int[])m_RewiredPlayerIds.Clone(); } set { m_RewiredPlayerIds = value == null ? new int[0] : (int[])value.Clone(); } }
-
         public string horizontalAxis { get { return m_HorizontalAxis; } set { m_HorizontalAxis = value; } }
         public string verticalAxis { get { return m_VerticalAxis; } set { m_VerticalAxis = value; } }
         public string submitButton { get { return m_SubmitButton; } set { m_SubmitButton = value; } }

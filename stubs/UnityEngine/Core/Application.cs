@@ -23,10 +23,8 @@ namespace UnityEngine
         }
 
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
 
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static string version { get; set; } = "1.0";
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }

@@ -147,13 +147,12 @@ namespace UnityEngine
             public string Name;
             public MethodInfo Method;
             public double At;
-            public float Repeat;
             public bool Cancelled;
         }
 
         static readonly List<Timer> s_Timers = new List<Timer>();
 
-        internal static void Add(MonoBehaviour target, string name, float time, float repeat)
+        internal static void Add(MonoBehaviour target, string name, float time)
         {
             MethodInfo m = Engine.FindMethod(target.GetType(), name, 0);
             if (m == null)
@@ -161,7 +160,7 @@ namespace UnityEngine
                 Debug.LogError("Trying to Invoke method: " + target.GetType().Name + "." + name + " couldn't be called.");
                 return;
             }
-            s_Timers.Add(new Timer { Target = target, Name = name, Method = m, At = Time.s_Time + Math.Max(0f, time), Repeat = repeat });
+            s_Timers.Add(new Timer { Target = target, Name = name, Method = m, At = Time.s_Time + Math.Max(0f, time) });
         }
 
         // After the coroutine steps: calls the timers that are due, in the order they fall due.
@@ -173,7 +172,7 @@ namespace UnityEngine
             {
                 if (t.Cancelled) continue;
                 if (t.Target.m_Destroyed) { t.Cancelled = true; continue; }
-                if (t.Repeat > 0f) t.At += t.Repeat; else t.Cancelled = true;
+                t.Cancelled = true;
                 Engine.Call(t.Target, t.Method);
             }
             s_Timers.RemoveAll(t => t.Cancelled);

@@ -148,11 +148,6 @@ namespace UnityEngine
                 return null;
             }
             if (typeof(RectTransform).IsAssignableFrom(type)) return EnsureRectTransform(go);
-            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && !Object.IsNull(go.GetComponent(type)))
-            {
-                Debug.LogWarning("Can't add component '" + type.Name + "' to " + go.name + " because it disallows multiple components.");
-                return null;
-            }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type r in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
                 {
@@ -351,7 +346,6 @@ namespace UnityEngine
             {
                 Time.s_FrameCount++;
                 float scaled = deltaTime * Time.timeScale;
-                Time.s_UnscaledDeltaTime = deltaTime;
                 Time.s_DeltaTime = scaled;
                 Time.s_UnscaledTime += deltaTime;
                 Time.s_Time += scaled;

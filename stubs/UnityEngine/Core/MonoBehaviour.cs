@@ -48,13 +48,7 @@ namespace UnityEngine
 
         // ---- Invoke ------------------------------------------------------------------------------------------
 
-        public void Invoke(string methodName, float time) { Invoker.Add(this, methodName, time, -1f); }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f && repeatRate != 0f) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            Invoker.Add(this, methodName, time, repeatRate);
-        }
+        public void Invoke(string methodName, float time) { Invoker.Add(this, methodName, time); }
 
         public void CancelInvoke() { Invoker.Cancel(this, null); }
         public void CancelInvoke(string methodName) { Invoker.Cancel(this, methodName); }

@@ -45,24 +45,12 @@ namespace UnityEngine
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Data.Strings.TryGetValue(key, out string v) ? v : defaultValue; }
 
-        public static bool HasKey(string key)
-        {
-            Store d = Data;
-            return d.Ints.ContainsKey(key) || d.Floats.ContainsKey(key) || d.Strings.ContainsKey(key);
-        }
-
         public static void DeleteKey(string key)
         {
             Store d = Data;
             d.Ints.Remove(key);
             d.Floats.Remove(key);
             d.Strings.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            s_Store = new Store();
-            s_LoadedFrom = FilePath;
         }
 
         public static void Save()

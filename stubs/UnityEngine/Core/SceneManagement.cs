@@ -9,18 +9,15 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single = 0, Additive = 1 }
 
-    public struct Scene : IEquatable<Scene>
+    public struct Scene
     {
         internal int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
 
         SceneManager.SceneInfo Info { get { return SceneManager.Info(m_Handle); } }
 
-        public int handle { get { return m_Handle; } }
         public int buildIndex { get { return Info == null ? -1 : Info.BuildIndex; } }
         public string name { get { return Info == null ? null : Info.Name; } }
-        public bool isLoaded { get { return Info != null && Info.IsLoaded; } }
-        public bool IsValid() { return Info != null; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -30,11 +27,6 @@ namespace UnityEngine.SceneManagement
             return roots.ToArray();
         }
 
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
-        public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
-        public override bool Equals(object other) { return other is Scene s && s.m_Handle == m_Handle; }
-        public override int GetHashCode() { return m_Handle; }
         public override string ToString() { return name ?? "(invalid scene)"; }
     }
 
@@ -44,7 +36,6 @@ namespace UnityEngine.SceneManagement
         {
             public int Handle, BuildIndex;
             public string Name;
-            public bool IsLoaded;
         }
 
         sealed class Registration
@@ -70,7 +61,6 @@ namespace UnityEngine.SceneManagement
         static int s_DontDestroyHandle;
 
         public static event UnityAction<Scene, Scene> activeSceneChanged;
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         // The scene a new GameObject goes to: the one being built, else the active one.
         internal static int ActiveHandle
@@ -104,8 +94,7 @@ namespace UnityEngine.SceneManagement
             {
                 Handle = s_NextHandle++,
                 BuildIndex = buildIndex,
-                Name = buildIndex < 0 ? "DontDestroyOnLoad" : s_Registered.TryGetValue(buildIndex, out r) ? r.Name : "Scene" + buildIndex,
-                IsLoaded = true
+                Name = buildIndex < 0 ? "DontDestroyOnLoad" : s_Registered.TryGetValue(buildIndex, out r) ? r.Name : "Scene" + buildIndex
             };
             s_Scenes[info.Handle] = info;
             if (buildIndex >= 0) s_Loaded.Add(info);
@@ -126,51 +115,9 @@ namespace UnityEngine.SceneManagement
             Engine.SetHierarchyScene(root, s_DontDestroyHandle, false);
         }
 
-        public static int sceneCount { get { EnsureActive(); return s_Loaded.Count; } }
-
-        public static int sceneCountInBuildSettings
-        {
-            get
-            {
-                int n = 0;
-                foreach (int i in s_Registered.Keys) n = Math.Max(n, i + 1);
-                return n;
-            }
-        }
-
         public static Scene GetActiveScene() { return new Scene(EnsureActive()); }
 
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            EnsureActive();
-            foreach (SceneInfo s in s_Loaded)
-                if (s.BuildIndex == buildIndex) return new Scene(s.Handle);
-            return new Scene(0);
-        }
-
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(sceneBuildIndex, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { LoadScene(IndexOf(sceneName), mode); }
-
-        // Loads at the start of the next frame.
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            AsyncOperation op = Request(sceneBuildIndex, mode);
-            if (op != null) op.m_Progress = 0.9f;
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Request(sceneBuildIndex, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return Request(sceneBuildIndex, mode); }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return Request(IndexOf(sceneName), LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { return Request(IndexOf(sceneName), mode); }
-
-        static int IndexOf(string sceneName)
-        {
-            foreach (KeyValuePair<int, Registration> r in s_Registered)
-                if (r.Value.Name == sceneName || sceneName.EndsWith("/" + r.Value.Name + ".unity")) return r.Key;
-            Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings.");
-            return -1;
-        }
 
         static AsyncOperation Request(int buildIndex, LoadSceneMode mode)
         {
@@ -209,7 +156,6 @@ namespace UnityEngine.SceneManagement
                 foreach (SceneInfo s in s_Loaded.ToArray())
                 {
                     foreach (GameObject root in new Scene(s.Handle).GetRootGameObjects()) Engine.DestroyNow(root);
-                    s.IsLoaded = false;
                     s_Loaded.Remove(s);
                 }
             }
@@ -223,7 +169,6 @@ namespace UnityEngine.SceneManagement
             r.Operation.Finish();
             Scene loaded = new Scene(info.Handle);
             if (r.Mode == LoadSceneMode.Single) Raise(activeSceneChanged, d => d(old, loaded));
-            Raise(sceneLoaded, d => d(loaded, r.Mode));
         }
 
         // Each handler on its own: one that throws is logged and the others still run.
@@ -245,7 +190,6 @@ namespace UnityEngine.SceneManagement
             s_Requests.Clear();
             s_ActiveHandle = s_BuildingHandle = s_DontDestroyHandle = 0;
             activeSceneChanged = null;
-            sceneLoaded = null;
         }
     }
 }

@@ -8,12 +8,11 @@ namespace UnityEngine
         static float s_FixedDeltaTime = 0.02f;
 
         internal static bool s_InFixedStep;
-        internal static float s_DeltaTime, s_UnscaledDeltaTime;
+        internal static float s_DeltaTime;
         internal static double s_Time, s_UnscaledTime, s_FixedTime;
         internal static int s_FrameCount;
 
         public static float deltaTime { get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; } }
-        public static float unscaledDeltaTime { get { return s_InFixedStep ? s_FixedDeltaTime : s_UnscaledDeltaTime; } }
 
         public static float fixedDeltaTime
         {
@@ -37,7 +36,7 @@ namespace UnityEngine
             s_TimeScale = 1f;
             s_FixedDeltaTime = 0.02f;
             s_InFixedStep = false;
-            s_DeltaTime = s_UnscaledDeltaTime = 0f;
+            s_DeltaTime = 0f;
             s_Time = s_UnscaledTime = s_FixedTime = 0;
             s_FrameCount = 0;
         }

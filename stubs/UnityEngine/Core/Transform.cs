@@ -145,12 +145,6 @@ namespace UnityEngine
             set { m_LocalScale = value; }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         // ---- world values ------------------------------------------------------------------------------------
 
         public Vector3 position

@@ -7,19 +7,10 @@ namespace UnityEngine
 {
     public enum ParticleSystemShapeType
     {
-        Sphere = 0,
-        Hemisphere = 2,
         Cone = 4,
-        Box = 5,
         Mesh = 6,
-        ConeVolume = 8,
         Circle = 10,
-        SingleSidedEdge = 12,
         MeshRenderer = 13,
-        SkinnedMeshRenderer = 14,
-        BoxShell = 15,
-        BoxEdge = 16,
-        Donut = 17,
         Rectangle = 18,
         Sprite = 19,
         SpriteRenderer = 20,

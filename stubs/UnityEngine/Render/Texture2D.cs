@@ -84,19 +84,6 @@ namespace UnityEngine
             m_Pixels[y * m_Width + x] = Store(color);
         }
 
-        public Color[] GetPixels()
-        {
-            Color[] result = new Color[m_Pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = m_Pixels[i];
-            return result;
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            CheckSize(colors.Length);
-            for (int i = 0; i < colors.Length; i++) m_Pixels[i] = Store(colors[i]);
-        }
-
         public Color32[] GetPixels32()
         {
             return (Color32[])m_Pixels.Clone();

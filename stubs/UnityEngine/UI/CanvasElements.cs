@@ -8,11 +8,7 @@ namespace UnityEngine.UI
     /// <summary>Stages of a canvas rebuild.</summary>
     public enum CanvasUpdate
     {
-        Prelayout = 0,
         Layout = 1,
-        PostLayout = 2,
-        PreRender = 3,
-        LatePreRender = 4
     }
 
     /// <summary>An element rebuilt by the canvas update passes.</summary>
