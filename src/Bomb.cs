@@ -160,6 +160,11 @@ public class Bomb : MonoBehaviour
                     }
                 }
 
+                // Sets the diamond within m_BurningRange on fire.
+                for (int dx = -m_BurningRange; dx <= m_BurningRange; ++dx)
+                    for (int dy = Mathf.Abs(dx) - m_BurningRange; dy <= m_BurningRange - Mathf.Abs(dx); ++dy)
+                        burnGrid(LandingPosition + new Vector2Int(dx, dy), Mathf.Abs(dx) + Mathf.Abs(dy));
+
                 // The burning phase lasts range * 0.25 + 1 seconds. With range 2 that is 1.5
                 // seconds.
                 m_BurningState = (m_BurningRange * 0.25f) + 1;

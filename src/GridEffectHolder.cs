@@ -127,6 +127,7 @@ public class GridEffectHolder : GridComponent
         }
         
         m_GridEffects.Add(gridEffect);
+        gridEffect._Init(Grid);
         return true;
     }
 

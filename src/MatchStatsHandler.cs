@@ -103,6 +103,7 @@ public class MatchStatsHandler : ScriptableObject
     /// </summary>
     private void handlOnPreOneGameOver(MatchManager.PreOneGameOverEventArgs args)
     {
+        if (args.MatchType != MatchManager.MatchTypes.Battle) return;
         CurrGameStats.CalculateEndGameStats();
 
         foreach (var stats in PlayerMatchStats)

@@ -338,7 +338,7 @@ public class NetworkMgr : IOnEventCallback, IMatchmakingCallbacks, IInRoomCallba
             PlayerWinNum[i] = 0;
         }
         SelectStageIndex = -1;
-        SelectStageRandomSeed = -1;
+        RandomSeed_GameStartLoadScene = -1;
         for (int i = 0; i < PlayerData.Length; ++i)
         {
             PlayerData[i].isReady = false;

@@ -85,7 +85,7 @@ public class PlayerController : MonoBehaviour
     // A spawn that found no free spawn tile is tried again on every update.
     private bool m_IsWaitingForSpawn = false;
     private int m_WaitingSpawnGroup = -1;
-    private bool m_WaitingSpawnIsInitial = false;
+    private bool m_WaitingSpawnIsRespawn = false;
 
     #region Identity
     public int Identity { get; set; }
@@ -409,7 +409,7 @@ public class PlayerController : MonoBehaviour
 
         if (m_IsWaitingForSpawn && CurrStatus is Idle)
         {
-            Spawn(m_WaitingSpawnGroup, m_WaitingSpawnIsInitial, false);
+            Spawn(m_WaitingSpawnGroup, m_WaitingSpawnIsRespawn, false);
         }
 
         if (CurrStatus != null)
@@ -420,7 +420,7 @@ public class PlayerController : MonoBehaviour
             if (StatusTimer <= 0f)
             {
                 if (CurrStatus is Dead)
-                    Spawn(CurrentLocationGridGroup, false, false);
+                    Spawn(CurrentLocationGridGroup, true, false);
                 else if (!(CurrStatus is Alive) && !(CurrStatus is Idle))
                     setStatus(StatusManager.StatusIdentity.Alive);
             }
@@ -539,10 +539,10 @@ public class PlayerController : MonoBehaviour
     /// <summary>
     /// Puts the player on a spawn tile of the group (-1: any) and makes it Alive. When every spawn
     /// tile is taken, the player waits off the board as Idle and tries again on every update;
-    /// isForced places it on a taken spawn tile instead (without entering it). isInitialSpawn is
-    /// passed on to OnPlayerSpawn.
+    /// isForced places it on a taken spawn tile instead (without entering it). isRespawn is false
+    /// only for the round's first spawn, which OnPlayerSpawn reports as initial.
     /// </summary>
-    public void Spawn(int targetGroup, bool isInitialSpawn, bool isForced)
+    public void Spawn(int targetGroup, bool isRespawn, bool isForced)
     {
         CancelDelayedDeath();
         stopRoll();
@@ -564,7 +564,7 @@ public class PlayerController : MonoBehaviour
         {
             m_IsWaitingForSpawn = true;
             m_WaitingSpawnGroup = targetGroup;
-            m_WaitingSpawnIsInitial = isInitialSpawn;
+            m_WaitingSpawnIsRespawn = isRespawn;
             return;
         }
         m_IsWaitingForSpawn = false;
@@ -578,7 +578,7 @@ public class PlayerController : MonoBehaviour
         if (CurrStatus is Idle)
             setStatus(StatusManager.StatusIdentity.Alive);
 
-        OnPlayerSpawn(isInitialSpawn, Position);
+        OnPlayerSpawn(!isRespawn, Position);
     }
 
     /// <summary>

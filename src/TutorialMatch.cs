@@ -39,6 +39,19 @@ public class TutorialMatch : LocalMatchBase
         m_MatchManager.CurrentLevel = LevelDataManager.GetTutorialLevel(TutorialLevel);
     }
 
+    /// <summary>
+    /// Finishing a lesson records it as the furthest one cleared; replaying an earlier lesson keeps
+    /// the progress.
+    /// </summary>
+    protected override void oneGameOver()
+    {
+        var progress = PlayerPersistentData.PlayerProgress.Instance;
+        if (TutorialLevel > progress.TutorialLevel)
+        {
+            progress.TutorialLevel = TutorialLevel;
+        }
+    }
+
     public override void LoadNextScene()
     {
         loadTitle();

@@ -74,8 +74,9 @@ internal static class RoundScene
         return level;
     }
 
-    /// <summary>Sets up a local custom match of human players 0..humans-1 on the level and builds the InGame scene.</summary>
-    public static GameManager Start(Level level, int humans = 2)
+    /// <summary>Sets up a local custom match of human players 0..humans-1 on the level and builds the InGame scene;
+    /// build adds the test's own parts to the GameManager object before it wakes.</summary>
+    public static GameManager Start(Level level, int humans = 2, System.Action<GameObject> build = null)
     {
         var stats = ScriptableObject.CreateInstance<MatchStatsHandler>();
         global::Boot.Set(stats, "m_RewardPoint", new List<int> { 3, 2, 1, 0 });
@@ -141,6 +142,7 @@ internal static class RoundScene
         game.OnPlayEnter += () => States.Add(InGameState.Play);
         game.OnGameOverEnter += () => States.Add(InGameState.GameOver);
         game.OnShowStatisticsEnter += () => States.Add(InGameState.ShowStatistics);
+        build?.Invoke(root);
         root.SetActive(true);
         Manager = game;
         return game;

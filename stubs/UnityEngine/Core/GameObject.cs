@@ -149,6 +149,8 @@ namespace UnityEngine
                 for (Transform t = transform; !ReferenceEquals(t, null); t = t.parent)
                     if (includeInactive || t.gameObject.activeInHierarchy) AddOwn(t.gameObject, result);
             }
+            // The object the search starts on is searched even when it is inactive; only inactive children are skipped.
+            else if (children && !includeInactive && !activeInHierarchy) AddOwn(this, result);
             else if (children) CollectChildren(this, result, includeInactive);
             else AddOwn(this, result);
             return result;
