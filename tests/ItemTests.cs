@@ -167,6 +167,57 @@ public class ItemTests
         }
     }
 
+    // The unlockable spawner puts the level item on the board once, 5 to 12.5 s into the round, only while the
+    // player has unlockables available; eating it unlocks the easiest locked built-in level and spends one.
+    [Theory]
+    [InlineData(1)]
+    [InlineData(0)]
+    public void UnlockableSpawnsOnlyWhenAvailable(int available)
+    {
+        using (new World())
+        {
+            Boot();
+            var progress = PlayerPersistentData.PlayerProgress.Instance;
+            progress.AvailableUnlockableCount = available;
+            LevelDataManager.AllLevels[LevelDataManager.AllBuiltInLevels["Cross"]].Settings.Difficulty = 3;
+            LevelDataManager.AllLevels[LevelDataManager.AllBuiltInLevels["Small"]].Settings.Difficulty = 1;
+            var unlocked = new List<string>();
+            RoundScene.Start(RoundScene.MakeLevel(Row, 30), 2, root =>
+            {
+                Items(root);
+                ItemType type = NewItem<LevelItem>();
+                var levelItem = (LevelItem)type.ItemPrefab;
+                levelItem.OnUnlockNewLevel = new LevelItem.UnlockLevelEvent();
+                levelItem.OnUnlockNewLevel.AddListener(unlocked.Add);
+                global::Boot.Get<ItemTable>(root.GetComponent<ItemManager>(), "m_UnlockableDatabase").ItemTypeTable.Add(type);
+                global::Boot.Set(root.AddComponent<UnlockableSpawner>(), "m_ItemManager", root.GetComponent<ItemManager>());
+            });
+            RoundScene.RunToPlay();
+            ItemManager items = Manager();
+            int start = Time.frameCount;
+            bool spawned = EngineHost.RunUntil(() => items.ItemHolders.Any(h => h.OnGridItem), 700);
+            Assert.Equal(available > 0, spawned);
+            Assert.Single(items.Unlockables);
+            if (spawned)
+            {
+                Assert.InRange(Time.frameCount - start, 250, 626);
+                ItemHolder holder = items.ItemHolders.Single(h => h.OnGridItem);
+                Assert.IsType<LevelItem>(holder.OnGridItem);
+                EngineHost.RunFrames(400);
+                Assert.Single(items.ItemHolders, h => h.OnGridItem);
+                PlayerController eater = At(0);
+                while (eater.Position.x < holder.Grid.Position.x) RoundScene.Step(eater.Identity, Right);
+                Assert.Null(holder.OnGridItem);
+            }
+            Assert.Equal(available > 0 ? new[] { "Small" } : new string[0], unlocked);
+            Assert.Equal(available > 0, progress.IsLevelUnlocked("Small"));
+            Assert.False(progress.IsLevelUnlocked("Cross"));
+            Assert.Equal(available > 0, LevelDataManager.FilteredLevelIds.Any(l => l.Value == "Small"));
+            Assert.Equal(0, progress.AvailableUnlockableCount);
+            Assert.Equal("", RoundScene.Errors());
+        }
+    }
+
     private static readonly string[,] Row = { { "spawn" }, { "basic" }, { "basic" }, { "basic" }, { "spawn" } };
 
     /// <summary>The effect prefab of type T with no particles, as the player's effect components hold it.</summary>
@@ -197,6 +248,9 @@ public class ItemTests
                 // The skin asset names its renderer, which the effects show and hide.
                 Skin skin = GameCollectables.Skins[0].SkinObject;
                 skin.MainMeshRenderer = skin.GetComponent<MeshRenderer>();
+                skin.MeshFilters = new List<MeshFilter> { skin.gameObject.AddComponent<MeshFilter>() };
+                var shadow = EngineHost.CreatePrefab("Shadow", typeof(MeshFilter), typeof(MeshRenderer));
+                global::Boot.Set(prefab.AddComponent<EffectOnSpeedUp>(), "m_ShadowGhostPrefab", shadow);
                 var bulb = EngineHost.CreatePrefab("Trail", typeof(ItemBulb), typeof(MeshRenderer), typeof(TrailRenderer));
                 global::Boot.Set(bulb.GetComponent<ItemBulb>(), "m_MeshRenderer", bulb.GetComponent<MeshRenderer>());
                 global::Boot.Set(bulb.GetComponent<ItemBulb>(), "m_TrailRenderer", bulb.GetComponent<TrailRenderer>());
@@ -214,6 +268,11 @@ public class ItemTests
             Assert.True(a.ChangeStatus(StatusManager.StatusIdentity.Fast));
             Assert.Equal(3f, a.StatusTimer);
             Assert.Equal(6f, a.PhysicalSpeed);
+            // A sped-up player leaves fading shadows as it rolls; at normal speed it leaves none.
+            Transform shadows = GameObject.Find("Shadows_" + a.PlayerName).transform;
+            System.Func<int> shown = () => Enumerable.Range(0, shadows.childCount).Count(i => shadows.GetChild(i).gameObject.activeSelf);
+            RoundScene.Step(a.Identity, Right);
+            Assert.InRange(shown(), 2, 10);
 
             Assert.True(a.ChangeStatus(StatusManager.StatusIdentity.Invincible));
             Assert.Equal(5.2f, a.PhysicalSpeed, 3);
@@ -232,6 +291,8 @@ public class ItemTests
             Assert.Equal(new Vector2Int(3, 0), b.Position);
             Assert.True(EngineHost.RunUntil(() => b.CurrStatus is Alive, 200));
             Assert.Equal(1, b.DirectionMultiplier);
+            RoundScene.Step(a.Identity, Right);
+            Assert.Equal(0, shown());
 
             Assert.True(a.ChangeStatus(StatusManager.StatusIdentity.Slow));
             Assert.True(a.ChangeStatus(StatusManager.StatusIdentity.Dead));
