@@ -129,7 +129,7 @@ internal sealed class PreStartScene
         return pair;
     }
 
-    private void Build()
+    internal void Build()
     {
         var root = new GameObject("PreStart");
         root.SetActive(false);
@@ -179,13 +179,15 @@ internal sealed class PreStartScene
             var skin = Sel("SkinSelector", t);
             var color = Sel("ColorSelector", t);
             color.gameObject.AddComponent<LoopSelectorCallback>().Round = true;
-            var ready = Sel("ReadySelector", t);
+            // The ready selector sits in the join panel: the online host check finds it as "Join/ReadySelector".
+            var join = Add<RectTransform>("Join", t);
+            var ready = Sel("ReadySelector", join);
             Link(leave, skin); Link(skin, color); Link(color, ready);
             Boot.Set(panel, "m_LeaveSelector", leave);
             Boot.Set(panel, "m_SkinSelector", skin);
             Boot.Set(panel, "m_ColorSelector", color);
             Boot.Set(panel, "m_ReadySelector", ready);
-            Boot.Set(panel, "m_JoinPanel", Add<RectTransform>("Join", t).gameObject);
+            Boot.Set(panel, "m_JoinPanel", join.gameObject);
             Boot.Set(panel, "m_AiJoinPanel", Add<RectTransform>("AiJoin", t).gameObject);
             var leavePanel = Add<RectTransform>("Leave", t);
             Add<Text>("Text", Add<RectTransform>("AddPlayer", leavePanel));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using ExitGames.Client.Photon;
 using Photon.Pun;
 using Photon.Realtime;
@@ -35,7 +34,11 @@ internal static class OnlineRoom
         NetworkMgr.Ins.InitState();
         PhotonNetwork.ConnectUsingSettings(CloudRegionCode.asia, "app", "");
         Assert.True(EngineHost.RunUntil(() => NetworkMgr.Ins.InLobby, 100), "not in lobby");
-        PhotonNetwork.LocalPlayer.NickName = NetworkMgr.Ins.SteamID;
+        // The lobby names the player with its Steam persona (or a random name without Steam).
+        var lobby = new GameObject("OnlineLobby");
+        lobby.SetActive(false);
+        PhotonNetwork.LocalPlayer.NickName = lobby.AddComponent<OnlineLobbyStateMachine>().GetSteamId();
+        UnityEngine.Object.Destroy(lobby);
     }
 
     /// <summary>The room as the room creation page makes it.</summary>
@@ -50,10 +53,10 @@ internal static class OnlineRoom
     }
 
     /// <summary>The game joins a remote host's round-match room and gets its seat from the host's actor list.</summary>
-    public static RemoteActor JoinRemoteHost()
+    public static RemoteActor JoinRemoteHost(MatchManager.MatchType type = MatchManager.MatchType.RoundMatch)
     {
         var host = PhotonHost.AddRemoteActor("remoteHost");
-        Assert.True(host.CreateRoom(Name, Options(MatchManager.MatchType.RoundMatch, 10, "remoteHost")));
+        Assert.True(host.CreateRoom(Name, Options(type, 10, "remoteHost")));
         host.SetCustomProperties(new Hashtable { { "player-identity", 0 } });
         Connect();
         PhotonNetwork.JoinRoom(Name);
@@ -115,27 +118,41 @@ internal static class OnlineRoom
     }
 
     /// <summary>
-    /// An online custom match round on Small.png: the game hosts, the remote guest has seat 1. The players are
-    /// joined as the PreStart scene joins them and put in game as the start does.
+    /// An online custom match round on Small.png: the game hosts and the remote guest has seat 1, or (guest) the
+    /// game has seat 1 of a remote host. The players are joined as the PreStart scene joins them and put in game as
+    /// the start does; ui adds the InGame scene's UI.
     /// </summary>
-    public static RemoteActor Round(out GameManager game)
+    public static RemoteActor Round(out GameManager game, bool guest = false, bool ui = false)
     {
         RoundScene.Boot();
         Level level = RoundScene.LoadLevel("/levels/", "Small.png");
         level.Settings.Objective = LevelSettings.GameObjective.Countdown;
         level.Settings.TimeId = 10;
         level.Settings.Environment = 0;
-        RemoteActor guest = null;
+        RemoteActor other = null;
         game = RoundScene.Start(level, 2, root =>
         {
             MessageBox();
             EngineHost.RegisterScene((int)SceneID.OnlineLobby, "OnlineLobby", null);
-            Host(MatchManager.MatchType.CustomMatch);
+            if (ui)
+            {
+                for (int i = 0; i < PauseScene.EmojiActions.Length; i++) Rewired.ReInput.Host.DefineAction(100 + i, PauseScene.EmojiActions[i]);
+                PauseScene.Build(root);
+            }
+            if (guest) other = JoinRemoteHost(MatchManager.MatchType.CustomMatch); else Host(MatchManager.MatchType.CustomMatch);
             MatchManager.Instance.LeavePlayer(0);
             MatchManager.Instance.LeavePlayer(1);
             global::Boot.Add<PlayOnlineMatchHelper>("PlayOnlineMatchHelper").PlayOnlineCustomMatch();
+            if (guest)
+            {
+                // The host's data for both seats comes first; the seats are joined with it.
+                for (byte seat = 0; seat < 2; seat++)
+                    Send(other, Kind.PlayerData, w => { w.Write(seat); w.Write(false); w.Write(seat); w.Write((byte)0); w.Write((byte)3); w.Write((byte)0); });
+                Assert.True(EngineHost.RunUntil(() => NetworkMgr.Ins.PlayerData[0].isReady && NetworkMgr.Ins.PlayerData[1].isReady, 20));
+                MatchManager.Instance.JoinPlayer(1, false);
+            }
             MatchManager.Instance.JoinPlayer(0, false);
-            guest = JoinAsGuest(1);
+            if (!guest) other = JoinAsGuest(1);
             foreach (var s in MatchManager.Instance.PlayerSettings) s.IsInGame = true;
             MatchManager.Instance.StartMatch();
             MatchManager.Instance.CurrentLevel = level;
@@ -146,7 +163,7 @@ internal static class OnlineRoom
             typeof(PreStartStateMachine).GetProperty("Ins").SetValue(null, prestart.AddComponent<PreStartStateMachine>());
             UnityEngine.Object.Destroy(prestart);
         });
-        return guest;
+        return other;
     }
 
     /// <summary>The guest as a playing client: it reports the game states the host reports (unless held), and
@@ -180,7 +197,10 @@ internal static class OnlineRoom
     }
 
     /// <summary>Boots, hosts the room and loads the PreStart scene of the online match, as the lobby does once the room is made.</summary>
-    public static PreStartScene PreStart(bool roundMatch, int roundCount = 1)
+    public static PreStartScene PreStart(bool roundMatch, int roundCount = 1) { return PreStart(roundMatch, roundCount, false, out _); }
+
+    /// <summary>The same, as the host or as the guest of a remote host (the game's seat 1).</summary>
+    public static PreStartScene PreStart(bool roundMatch, int roundCount, bool guest, out RemoteActor host)
     {
         global::Boot.CreatePreLoadScene();
         PlayerPersistentData.PlayerProgress.Instance.UnlockLevel("Small");
@@ -194,18 +214,13 @@ internal static class OnlineRoom
         global::Boot.Set(scene.Stats, "m_RewardPoint", new List<int> { 5, 3, 2, 1 });
         scene.Stats.HandleOnMatchManagerRegistered(MatchManager.Instance);
         global::Boot.Set(MatchManager.Instance, "m_RoundMatchLevelCount", roundCount);
-        Host(roundMatch ? MatchManager.MatchType.RoundMatch : MatchManager.MatchType.CustomMatch);
+        var type = roundMatch ? MatchManager.MatchType.RoundMatch : MatchManager.MatchType.CustomMatch;
+        host = null;
+        if (guest) host = JoinRemoteHost(type); else Host(type);
 
         var helper = global::Boot.Add<PlayOnlineMatchHelper>("PlayOnlineMatchHelper");
         if (roundMatch) helper.PlayOnlineRoundMatch(10); else helper.PlayOnlineCustomMatch();
-        var build = typeof(PreStartScene).GetMethod("Build", BindingFlags.Instance | BindingFlags.NonPublic);
-        EngineHost.RegisterScene((int)SceneID.PreStart, "PreStart", () =>
-        {
-            build.Invoke(scene, null);
-            // Online the host's ready selector is found by its place in the panel: inside the join panel.
-            foreach (var panel in scene.Panels)
-                scene.Field<Selector>(panel, "m_ReadySelector").transform.SetParent(scene.Field<GameObject>(panel, "m_JoinPanel").transform, false);
-        });
+        EngineHost.RegisterScene((int)SceneID.PreStart, "PreStart", scene.Build);
         EngineHost.RegisterScene((int)SceneID.InGame, "InGame", null);
         EngineHost.RegisterScene((int)SceneID.OnlineLobby, "OnlineLobby", null);
         SceneLoadingManager.OnWillLoadScene += scene.Loads.Add;
@@ -271,6 +286,86 @@ public class OnlineTests
             Assert.Equal(3, rounds.Count);
             Assert.Equal(guestLevel.UniqueId, rounds[1].LevelUniqueId);
             Assert.Equal(seed, NetworkMgr.Ins.RandomSeed_GameStartLoadScene);
+            Assert.Equal("", RoundScene.Errors());
+        }
+    }
+
+    // J25, custom match: once all are ready the host opens the custom page (the room turns "Playing"), its level
+    // choice is mirrored to the guest, and its start sends the seed it starts with on the level it chose.
+    [Fact]
+    public void HostedCustomMatchSharesLevelAndSeed()
+    {
+        using (new World())
+        {
+            var scene = OnlineRoom.PreStart(roundMatch: false);
+            var guest = OnlineRoom.JoinAsGuest(1);
+            PreStartScene.Press(0, "UIConfirm");
+            PreStartScene.Press(0, "UIConfirm");
+            OnlineRoom.Send(guest, Kind.SelectState, w => w.Write((byte)PlayerSettingsPanelUI.SelectState.Ready));
+            EngineHost.RunFrames(15);
+            PreStartScene.Press(0, "UIConfirm");
+            Assert.Same(scene.Custom, scene.Fsm.CurrState);
+            Assert.Equal((byte)NetworkActionType.SelectCustomMatchPageFirstSelector, OnlineRoom.Got(guest, Kind.Action).Single().ReadByte());
+            Assert.Equal(1, guest.RoomProperties["state"]);
+
+            PreStartScene.Press(0, "UIConfirm");          // page selector
+            PreStartScene.Press(0, "UIConfirm");          // level
+            PreStartScene.Push(0, 1);
+            int levelNo = scene.Field<List<Selector>>(scene.Custom, "FSelectorList").FindIndex(x => x.name == "LevelSelector");
+            var values = OnlineRoom.Got(guest, Kind.SelectAction).Where(r => r.ReadByte() == 2).Select(r => (r.ReadByte(), r.ReadSingle()));
+            Assert.Equal(((byte)levelNo, 1f), values.Last());
+            var reference = LevelDataManager.GetLevelDetail(LevelDataManager.FilteredLevelIds[1].Key);
+            for (int i = 0; i < 30 && scene.Selected(0).name != "GameStart"; i++) PreStartScene.Press(0, "UIConfirm");
+
+            var start = OnlineRoom.Got(guest, Kind.Action).Last();
+            Assert.Equal((byte)NetworkActionType.GameCustomStartLoadScene, start.ReadByte());
+            Assert.Equal(NetworkMgr.Ins.RandomSeed_GameStartLoadScene, start.ReadInt32());
+            Assert.Equal(reference.RawLevelName, MatchManager.Instance.CurrentLevel.RawLevelName);
+            Assert.True(EngineHost.RunUntil(() => scene.Loads.Contains(SceneID.InGame), 100), "match did not start");
+            Assert.Equal("", RoundScene.Errors());
+        }
+    }
+
+    // J25, as a guest: the guest's PreStart shows the host's and its own choices, its skin and ready reach the host,
+    // and the host's page action, level choice and start bring it into the match on that level with the host's seed.
+    [Fact]
+    public void GuestPreStartShowsChoicesAndFollowsHostsCustomStart()
+    {
+        using (new World())
+        {
+            var scene = OnlineRoom.PreStart(false, 1, true, out RemoteActor host);
+            var levels = LevelDataManager.GetFilteredLevelListNo;
+            for (byte seat = 0; seat < 2; seat++)
+                OnlineRoom.Send(host, Kind.PlayerData, w =>
+                {
+                    w.Write(seat); w.Write(false); w.Write((byte)(seat + 2)); w.Write((byte)(1 - seat)); w.Write((byte)0);
+                    w.Write((byte)levels.Count); foreach (int no in levels) w.Write((byte)no);
+                });
+            EngineHost.RunFrames(3);
+            Assert.Equal(new[] { (2, 1), (3, 0) }, MatchManager.Instance.PlayerSettings.Select(x => (x.ColorId, x.SkinId)));
+            Assert.Equal(new[] { 2f, 3f }, scene.Panels.Take(2).Select(p => scene.Field<Selector>(p, "m_ColorSelector").value));
+
+            // Player 0's input drives the game's own seat (once its preview's pop is over).
+            EngineHost.RunFrames(15);
+            PreStartScene.Push(0, 1);
+            Assert.Equal(1, PreStartScene.Settings(1).SkinId);
+            Assert.Equal(1, OnlineRoom.Got(host, Kind.SelectSkin).Last().ReadByte());
+            PreStartScene.Press(0, "UIConfirm");
+            PreStartScene.Press(0, "UIConfirm");
+            Assert.Equal((byte)PlayerSettingsPanelUI.SelectState.Ready, OnlineRoom.Got(host, Kind.SelectState).Last().ReadByte());
+
+            OnlineRoom.Send(host, Kind.SelectState, w => w.Write((byte)PlayerSettingsPanelUI.SelectState.Ready));
+            EngineHost.RunFrames(15);
+            OnlineRoom.Send(host, Kind.Action, w => { w.Write((byte)NetworkActionType.SelectCustomMatchPageFirstSelector); w.Write(7); });
+            Assert.True(EngineHost.RunUntil(() => scene.Fsm.CurrState == scene.Custom, 20), "no custom page");
+            int levelNo = scene.Field<List<Selector>>(scene.Custom, "FSelectorList").FindIndex(x => x.name == "LevelSelector");
+            OnlineRoom.Send(host, Kind.SelectAction, w => { w.Write((byte)1); w.Write((byte)levelNo); });
+            OnlineRoom.Send(host, Kind.SelectAction, w => { w.Write((byte)2); w.Write((byte)levelNo); w.Write(1f); });
+            OnlineRoom.Send(host, Kind.Action, w => { w.Write((byte)NetworkActionType.GameCustomStartLoadScene); w.Write(-12345); });
+            Assert.True(EngineHost.RunUntil(() => scene.Loads.Contains(SceneID.InGame), 100), "match did not start");
+            var reference = LevelDataManager.GetLevelDetail(LevelDataManager.FilteredLevelIds[1].Key);
+            Assert.Equal(reference.RawLevelName, MatchManager.Instance.CurrentLevel.RawLevelName);
+            Assert.Equal(-12345, NetworkMgr.Ins.RandomSeed_GameStartLoadScene);
             Assert.Equal("", RoundScene.Errors());
         }
     }
@@ -377,6 +472,27 @@ public class OnlineTests
             Assert.Equal(NetworkMgr.Ins.MyActorID(), told.ReadInt32());
             Assert.Equal(PhotonNetwork.LocalPlayer.NickName, other.RoomProperties["roomName"]);
             Assert.Equal("", RoundScene.Errors());
+        }
+    }
+
+    // J25/J11: names in the round. The game joins as guest under its Steam persona; the host's actor list gives
+    // each seat its actor, and every player's pointer shows that actor's room name.
+    [Fact]
+    public void RoundPointersShowActorListNames()
+    {
+        using (new World())
+        {
+            Steamworks.SteamHost.Start("Mio", "english", 1175720);
+            try
+            {
+                var peer = new OnlineRoom.Peer { Actor = OnlineRoom.Round(out GameManager game, guest: true, ui: true) };
+                Assert.Equal("Mio", PhotonNetwork.LocalPlayer.NickName);
+                Assert.True(peer.Run(() => game.GameState == InGameState.Play, 800));
+                var names = PauseScene.Pointers().OrderBy(p => p.Owner.Identity).Select(p => global::Boot.Get<TextMesh>(p, "m_NameText").text);
+                Assert.Equal(new[] { "remoteHost", "Mio" }, names);
+                Assert.Equal("", RoundScene.Errors());
+            }
+            finally { Steamworks.SteamHost.Reset(); }
         }
     }
 

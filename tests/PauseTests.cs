@@ -47,7 +47,7 @@ internal static class PauseScene
         return game;
     }
 
-    private static void Build(GameObject root)
+    internal static void Build(GameObject root)
     {
         var ui = root.AddComponent<InGameUIManager>();
         global::Boot.Set(ui, "m_GameManager", root.GetComponent<GameManager>());

@@ -26,8 +26,6 @@ internal static class RoundScene
         Assert.True(global::Boot.RunToTitle());
         GridTypeTable table = GridTypeManager.GridTable;
         var types = global::Boot.Get<List<GridType>>(table, "m_Table");
-        types.Add(NewType("counter", true));
-        types.Add(NewType("speedup", true));
         foreach (GridType type in types)
         {
             GameObject prefab = type.GridBase.gameObject;
@@ -47,16 +45,6 @@ internal static class RoundScene
             }
             global::Boot.Set(type, "m_Parameters", parameters.ToArray());
         }
-    }
-
-    private static GridType NewType(string name, bool ownable)
-    {
-        var type = new GridType();
-        global::Boot.Set(type, "m_Name", name);
-        global::Boot.Set(type, "m_IsOwnable", ownable);
-        global::Boot.Set(type, "m_IsEnterableByDefault", true);
-        global::Boot.Set(type, "m_GridBase", EngineHost.CreatePrefab(name).AddComponent<GridBase>());
-        return type;
     }
 
     /// <summary>A level made of the given type names (row x of the array is grid column x), countdown of TimeId + 1 s.</summary>

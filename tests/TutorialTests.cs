@@ -36,9 +36,10 @@ internal static class TutorialScene
         foreach (string table in new[] { "m_ItemDatabase", "m_CoinDatabase", "m_UnlockableDatabase" })
         {
             var itemTable = ScriptableObject.CreateInstance<ItemTable>();
-            Boot.Set(itemTable, "m_ItemTypeTable", new List<ItemType>());
+            Boot.Set(itemTable, "m_ItemTypeTable", table == "m_ItemDatabase" ? Items() : new List<ItemType>());
             Boot.Set(items, table, itemTable);
         }
+        GridTypeManager.GridTable.GetGridTypeByName("basic").GridBase.gameObject.AddComponent<ItemHolder>();
         var spawner = root.AddComponent<TutorialItemSpawner>();
         Boot.Set(spawner, "m_ItemManager", items);
 
@@ -47,7 +48,16 @@ internal static class TutorialScene
         var dead = s.AddComponent<Dead>();
         dead.IsRefreshable = false;
         dead.durationTime = 1f;
-        statuses.StatusTable = new List<Status> { s.AddComponent<Alive>(), dead, s.AddComponent<ChangeSpeed>(), s.AddComponent<ChangeSpeed>(), s.AddComponent<Confused>(), s.AddComponent<Invincible>(), s.AddComponent<Idle>() };
+        var fast = s.AddComponent<ChangeSpeed>();
+        fast.ChangeToSpeed = 2f;
+        statuses.StatusTable = new List<Status> { s.AddComponent<Alive>(), dead, s.AddComponent<ChangeSpeed>(), fast, s.AddComponent<Confused>(), s.AddComponent<Invincible>(), s.AddComponent<Idle>() };
+        // Lower is stronger: Idle and Invincible, then Dead, then the timed debuffs, then Alive.
+        int[] priority = { 3, 1, 2, 2, 2, 0, 0 };
+        for (int i = 0; i < priority.Length; i++)
+        {
+            statuses.StatusTable[i].Prioirty = priority[i];
+            if (i > 1 && i < 6) statuses.StatusTable[i].durationTime = 5f;
+        }
         Boot.Set(players, "PlayerPrefab", EngineHost.CreatePrefab("Player", typeof(PlayerController), typeof(HumanInputDriver), typeof(InGamePlayerStatsHolder)));
         Boot.Set(players, "AIPrefab", EngineHost.CreatePrefab("AIPlayer", typeof(PlayerController), typeof(AIInputDriver), typeof(InGamePlayerStatsHolder)));
         foreach (string prefab in new[] { "PlayerPrefab", "AIPrefab" })
@@ -93,6 +103,28 @@ internal static class TutorialScene
         uiObject.SetActive(true);
         Manager = tutorial;
         return tutorial;
+    }
+
+    /// <summary>The normal items in ItemIdentity order, each with its Instance and eaten effect (Ice and Holy with their bulb).</summary>
+    private static List<ItemType> Items()
+    {
+        var list = new List<ItemType>();
+        foreach (System.Type t in new[] { typeof(Wind), typeof(Ice), typeof(Holy), typeof(Dark), typeof(Star) })
+        {
+            var item = (Item)EngineHost.CreatePrefab(t.Name, t).GetComponent(t);
+            item.Instance = EngineHost.CreatePrefab(t.Name + "Instance", typeof(MeshRenderer));
+            var effect = EngineHost.CreatePrefab(t.Name + "Eaten", typeof(Effect)).GetComponent<Effect>();
+            effect.PlayOnStart = false;
+            effect.Particles = new ParticleSystem[0];
+            Boot.Set(item, "m_EatenEffectPrefab", effect);
+            var bulb = EngineHost.CreatePrefab("Bulb", typeof(ItemBulb), typeof(MeshRenderer), typeof(TrailRenderer));
+            Boot.Set(bulb.GetComponent<ItemBulb>(), "m_MeshRenderer", bulb.GetComponent<MeshRenderer>());
+            Boot.Set(bulb.GetComponent<ItemBulb>(), "m_TrailRenderer", bulb.GetComponent<TrailRenderer>());
+            if (item is Ice ice) ice.m_ItemBulbPrefab = bulb.GetComponent<ItemBulb>();
+            if (item is Holy holy) holy.m_ItemBulbPrefab = bulb.GetComponent<ItemBulb>();
+            list.Add(new ItemType { Name = t.Name, ItemPrefab = item, Probability = 1f });
+        }
+        return list;
     }
 
     private static GameObject HintLabelPrefab(string name)
@@ -145,6 +177,29 @@ internal static class TutorialScene
     }
 
     public static bool IsOpen(int x, int y) { return MapManager.GetGrid(new Vector2Int(x, y)).IsEnterable; }
+
+    /// <summary>Whether the hint label on the grid is shown.</summary>
+    public static bool HintShown(int x, int y) { return MapManager.GetGrid(new Vector2Int(x, y)).GetComponentInChildren<PlayerHintLabel>(true).Toggled; }
+
+    /// <summary>Waits for the item of the grid's spawn group to appear there, then steps on it and back.</summary>
+    public static void Eat(char there, char back, Vector2Int at)
+    {
+        Assert.True(EngineHost.RunUntil(() => MapManager.GetGrid(at).HasItem, 300), "no item at " + at);
+        Walk(there.ToString());
+        Assert.False(MapManager.GetGrid(at).HasItem);
+        Walk(back.ToString());
+    }
+
+    /// <summary>Steps onto the lesson's last hint tile: the lesson is recorded and the title comes back.</summary>
+    public static void Finish(string moves, int lesson)
+    {
+        Walk(moves.Substring(0, moves.Length - 1));
+        Assert.Equal(-1, PlayerPersistentData.PlayerProgress.Instance.TutorialLevel);
+        Walk(moves.Substring(moves.Length - 1));
+        Assert.Equal(lesson, PlayerPersistentData.PlayerProgress.Instance.TutorialLevel);
+        Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)SceneLoadingManager.SceneID.Title, 600), "no return to the title");
+        Assert.Equal("", RoundScene.Errors());
+    }
 }
 
 public class TutorialTests
@@ -187,6 +242,83 @@ public class TutorialTests
             Assert.Equal(0, PlayerPersistentData.PlayerProgress.Instance.TutorialLevel);
             Assert.True(EngineHost.RunUntil(() => SceneManager.GetActiveScene().buildIndex == (int)SceneLoadingManager.SceneID.Title, 600), "no return to the title");
             Assert.Equal("", RoundScene.Errors());
+        }
+    }
+
+    // J21: the grid lesson: the first target opens the spike part, the second the speed-up and master parts; the
+    // speed-up tile speeds the player on leaving; taking the master opens the collapse part, collapsing it the
+    // teleport part; the teleport carries the player to the last part, whose hint tile ends the lesson. Then the item
+    // lesson: each part's bot spawns as the part is entered and its item appears on the part's item tile; each item
+    // acts on the right player (Wind: the player fast, with its hint; Star: the bot run over; Ice, Holy and Dark on the
+    // patrolling bots) and the last hint tile ends the lesson.
+    [Fact]
+    public void GridAndItemLessonsOpenEachPartAndReturnToTitle()
+    {
+        using (new World())
+        {
+            TutorialScene.Start(1);
+            TutorialScene.RunToPlay();
+            PlayerController p0 = RoundScene.Player(0);
+            Assert.Equal(new Vector2Int(2, 0), p0.Position);
+            Assert.True(TutorialScene.HintShown(2, 0));
+            Assert.False(TutorialScene.IsOpen(2, 9));
+            TutorialScene.Walk("WWWWWWWW");
+            Assert.True(TutorialScene.IsOpen(2, 9));
+            Assert.False(TutorialScene.IsOpen(1, 20) || TutorialScene.IsOpen(2, 21));
+            TutorialScene.Walk("WWWWWWWWWWWW");
+            Assert.True(TutorialScene.HintShown(1, 10));
+            Assert.True(TutorialScene.IsOpen(1, 20) && TutorialScene.IsOpen(2, 21));
+            TutorialScene.Walk("AA");
+            Assert.True(TutorialScene.HintShown(0, 20));
+            TutorialScene.Walk("D");
+            Assert.True(p0.GridAttributeSpeedMultiplier > 1f);
+            TutorialScene.Walk("DWW");
+            Assert.False(TutorialScene.IsOpen(2, 23));
+            Assert.True(EngineHost.RunUntil(() => MapManager.GetGrid(new Vector2Int(2, 22)).Owner == 0, 600), "master not taken");
+            Assert.True(TutorialScene.IsOpen(2, 23));
+            TutorialScene.Walk("WWWSW");
+            Assert.False(TutorialScene.IsOpen(2, 24));
+            Assert.True(TutorialScene.IsOpen(2, 26));
+            TutorialScene.Walk("WW");
+            Assert.Equal(new Vector2Int(0, 27), p0.Position);
+            Assert.True(TutorialScene.HintShown(0, 27));
+            TutorialScene.Finish("WWW", 1);
+        }
+        using (new World())
+        {
+            TutorialScene.Start(2, 2, 3, 4, 5);
+            TutorialScene.RunToPlay();
+            PlayerController p0 = RoundScene.Player(0);
+            Assert.Equal(new Vector2Int(1, 0), p0.Position);
+            TutorialScene.Walk("WW");
+            TutorialScene.Eat('A', 'D', new Vector2Int(0, 2));
+            Assert.Equal(3, p0.GetCurrentStatusID());
+            PlayerHintLabel label = TutorialUIManager.GetPlayerPointer(0).GetComponentInChildren<PlayerHintLabel>(true);
+            Assert.True(label.Toggled);
+
+            Assert.Equal(new Vector2Int(-1, -1), RoundScene.Player(1).Position);
+            TutorialScene.Walk("WW");
+            Assert.Equal(new Vector2Int(2, 5), RoundScene.Player(1).Position);
+            TutorialScene.Eat('A', 'D', new Vector2Int(0, 4));
+            Assert.Equal(5, p0.GetCurrentStatusID());
+            TutorialScene.Walk("WD");
+            Assert.True(RoundScene.Player(1).IsDead());
+            TutorialScene.Walk("A");
+
+            int[] starts = { 6, 13, 23 };
+            int[] statuses = { 2, 4, 1 }, lanes = { 6, 9, 6 };
+            for (int i = 0; i < 3; i++)
+            {
+                PlayerController bot = RoundScene.Player(i + 2);
+                TutorialScene.Walk(new string('W', starts[i] - p0.Position.y));
+                Assert.True(new Vector2Int(2, starts[i]) == bot.Position, "bot " + bot.Position + " as the player enters at " + p0.Position);
+                Assert.True(TutorialScene.HintShown(1, starts[i]));
+                // The bot walks its whole patrol route along its lane.
+                Assert.True(EngineHost.RunUntil(() => bot.Position == new Vector2Int(2, starts[i] + lanes[i]), 600), "bot off its route at " + bot.Position);
+                TutorialScene.Eat('A', 'D', new Vector2Int(0, starts[i]));
+                Assert.Equal(statuses[i], bot.GetCurrentStatusID());
+            }
+            TutorialScene.Finish(new string('W', 30 - p0.Position.y), 2);
         }
     }
 }
