@@ -181,8 +181,6 @@ public class AITests
                 names[2, 1] = names[2, 2] = "empty";
             if (what == "master")
                 (names[1, 0], names[2, 0]) = ("slave", "empty");
-            if (what == "spike")
-                global::Boot.Set(GridTypeManager.GridTable.Table.First(t => t.Name == "spike"), "m_IsOwnable", true);
             Level level = what != "teleport" ? Board(names)
                 : Board(names, (0, "Type", (int)PortalController.TeleportType.ENTRANCE), (6, "Type", (int)PortalController.TeleportType.EXIT));
             StartAI(level, Method.MinMax);

@@ -39,7 +39,7 @@ internal static class RoundScene
                 case "slave": prefab.AddComponent<SlaveController>(); break;
                 case "collapse": prefab.AddComponent<CollapseController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("ScrewNum", 2, 1, 5)); break;
                 case "bridge": prefab.AddComponent<BridgeController>(); prefab.AddComponent<TakeOverOnEnter>(); global::Boot.Set(type, "m_IsEnterableByDefault", false); break;
-                case "spike": prefab.AddComponent<SpikeController>(); parameters.Add(global::Boot.Parameter("DelayOffset", 0, 0, 8)); break;
+                case "spike": prefab.AddComponent<SpikeController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("DelayOffset", 0, 0, 8)); break;
                 case "counter": prefab.AddComponent<CounterController>(); parameters.Add(global::Boot.Parameter("CounterNum", 2, 1, 5)); break;
                 case "speedup": prefab.AddComponent<SpeedUpController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("SpeedEffect", 3, 0, 4)); break;
             }

@@ -62,7 +62,7 @@ public class TileTests
             // The speed-up buff wears off 2 s after it was given.
             Assert.True(EngineHost.RunUntil(() => p.PhysicalSpeed == 4f, 60));
 
-            // Spike: a player standing on it dies when the spikes come up, then respawns on the spawn tile.
+            // Spike: a player standing on it takes it and dies when the spikes come up, then respawns on the spawn tile.
             var spike = Tile<SpikeController>(8);
             int killed = -1;
             spike.OnSpikeExecutePlayer += id => { killed = id; Assert.True(spike.IsDangerous); };
@@ -71,10 +71,10 @@ public class TileTests
             Assert.Equal(new Vector2Int(8, 0), p.Position);
             Assert.True(EngineHost.RunUntil(() => p.IsDead(), 250));
             Assert.Equal(0, killed);
-            Assert.Equal(-1, MapManager.GetGrid(new Vector2Int(8, 0)).Owner);
+            Assert.Equal(0, MapManager.GetGrid(new Vector2Int(8, 0)).Owner);
             Assert.True(EngineHost.RunUntil(() => p.CurrStatus is Alive, 100));
             Assert.Equal(new Vector2Int(0, 0), p.Position);
-            Assert.Equal(6, p.GridCount);
+            Assert.Equal(7, p.GridCount);
 
             // The portals recharge after 5 s.
             Assert.True(EngineHost.RunUntil(() => Tile<PortalController>(3).IsAvailable && Tile<PortalController>(5).IsAvailable, 300));
