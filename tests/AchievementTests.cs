@@ -7,25 +7,14 @@ using Xunit;
 
 public class AchievementTests
 {
-    private const string c_Id = "ACH_TUTORIAL_CLEAR";
+    private const string c_Id = Boot.TutorialAchievementId;
 
-    /// <summary>Boots to the title, then the achievement handler as PreLoadManager starts it and the tutorial achievement watching the progress.</summary>
+    /// <summary>Boots to the title; the boot's tutorial achievement watches the progress with the handler PreLoadManager started.</summary>
     private static AchievementGlobalHandler Build()
     {
         Boot.CreatePreLoadScene();
         Assert.True(Boot.RunToTitle());
-        var handler = ScriptableObject.CreateInstance<AchievementGlobalHandler>();
-        var table = ScriptableObject.CreateInstance<AchievementTable>();
-        Boot.Set(handler, "m_AchTable", table);
-        handler.Initialize();
-        var go = new GameObject("ClearAllTutorialAch");
-        go.SetActive(false);
-        var ach = go.AddComponent<ClearAllTutorialAch>();
-        Boot.Set(ach, "m_AchievementGlobalHandler", handler);
-        Boot.Set(ach, "m_PlayerProgress", PlayerProgress.Instance);
-        Boot.Set(ach, "m_Id", c_Id);
-        go.SetActive(true);
-        return handler;
+        return Boot.Get<AchievementGlobalHandler>(Object.FindObjectOfType<ClearAllTutorialAch>(), "m_AchievementGlobalHandler");
     }
 
     private static int Logged(string text)
@@ -33,7 +22,8 @@ public class AchievementTests
         return EngineHost.Log.Count(e => e.ToString().Contains(text));
     }
 
-    // J28: with Steam running, the stats arrive, clearing the last lesson unlocks and stores the achievement once.
+    // J28: with Steam running, the stats arrive at boot, clearing the last lesson unlocks and stores the achievement
+    // once; the Steam manager pumps the callbacks every frame.
     [Fact]
     public void ClearingTheTutorialUnlocksAndStoresTheAchievementOnce()
     {
@@ -45,45 +35,42 @@ public class AchievementTests
                 SteamHost.AddAchievement(c_Id);
                 AchievementGlobalHandler handler = Build();
                 Assert.True(handler.IsInitialized);
-                SteamAPI.RunCallbacks();
                 Assert.False(handler.IsAchievementClear(c_Id));
 
                 PlayerProgress.Instance.TutorialLevel = 1;
-                SteamAPI.RunCallbacks();
+                EngineHost.RunFrame();
                 Assert.False(handler.IsAchievementClear(c_Id));
 
                 PlayerProgress.Instance.TutorialLevel = 2;
-                SteamAPI.RunCallbacks();
+                EngineHost.RunFrame();
                 Assert.True(SteamHost.IsAchievementStored(c_Id));
-                // Every handler started (the boot's and this one) hears the stored callbacks.
-                int stored = Logged("Stored Stats");
-                Assert.True(stored > 0);
-                Assert.Equal(stored, Logged("Stored Achievement: " + c_Id));
+                Assert.Equal(1, Logged("Stored Stats"));
+                Assert.Equal(1, Logged("Stored Achievement: " + c_Id));
 
                 PlayerProgress.Instance.TutorialLevel = 3;
-                SteamAPI.RunCallbacks();
-                Assert.Equal(stored, Logged("Stored Stats"));
+                EngineHost.RunFrame();
+                Assert.Equal(1, Logged("Stored Stats"));
             }
             finally { SteamHost.Reset(); }
         }
     }
 
-    // Without Steam nothing is initialised and nothing throws; before the stats arrive an unlock is refused.
+    // Without Steam nothing is initialised and nothing throws; with Steam, an achievement it does not know is refused.
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
-    public void NoUnlockWithoutSteamOrBeforeStatsArrive(bool steam)
+    public void NoUnlockWithoutSteamOrForAnUnknownAchievement(bool steam)
     {
         using (new World())
         {
             try
             {
-                if (steam) { SteamHost.Start("Tester", "english", 1175720); SteamHost.AddAchievement(c_Id); }
+                if (steam) SteamHost.Start("Tester", "english", 1175720);
                 AchievementGlobalHandler handler = Build();
                 Assert.Equal(steam, handler.IsInitialized);
                 PlayerProgress.Instance.TutorialLevel = 2;
+                EngineHost.RunFrame();
                 Assert.False(handler.SetAchievement(c_Id));
-                SteamAPI.RunCallbacks();
                 Assert.False(SteamHost.IsAchievementStored(c_Id));
                 Assert.Equal(0, EngineHost.Log.Count(e => e.Type == LogType.Exception));
             }

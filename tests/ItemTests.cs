@@ -8,14 +8,10 @@ public class ItemTests
     private static readonly Vector2Int Right = new Vector2Int(1, 0);
     private static readonly Vector2Int Left = new Vector2Int(-1, 0);
 
-    /// <summary>Boots and gives the basic tile its item holder and effect holder, as the tile prefab holds them;
-    /// the scene's main camera hears the item sounds, which the sound table holds.</summary>
+    /// <summary>Boots; the scene's main camera hears the item sounds, which the sound table holds.</summary>
     private static void Boot()
     {
         RoundScene.Boot();
-        GameObject basic = GridTypeManager.GridTable.GetGridTypeByName("basic").GridBase.gameObject;
-        basic.AddComponent<ItemHolder>();
-        basic.AddComponent<GridEffectHolder>();
         NotificationTests.CreateMainCamera();
         var sounds = global::Boot.Get<SoundTable>(AudioManager.Instance, "m_SoundTable");
         foreach (string name in new[] { "ItemSpawn0", "Wind0", "EatStar", "Ice0", "Holy1", "Dark1", "Coin0", "CoinEaten0", "Destroyed0", "Revive" })

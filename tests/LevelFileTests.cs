@@ -11,7 +11,6 @@ public class LevelFileTests
     {
         GridTypeTable table = Boot.CreateGridTypeTable();
         Boot.Set(table.GetGridTypeByName("collapse"), "m_IsOwnable", false);
-        Boot.Set(table.GetGridTypeByName("teleport"), "m_Parameters", new[] { Boot.Parameter("Type", 0, 0, 3), Boot.Parameter("TeleportGroup", 0, 0, 4) });
         var manager = Boot.Add<GridTypeManager>("GridTypeManager");
         Boot.Set(manager, "m_GridTypeTable", table);
         manager.Init();

@@ -48,11 +48,6 @@ internal sealed class LobbyScene : IDisposable
     {
         var scene = new LobbyScene(panels) { Title = TitleScene.Create() };
         scene.BuildKept();
-        // The lobby's texts: the OnlineLobby entry of the localization manager's scene file list.
-        var files = Boot.Get<System.Collections.IList>(LocalizationManager.Instance, "m_FileList");
-        foreach (object file in files)
-            if ((SceneID)file.GetType().GetField("SceneID").GetValue(file) == SceneID.OnlineLobby)
-                ((List<string>)file.GetType().GetField("FileList").GetValue(file)).Add("OnlineLobby");
         EngineHost.RegisterScene((int)SceneID.OnlineLobby, "OnlineLobby", scene.Build);
         EngineHost.RegisterScene((int)SceneID.PreStart, "PreStart", () => SceneBehaviourWithModule());
         SceneLoadingManager.OnWillLoadScene += scene.Loads.Add;
@@ -146,13 +141,12 @@ internal sealed class LobbyScene : IDisposable
         return selector;
     }
 
-    /// <summary>The message box with its ask panel (Yes below the ask panel's dummy selector), the Steam manager and lobby controller.</summary>
+    /// <summary>The message box with its ask panel (Yes below the ask panel's dummy selector) and the Steam lobby controller.</summary>
     private void BuildKept()
     {
         var kept = new GameObject("OnlineServices");
         kept.SetActive(false);
         UnityEngine.Object.DontDestroyOnLoad(kept);
-        kept.AddComponent<SteamManager>();
         kept.AddComponent<SteamLobbyController>();
 
         var box = Boot.Add<RectTransform>("MessageMgr", kept.transform);

@@ -23,7 +23,6 @@ internal sealed class PreStartScene
     public CustomMatchSettingsState Custom;
     public readonly PlayerSettingsPanelUI[] Panels = new PlayerSettingsPanelUI[4];
     public readonly List<SceneID> Loads = new List<SceneID>();
-    public MatchStatsHandler Stats;
     private Transform m_Root;
     private readonly List<PreviewCube> m_Cubes = new List<PreviewCube>();
     private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -37,10 +36,6 @@ internal sealed class PreStartScene
         // The skin asset's main renderer is set in its prefab.
         foreach (var skin in GameCollectables.Skins) skin.SkinObject.MainMeshRenderer = skin.SkinObject.GetComponent<MeshRenderer>();
         var scene = new PreStartScene();
-        // The broadcaster's registered event is wired to the stats handler in the inspector.
-        scene.Stats = ScriptableObject.CreateInstance<MatchStatsHandler>();
-        Boot.Set(scene.Stats, "m_RewardPoint", new List<int> { 5, 3, 2, 1 });
-        scene.Stats.HandleOnMatchManagerRegistered(MatchManager.Instance);
         Boot.Set(MatchManager.Instance, "m_RoundMatchLevelCount", roundCount);
 
         var helper = Boot.Add<PlayLocalMatchHelper>("PlayLocalMatchHelper");
@@ -433,7 +428,7 @@ public class MatchSetupTests
             Assert.Equal(LevelDataManager.FilteredLevelIds[0].Key, rounds[0].LevelUniqueId);
             Assert.True(MatchManager.Instance.PlayerSettings.All(s => s.IsInGame));
             Assert.Contains(rounds, r => r.HasBeenUsed && r.LevelUniqueId == MatchManager.Instance.CurrentLevel.UniqueId);
-            Assert.Equal(new[] { 0, 1 }, scene.Stats.PlayerMatchStats.Select(s => s.PlayerIdentity));
+            Assert.Equal(new[] { 0, 1 }, Boot.MatchStatsHandler.PlayerMatchStats.Select(s => s.PlayerIdentity));
             Assert.DoesNotContain(SceneID.InGame, scene.Loads);
             EngineHost.RunFrames(20);
             Assert.Equal(SceneID.InGame, scene.Loads.Last());

@@ -12,22 +12,13 @@ public class ModeTests
     private static ModeManager s_Modes;
     private static Light s_MainLight;
 
-    /// <summary>Boots, gives the basic and spawn tiles their effect holder (fire, umbrellas) as the grid table holds it,
-    /// and starts a countdown round of two humans on the level with the environment flags.</summary>
+    /// <summary>Starts a countdown round of two humans on the level with the environment flags.</summary>
     private static GameManager StartRound(Level level, Env environment, int time)
     {
         level.Settings.Objective = LevelSettings.GameObjective.Countdown;
         level.Settings.TimeId = time;
         level.Settings.Environment = environment;
         return RoundScene.Start(level, 2, BuildModes);
-    }
-
-    private static void BootWithEffectHolders()
-    {
-        RoundScene.Boot();
-        foreach (GridType type in global::Boot.Get<List<GridType>>(GridTypeManager.GridTable, "m_Table"))
-            if (type.Name == "basic" || type.Name == "spawn")
-                type.GridBase.gameObject.AddComponent<GridEffectHolder>();
     }
 
     /// <summary>The scene's camera, lights, background and the four mode objects with their prefabs, under the GameManager.</summary>
@@ -143,7 +134,7 @@ public class ModeTests
     {
         using (new World())
         {
-            BootWithEffectHolders();
+            RoundScene.Boot();
             Level level = environment == Env.AirRaid ? RoundScene.MakeLevel(Strip) : RoundScene.LoadLevel("/levels/", "Small.png");
             GameManager game = StartRound(level, environment, environment == Env.AirRaid ? 30 : environment == Env.ThunderStorm ? 20 : 14);
             RoundScene.RunToPlay();
@@ -250,7 +241,7 @@ public class ModeTests
     {
         using (new World())
         {
-            BootWithEffectHolders();
+            RoundScene.Boot();
             GameManager game = StartRound(RoundScene.LoadLevel("/levels/", "Small.png"), flags, 6);
             RoundScene.RunToPlay();
             var all = new ModeParent[] { s_Modes.BlackOut, s_Modes.GameOfTag, s_Modes.AirRaid, s_Modes.ThunderStorm };
@@ -272,7 +263,7 @@ public class ModeTests
     {
         using (new World())
         {
-            BootWithEffectHolders();
+            RoundScene.Boot();
             string[,] walled =
             {
                 { "spawn", "basic", "basic", "basic", "spawn" },
@@ -324,7 +315,7 @@ public class ModeTests
     {
         using (new World())
         {
-            BootWithEffectHolders();
+            RoundScene.Boot();
             StartRound(RoundScene.MakeLevel(Strip), Env.None, 30);
             RoundScene.RunToPlay();
             PlayerController a = RoundScene.Player(0).Position.x == 0 ? RoundScene.Player(0) : RoundScene.Player(1);

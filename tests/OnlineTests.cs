@@ -210,9 +210,6 @@ internal static class OnlineRoom
         GameCollectables.Skins.Add(new SkinCollectable(1, "Second") { SkinObject = second.GetComponent<Skin>() });
         foreach (var skin in GameCollectables.Skins) skin.SkinObject.MainMeshRenderer = skin.SkinObject.GetComponent<MeshRenderer>();
         var scene = new PreStartScene();
-        scene.Stats = ScriptableObject.CreateInstance<MatchStatsHandler>();
-        global::Boot.Set(scene.Stats, "m_RewardPoint", new List<int> { 5, 3, 2, 1 });
-        scene.Stats.HandleOnMatchManagerRegistered(MatchManager.Instance);
         global::Boot.Set(MatchManager.Instance, "m_RoundMatchLevelCount", roundCount);
         var type = roundMatch ? MatchManager.MatchType.RoundMatch : MatchManager.MatchType.CustomMatch;
         host = null;

@@ -10,11 +10,12 @@ public class RoundMatchTests
     private static readonly Vector2Int Right = new Vector2Int(1, 0);
 
     /// <summary>The InGame scene of a local round match to the goal, set up as the title and set-up pages do: the round
-    /// match through PlayLocalMatchHelper, the picked levels, the players in game, then the match started.</summary>
+    /// match through PlayLocalMatchHelper, the picked levels, the players in game, then the match started. The next
+    /// rounds load the same scene on the level the match picks.</summary>
     private static GameManager StartRound(Level level, int goal, int humans, List<SceneID> loads)
     {
         EngineHost.RegisterScene((int)SceneID.PreStart, "PreStart", null);
-        EngineHost.RegisterScene((int)SceneID.InGame, "InGame", null);
+        EngineHost.RegisterScene((int)SceneID.InGame, "InGame", () => RoundScene.Build(GameOverScene.Add));
         SceneLoadingManager.OnWillLoadScene += loads.Add;
         return RoundScene.Start(level, humans, root =>
         {
@@ -29,8 +30,15 @@ public class RoundMatchTests
 
     private static int Points(PlayerController p) { return GameOverScene.Stats.GetPlayerMatchStatWithId(p.Identity).TotalRoundMatchPoint; }
 
+    /// <summary>Runs frames until the next round's InGame scene is built and in Play.</summary>
+    private static void RunToNextRound(GameManager previous)
+    {
+        Assert.True(Boot.RunUntil(() => RoundScene.Manager != previous && RoundScene.Manager.GameState == InGameState.Play, 3000), RoundScene.Errors());
+    }
+
     // J19: a round of a match to 10 ends on a tie: both take the first place's points, the race shows their markers
-    // moving 0 -> 3, nobody has the goal, and the next round's level from the picked list is loaded.
+    // moving 0 -> 3, nobody has the goal, and the next round is played on a level from the picked list, its points
+    // added to the match's.
     [Fact]
     public void RoundPointsRaceThenNextRoundLoads()
     {
@@ -38,7 +46,7 @@ public class RoundMatchTests
         {
             var loads = new List<SceneID>();
             RoundScene.Boot();
-            StartRound(GameOverScene.Row(2, "spawn", "basic", "spawn"), 10, 2, loads);
+            GameManager first = StartRound(GameOverScene.Row(2, "spawn", "basic", "spawn"), 10, 2, loads);
             RoundScene.RunToPlay();
             var passed = new List<string>();
             Assert.True(GameOverScene.RunTo<FinishedState>(passed), RoundScene.Errors());
@@ -58,12 +66,21 @@ public class RoundMatchTests
             Assert.Equal(new[] { SceneID.InGame }, loads);
             var rounds = MatchManager.Instance.GetRoundMatch().RoundMatchLevelList;
             Assert.Contains(rounds, r => r.HasBeenUsed && r.LevelUniqueId == MatchManager.Instance.CurrentLevel.UniqueId);
+
+            RunToNextRound(first);
+            Assert.Contains(LevelDataManager.FilteredLevelIds, l => l.Key == MatchManager.Instance.CurrentLevel.UniqueId);
+            PlayerController p0 = RoundScene.Player(0);
+            Vector2Int dir = new[] { Right, -Right, new Vector2Int(0, 1), new Vector2Int(0, -1) }.First(d => MapManager.GetGrid(p0.Position + d)?.IsEnterable == true);
+            RoundScene.Step(0, dir);
+            passed.Clear();
+            Assert.True(GameOverScene.RunTo<FinishedState>(passed, 6000), RoundScene.Errors());
+            Assert.Equal((6, 5), (Points(p0), Points(RoundScene.Player(1))));
             Assert.Equal("", RoundScene.Errors());
         }
     }
 
     // LocalRoundMatch.oneGameOver: the two leaders tie at the goal, so a showdown follows with cards for them only;
-    // the next game keeps only them in game and is played on a showdown level.
+    // the next game is played on a showdown level by them only.
     [Fact]
     public void TieAtGoalPlaysShowdownBetweenTheTiedPlayers()
     {
@@ -71,7 +88,7 @@ public class RoundMatchTests
         {
             var loads = new List<SceneID>();
             RoundScene.Boot();
-            StartRound(GameOverScene.Row(2, "spawn", "basic", "spawn", "basic", "spawn"), 3, 3, loads);
+            GameManager first = StartRound(GameOverScene.Row(2, "spawn", "basic", "spawn", "basic", "spawn"), 3, 3, loads);
             RoundScene.RunToPlay();
             PlayerController[] p = GameOverScene.ByPosition();
             RoundScene.Step(p[0].Identity, Right);
@@ -92,6 +109,8 @@ public class RoundMatchTests
             Assert.Equal(new[] { SceneID.InGame }, loads);
             Assert.Equal(tied, MatchManager.Instance.PlayerSettings.Where(s => s.IsInGame).Select(s => s.Identity));
             Assert.Contains(LevelDataManager.ShowdownLevels, l => l.Value == MatchManager.Instance.CurrentLevel);
+            RunToNextRound(first);
+            Assert.Equal(tied, MapManager.GetPlayers().Select(x => x.Identity).OrderBy(x => x));
             Assert.Equal("", RoundScene.Errors());
         }
     }

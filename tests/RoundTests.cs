@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The InGame scene as the game holds it, built after booting to the title: the grid prefabs with their components,
-/// a local custom match with two human players, and the GameManager object with its managers.
+/// The InGame scene as the game holds it, built after booting to the title: a local custom match with two human
+/// players, and the GameManager object with its managers.
 /// </summary>
 internal static class RoundScene
 {
@@ -19,32 +19,11 @@ internal static class RoundScene
         return Level.Factory.GetLevelSynchronously(Application.streamingAssetsPath + folder, file);
     }
 
-    /// <summary>Boots to the title and gives the grid types their components and parameters, as the grid table asset holds them.</summary>
+    /// <summary>Boots to the title.</summary>
     public static void Boot()
     {
         global::Boot.CreatePreLoadScene();
         Assert.True(global::Boot.RunToTitle());
-        GridTypeTable table = GridTypeManager.GridTable;
-        var types = global::Boot.Get<List<GridType>>(table, "m_Table");
-        foreach (GridType type in types)
-        {
-            GameObject prefab = type.GridBase.gameObject;
-            var parameters = new List<GridType.GridParameterData>();
-            switch (type.Name)
-            {
-                case "basic": prefab.AddComponent<TakeOverOnEnter>(); break;
-                case "spawn": prefab.AddComponent<RespawnController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("SpawnArea", -1, -1, 5)); break;
-                case "teleport": prefab.AddComponent<PortalController>(); parameters.Add(global::Boot.Parameter("TeleportGroup", 0, 0, 4)); parameters.Add(global::Boot.Parameter("Type", 0, 0, 3)); break;
-                case "master": prefab.AddComponent<MasterController>(); parameters.Add(global::Boot.Parameter("ChargeSpeed", 2, 1, 5)); break;
-                case "slave": prefab.AddComponent<SlaveController>(); break;
-                case "collapse": prefab.AddComponent<CollapseController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("ScrewNum", 2, 1, 5)); break;
-                case "bridge": prefab.AddComponent<BridgeController>(); prefab.AddComponent<TakeOverOnEnter>(); global::Boot.Set(type, "m_IsEnterableByDefault", false); break;
-                case "spike": prefab.AddComponent<SpikeController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("DelayOffset", 0, 0, 8)); break;
-                case "counter": prefab.AddComponent<CounterController>(); parameters.Add(global::Boot.Parameter("CounterNum", 2, 1, 5)); break;
-                case "speedup": prefab.AddComponent<SpeedUpController>(); prefab.AddComponent<TakeOverOnEnter>(); parameters.Add(global::Boot.Parameter("SpeedEffect", 3, 0, 4)); break;
-            }
-            global::Boot.Set(type, "m_Parameters", parameters.ToArray());
-        }
     }
 
     /// <summary>A level made of the given type names (row x of the array is grid column x), countdown of TimeId + 1 s.</summary>
@@ -66,9 +45,6 @@ internal static class RoundScene
     /// build adds the test's own parts to the GameManager object before it wakes.</summary>
     public static GameManager Start(Level level, int humans = 2, System.Action<GameObject> build = null)
     {
-        var stats = ScriptableObject.CreateInstance<MatchStatsHandler>();
-        global::Boot.Set(stats, "m_RewardPoint", new List<int> { 3, 2, 1, 0 });
-        stats.HandleOnMatchManagerRegistered(MatchManager.Instance);
         global::Boot.Add<PlayLocalMatchHelper>("PlayLocalMatchHelper").PlayLocalCustomMatch();
         for (int i = 0; i < humans; i++)
         {
@@ -77,7 +53,12 @@ internal static class RoundScene
         }
         MatchManager.Instance.StartMatch();
         MatchManager.Instance.CurrentLevel = level;
+        return Build(build);
+    }
 
+    /// <summary>The InGame scene's GameManager object with its managers, for the match and level set up.</summary>
+    public static GameManager Build(System.Action<GameObject> build = null)
+    {
         var root = new GameObject("GameManager");
         root.SetActive(false);
         var game = root.AddComponent<GameManager>();
@@ -119,7 +100,7 @@ internal static class RoundScene
         global::Boot.Set(game, "m_GridIntro", intro);
         global::Boot.Set(game, "m_ModeManager", modes);
         var listener = root.AddComponent<GameUpdaterEventListenerForMatchMgr>();
-        global::Boot.Set(listener, "m_MatchStatsHandler", stats);
+        global::Boot.Set(listener, "m_MatchStatsHandler", global::Boot.MatchStatsHandler);
         global::Boot.Set(listener, "m_GameUpdater", game);
         global::Boot.Set(listener, "m_PlayerManager", players);
 

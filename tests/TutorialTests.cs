@@ -17,9 +17,6 @@ internal static class TutorialScene
     public static TutorialManager Start(int lesson, params int[] botGroups)
     {
         RoundScene.Boot();
-        var stats = ScriptableObject.CreateInstance<MatchStatsHandler>();
-        Boot.Set(stats, "m_RewardPoint", new List<int> { 3, 2, 1, 0 });
-        stats.HandleOnMatchManagerRegistered(MatchManager.Instance);
         Boot.Add<PlayLocalMatchHelper>("PlayLocalMatchHelper").PlayTutorialMatch(lesson);
         MatchManager.Instance.StartMatch();
 
@@ -39,7 +36,6 @@ internal static class TutorialScene
             Boot.Set(itemTable, "m_ItemTypeTable", table == "m_ItemDatabase" ? Items() : new List<ItemType>());
             Boot.Set(items, table, itemTable);
         }
-        GridTypeManager.GridTable.GetGridTypeByName("basic").GridBase.gameObject.AddComponent<ItemHolder>();
         var spawner = root.AddComponent<TutorialItemSpawner>();
         Boot.Set(spawner, "m_ItemManager", items);
 

@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET's SteamManager sample script (Steam client not available here): tells
-// whether Steam is running (SteamHost.Start, the host's part) and pumps Steam callbacks every frame.
+// whether Steam is running (SteamHost.Start, the host's part) and pumps Steam callbacks every frame. Like the
+// script, it creates its own object the first time it is asked.
 using Steamworks;
 using UnityEngine;
 
@@ -7,12 +8,17 @@ public class SteamManager : MonoBehaviour
 {
     private static SteamManager s_Instance;
 
+    private static SteamManager Instance
+    {
+        get { return s_Instance != null ? s_Instance : new GameObject("SteamManager").AddComponent<SteamManager>(); }
+    }
+
     /// <summary>
     /// True once the host started the Steam client with SteamHost.Start; false by default.
     /// </summary>
     public static bool Initialized
     {
-        get { return SteamHost.IsRunning; }
+        get { return Instance != null && SteamHost.IsRunning; }
     }
 
     private void Awake()
