@@ -299,6 +299,46 @@ public class LevelEditorTests
         }
     }
 
+    // A parameter edit on a painted cell stays with the cell: once undone, redoing the paint under it gives back the
+    // painted data as it was, not as the edit left it.
+    [Fact]
+    public void RedonePaintKeepsItsDataAfterParameterEditIsUndone()
+    {
+        using (new World())
+        {
+            Editor e = OpenEditor();
+            string before = e.Type(1, 1);
+            e.UI.GridPalette.ItemUIs.First(i => i.Item.GridData.TypeName == "basic").OnPointerClick(e.Button(0));
+            e.At(1, 1).OnPointerEnter(e.Button(0));
+            e.At(1, 1).OnPointerDown(e.Button(0));
+            e.At(1, 1).OnPointerUp(e.Button(0));
+            Assert.Equal("basic", e.Type(1, 1));
+
+            e.At(1, 1).OnPointerClick(e.Button(1));
+            var popup = Boot.Get<ParameterPanelUI>(e.UI, "m_CurrentParameterPanel");
+            Boot.Get<Slider>(popup.ParameterUIItems[0], "m_Slider").value = 5;
+            Assert.Equal(5, e.At(1, 1).GridData.GetParameterValue("GridGroup"));
+            e.At(0, 1).OnPointerDown(e.Button(0));
+            e.At(0, 1).OnPointerUp(e.Button(0));
+            Assert.Equal(LevelEditorUI.UIState.Closed, e.UI.State);
+
+            e.UI.GridPalette.ItemUIs.First(i => i.Item.GridData.TypeName == "spike").OnPointerClick(e.Button(0));
+            e.At(1, 1).OnPointerEnter(e.Button(0));
+            e.At(1, 1).OnPointerDown(e.Button(0));
+            e.At(1, 1).OnPointerUp(e.Button(0));
+            Assert.Equal("spike", e.Type(1, 1));
+
+            for (int i = 0; i < 5; i++) Press("Undo");
+            Assert.Equal(before, e.Type(1, 1));
+            Press("Redo");
+            Press("Redo");
+            Assert.Equal("basic", e.Type(1, 1));
+            Assert.Equal(0, e.At(1, 1).GridData.GetParameterValue("GridGroup"));
+            Assert.DoesNotContain(5, e.Canvas.ExistingGridGroups);
+            AssertNoException();
+        }
+    }
+
     // J22: the camera pans by the Rewired axes with its look-at point held inside the level's corner cells, zooms
     // within [5, max], and any camera operation closes the popup.
     [Fact]

@@ -34,12 +34,12 @@ namespace LevelEditor
 
         public override void Undo()
         {
-            m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_OldGridData, GridPlaceholder.ChangeGridAnim.Recover);
+            m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_OldGridData.Clone(), GridPlaceholder.ChangeGridAnim.Recover);
         }
 
         public void ExecuteNone()
         {
-            m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_NewGridData, GridPlaceholder.ChangeGridAnim.None);
+            m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_NewGridData.Clone(), GridPlaceholder.ChangeGridAnim.None);
         }
 
         public void ExecuteBuild()
@@ -48,13 +48,13 @@ namespace LevelEditor
             // ExecuteGroupBuild assume one is present.
             if (m_Canvas.GetPlaceholderAt(m_Position))
             {
-                m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_NewGridData, GridPlaceholder.ChangeGridAnim.Build);
+                m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_NewGridData.Clone(), GridPlaceholder.ChangeGridAnim.Build);
             }
         }
 
         public void ExecuteGroupBuild()
         {
-            m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_NewGridData, GridPlaceholder.ChangeGridAnim.GroupBuild);
+            m_Canvas.GetPlaceholderAt(m_Position).ChangeGridData(m_NewGridData.Clone(), GridPlaceholder.ChangeGridAnim.GroupBuild);
         }
     }
 
