@@ -86,10 +86,11 @@ public class AudioSubMenuListener : MonoBehaviour
     private void handleOnSetDefault()
     {
         // Defaults are set with the opposite flag pair to refresh, which goes through the
-        // selector's change path so the configurables are updated too.
-        m_MainVolumeSelector.Set(Configuration.s_Audio_MainVolume, false, true);
-        m_BgmVolumeSelector.Set(Configuration.s_Audio_MusicVolume, false, true);
-        m_SfxVolumeSelector.Set(Configuration.s_Audio_SoundVolume, false, true);
+        // selector's change path so the configurables are updated too. The values are a clean
+        // config.ini's volumes.
+        m_MainVolumeSelector.Set(5, false, true);
+        m_BgmVolumeSelector.Set(2, false, true);
+        m_SfxVolumeSelector.Set(5, false, true);
     }
 
     /// <summary>

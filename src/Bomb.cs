@@ -160,7 +160,8 @@ public class Bomb : MonoBehaviour
                     }
                 }
 
-                // Sets the diamond within m_BurningRange on fire.
+                // Sets the diamond within m_BurningRange on fire; spawn tiles are spared, as the
+                // players on them are.
                 for (int dx = -m_BurningRange; dx <= m_BurningRange; ++dx)
                     for (int dy = Mathf.Abs(dx) - m_BurningRange; dy <= m_BurningRange - Mathf.Abs(dx); ++dy)
                         burnGrid(LandingPosition + new Vector2Int(dx, dy), Mathf.Abs(dx) + Mathf.Abs(dy));
@@ -196,7 +197,7 @@ public class Bomb : MonoBehaviour
     {
         var grid = MapManager.GetGrid(gridPos);
 
-        if (grid == null || !grid.IsEnterable) return;
+        if (grid == null || !grid.IsEnterable || grid.TypeName == "spawn") return;
 
         BurningEffect effect = new BurningEffect();
         // The fire particle is created only if the holder accepts the effect, so a refused effect

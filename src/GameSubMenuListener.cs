@@ -151,23 +151,23 @@ public class GameSubMenuListener : MonoBehaviour
     private void handleOnSetDefault()
     {
         // 語言
-        m_LangaugeSelector.Set(Configuration.s_Game_Language, false, true);
+        m_LangaugeSelector.Set((int)Configuration.GetSystemLanguage(), false, true);
 
         // 關卡規則
-        m_CollapseRuleSelector.Set(Configuration.s_Game_LevelRule_Collapse, false, true);
-        m_MasterSlaveRuleSelector.Set(Configuration.s_Game_LevelRule_MultiMasterSlave, false, true);
+        m_CollapseRuleSelector.Set(0, false, true);
+        m_MasterSlaveRuleSelector.Set(0, false, true);
 
         // 遊戲內顯示玩家名稱
-        m_ShowPlayerNameInGameSelector.Set(Configuration.s_Game_ShowPlayerNameInGame, false, true);
+        m_ShowPlayerNameInGameSelector.Set(1, false, true);
 
         // 開啟搖杆震動
-        m_EnableJoystickVibration.Set(Configuration.s_Game_EnableJoystickVibration, false, true);
+        m_EnableJoystickVibration.Set(1, false, true);
 
         // 開啟ai代打
-        m_EnableReplaceAIInGame.Set(Configuration.s_Game_EnableAiReplacementInGame, false, true);
+        m_EnableReplaceAIInGame.Set(1, false, true);
 
         // 開啟全關卡隨機
-        m_EnableRandomlyChooseAllLevelsInRoundMatch.Set(Configuration.s_Game_RandomlyChooseAllLevelsInRoundMatch, false, true);
+        m_EnableRandomlyChooseAllLevelsInRoundMatch.Set(0, false, true);
     }
 
     #region ConfigurableData值改變Callback

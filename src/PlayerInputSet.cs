@@ -32,12 +32,12 @@ public class PlayerInputSet
     }
 
     /// <summary>
-    /// Takes a joystick that Rewired has already given to this player.
+    /// Takes a joystick that Rewired has already given to this player; the last active device
+    /// changes once the player uses it.
     /// </summary>
     public void AutoUseJoystick(int id)
     {
         m_JoystickId = id;
-        setLastActiveInputDevice(InputDevice.Joystick);
     }
 
     /// <summary>

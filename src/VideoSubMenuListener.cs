@@ -88,9 +88,9 @@ public class VideoSubMenuListener : MonoBehaviour
 	private void handleOnSetDefault()
 	{
 		// Default fullscreen is whatever the screen is now, while resolution resets to the
-		// configured default.
+		// configured default, the last and largest entry.
 		m_FullscreenSelector.Set(Screen.fullScreen ? 1 : 0, false, true);
-		m_ResolutionSelector.Set(Configuration.s_Video_Resolution, false, true);
+		m_ResolutionSelector.Set(VideoSettingsManager.Instance.CurrentResolutions.Count - 1, false, true);
 	}
 
 	private void setResolution(int value)

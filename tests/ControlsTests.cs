@@ -177,12 +177,14 @@ public class ControlsTests
             var image = go.GetComponent<Image>();
             Assert.Same(sprites["m_KeyboardGlyph"], image.sprite);
 
-            ReInput.Host.ConnectJoystick(4, "Pad", 0);
-            Assert.Same(sprites["m_GeneralJoystickGlyph"], image.sprite);
+            // Taking a joystick after using the keyboard leaves the keyboard glyph until the joystick is used.
             Tap(KeyCode.W);
+            ReInput.Host.ConnectJoystick(4, "Pad", 0);
             Assert.Same(sprites["m_KeyboardGlyph"], image.sprite);
             ReInput.Host.SetActiveController(0, ControllerType.Joystick, 4);
             Assert.Same(sprites["m_GeneralJoystickGlyph"], image.sprite);
+            Tap(KeyCode.W);
+            Assert.Same(sprites["m_KeyboardGlyph"], image.sprite);
         }
     }
 }

@@ -123,8 +123,8 @@ public class ModeTests
 
     // J16: the level's flag picks one mode; in a running round it turns on (OnModeActivate), acts on the players and
     // tiles, and the round's end stops it: lights off and back on; the ghost appears, chases a player and kills it;
-    // a bomb's warning mark shows, the blast kills the player off the spawn tiles and sets the tiles around on fire
-    // that dies out; the storm spawns an umbrella and strikes the player without one.
+    // a bomb's warning mark shows, the blast kills the player off the spawn tiles and sets the tiles around but the
+    // spawn tiles on fire that dies out, the player on a spawn tile living through it; the storm spawns an umbrella and strikes the player without one.
     [Theory]
     [InlineData(Env.BlackOut)]
     [InlineData(Env.GameOfTag)]
@@ -195,9 +195,10 @@ public class ModeTests
                 Assert.True(EngineHost.RunUntil(() => bomb.State == Bomb.BombState.Burning, 100));
                 Assert.True(byX[0].IsDead());
                 Vector2Int land = bomb.LandingPosition;
-                Assert.All(Grids().Where(g => Mathf.Abs(g.Position.x - land.x) <= 2), g => Assert.True(Burning(g)));
+                Assert.All(Grids().Where(g => Mathf.Abs(g.Position.x - land.x) <= 2), g => Assert.Equal(g.TypeName != "spawn", Burning(g)));
                 // Bombs keep falling while the raid lasts; once it is over the fire dies out (2 s at the edge, 3 s at the centre).
                 Assert.True(EngineHost.RunUntil(() => events.Count == 2, 400));
+                Assert.False(byX[1].IsDead());
                 Assert.True(EngineHost.RunUntil(() => !Grids().Any(Burning), 350));
                 Assert.True(mark == null);
             }

@@ -164,7 +164,8 @@ public class SettingsTests
         }
     }
 
-    // Reset sets the page's values through its selectors: the page turns dirty, live audio and the file stay until Apply.
+    // Reset sets the page's values to a clean config.ini's through its selectors: the page turns dirty, live audio and
+    // the file stay until Apply.
     [Fact]
     public void ResetChangesThePageButSavesNothingUntilApplied()
     {
@@ -172,19 +173,54 @@ public class SettingsTests
         {
             BootToTitle();
             var page = CreateAudioPage();
+            Step(Selector(page, "m_MainVolumeSelector"), KeyCode.A);
+            Step(Selector(page, "m_BgmVolumeSelector"), KeyCode.D);
+            Click(Button(page, "m_ApplyButton"));
             string before = File.ReadAllText(ApplicationDataPath.ConfigDataPath);
+            Assert.Contains("MainVolume=4", before);
 
             Click(Button(page, "m_ResetButton"));
             var main = (ConfigurableInt)page.Configurables.GetConfigurable("Audio", "MainVolume");
             Assert.True(page.IsOptionDirty);
             Assert.Equal(Selector(page, "m_MainVolumeSelector").value, main.GetValue());
-            Assert.Equal(Configuration.s_Audio_MainVolume, main.GetValue());
-            Assert.Equal(0.5f, AudioManager.Instance.MasterVolumePercent);
+            Assert.Equal(new[] { 5, 2, 5 }, new[] { "m_MainVolumeSelector", "m_BgmVolumeSelector", "m_SfxVolumeSelector" }.Select(f => Selector(page, f).value));
+            Assert.Equal(0.4f, AudioManager.Instance.MasterVolumePercent);
             Assert.Equal(before, File.ReadAllText(ApplicationDataPath.ConfigDataPath));
 
             Click(Button(page, "m_ApplyButton"));
-            Assert.Equal(Configuration.s_Audio_MainVolume / 10f, AudioManager.Instance.MasterVolumePercent);
-            Assert.Contains("MainVolume=" + Configuration.s_Audio_MainVolume, File.ReadAllText(ApplicationDataPath.ConfigDataPath));
+            Assert.Equal(0.5f, AudioManager.Instance.MasterVolumePercent);
+            Assert.Contains("MainVolume=5", File.ReadAllText(ApplicationDataPath.ConfigDataPath));
+        }
+    }
+
+    // Reset on the Game and Video pages sets a clean config.ini's values: the system language, the rules' defaults
+    // (Collapse off, player names on) and the largest resolution.
+    [Fact]
+    public void GameAndVideoResetSetCleanConfigValues()
+    {
+        using (new World())
+        {
+            BootToTitle();
+            var page = CreateGamePage();
+            Click(Button(page, "m_ResetButton"));
+            var fields = new[] { "m_LangaugeSelector", "m_CollapseRuleSelector", "m_MasterSlaveRuleSelector", "m_ShowPlayerNameInGameSelector",
+                "m_EnableJoystickVibration", "m_EnableReplaceAIInGame", "m_EnableRandomlyChooseAllLevelsInRoundMatch" };
+            Assert.Equal(new[] { (int)Configuration.GetSystemLanguage(), 0, 0, 1, 1, 1, 0 }, fields.Select(f => Selector(page, f).value));
+            Assert.False(((ConfigurableBoolean)page.Configurables.GetConfigurable("Game", "LevelRule-Collapse")).GetValue());
+        }
+        using (new World())
+        {
+            BootToTitle();
+            var page = CreatePage<VideoSubMenuListener>("Video", holder =>
+            {
+                AddConfigurable<ConfigurableInt>(holder, "Video", "Resolution", -1);
+                AddConfigurable<ConfigurableBoolean>(holder, "Video", "Fullscreen", false);
+            }, ("m_ResolutionSelector", 1), ("m_FullscreenSelector", 1));
+            var resolution = Selector(page, "m_ResolutionSelector");
+            Step(resolution, KeyCode.A);
+            Assert.Equal(resolution.MaxValue - 1, resolution.value);
+            Click(Button(page, "m_ResetButton"));
+            Assert.Equal(resolution.MaxValue, resolution.value);
         }
     }
 
