@@ -549,6 +549,10 @@ public class CustomMatchSettingsState : PreStartState
         }
         else
         {
+            // The generated level's time and size are the ones its own selectors show.
+            m_LevelSetup.Time = (int)m_PCGTimeSelector.Selector.value;
+            m_LevelSetup.PCGSize = (int)m_PCGSizeSelector.Selector.value;
+
             //Change Navigation
             (m_CustomMatchPageSelector).navigation = m_CustomMatchPageSelector.navigation.GetModifiedNavigation(NavigationDirection.Down, m_PCGLevelPage.FirstSelectable);
             (m_EnvironmentPanelHeadSelector).navigation = m_EnvironmentPanelHeadSelector.navigation.GetModifiedNavigation(NavigationDirection.Up, m_PCGLevelPage.LastSelector);
@@ -960,15 +964,15 @@ public class CustomMatchSettingsState : PreStartState
         AudioManager.StopMusic(1f);
         
 
-        var lvl = (m_LevelSetup.LvlType == CustomMatchLevelSetup.LevelType.PCGLevel)
-            ? LevelDataManager.GetProceduralLevel()
-            : Level.Factory.GetLevelCloneSynchronously(m_LevelSetup.ReferenceLevel);
-
         if (m_LevelSetup.LvlType == CustomMatchLevelSetup.LevelType.PCGLevel)
         {
             // The generator's tile table is given the live dictionary, not a copy.
             MapGenerator.GridProbTable = m_LevelSetup.PCGGridProbs;
         }
+
+        var lvl = (m_LevelSetup.LvlType == CustomMatchLevelSetup.LevelType.PCGLevel)
+            ? LevelDataManager.GetProceduralLevel(m_LevelSetup.PCGSize)
+            : Level.Factory.GetLevelCloneSynchronously(m_LevelSetup.ReferenceLevel);
 
         LevelInitializer.InitializeLevel(ref lvl);
         // TimeId and Goal are written to the level's own settings, and the next line then replaces

@@ -232,10 +232,11 @@ public class LevelDataManager : MonoBehaviour
         return rtn;
     }
 
-    public static Level GetProceduralLevel()
+    public static Level GetProceduralLevel(int size)
     {
         // Random.Range with ints excludes the upper bound, so the seed is 0 to int.MaxValue - 1.
         Level rtn = Level.Factory.GetProceduralLevel(UnityEngine.Random.Range(0, int.MaxValue));
+        rtn.Size = new Vector2Int(size, size);
         LevelInitializer.InitializeLevel(ref rtn);
         return rtn;
     }

@@ -489,6 +489,49 @@ public class MatchSetupTests
         }
     }
 
+    // J12: on the generated level's page the host leaves the time as shown, picks size 13, basic 0,
+    // teleport 0 and spike 10; the level is generated 13 by 13 with more spike than basic tiles, and
+    // the match uses the shown time rather than the one left by the hand-made level.
+    [Fact]
+    public void CustomMatchGeneratedLevelTakesShownTimeChosenSizeAndTileChances()
+    {
+        using (new World())
+        {
+            var scene = PreStartScene.Load(roundMatch: false);
+            JoinAndReady(0);
+            PreStartScene.Press(0, "AddAI");
+            EngineHost.RunFrames(15);
+            PreStartScene.Press(0, "UIConfirm");
+            Assert.Same(scene.Custom, scene.Fsm.CurrState);
+            PreStartScene.Press(0, "UIConfirm");          // page selector
+            PreStartScene.Push(0, 1);
+            PreStartScene.Press(0, "UIConfirm");          // time
+            int time = (int)scene.Selected(0).GetComponent<Selector>().value;
+            Assert.NotEqual(LevelDataManager.GetLevelDetail(LevelDataManager.FilteredLevelIds[0].Key).Settings.TimeId, time);
+            PreStartScene.Press(0, "UIConfirm");          // size
+            for (int i = 0; i < 3; i++) PreStartScene.Push(0, 1);
+            PreStartScene.Press(0, "UIConfirm");          // basic
+            for (int i = 0; i < 10; i++) PreStartScene.Push(0, -1);
+            // Teleports are left out: the boot's teleport type has no parameters for the legality check.
+            for (int i = 0; i < 3; i++) PreStartScene.Press(0, "UIConfirm");
+            PreStartScene.Push(0, -1);
+            for (int i = 0; i < 5; i++) PreStartScene.Press(0, "UIConfirm");
+            Assert.Equal("PCG-spike", scene.Selected(0).name);
+            for (int i = 0; i < 9; i++) PreStartScene.Push(0, 1);
+            // The level's seed is drawn from Unity's generator, so a fixed state gives the same board every run.
+            UnityEngine.Random.InitState(1);
+            for (int i = 0; i < 4 + LevelSettings.GetEnvironmentTypeList().Count + 1; i++) PreStartScene.Press(0, "UIConfirm");
+            Assert.Equal("GameStart", scene.Selected(0).name);
+
+            Level level = MatchManager.Instance.CurrentLevel;
+            Assert.True(level.IsRandomlyGenerated);
+            Assert.Equal(new Vector2Int(13, 13), level.Size);
+            Assert.Equal(169, level.Grids.Length);
+            Assert.True(level.Grids.Count(g => g.TypeName == "spike") > level.Grids.Count(g => g.TypeName == "basic"));
+            Assert.Equal(time, level.Settings.TimeId);
+        }
+    }
+
     // Rule: "all ready" needs at least one occupied slot and every occupied slot ready; losing it stops the
     // count-down, so the round page is never reached.
     [Fact]
