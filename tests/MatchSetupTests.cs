@@ -484,8 +484,8 @@ public class MatchSetupTests
         }
     }
 
-    // J12: on the generated level's page the host leaves the time as shown, picks size 13, basic 0,
-    // teleport 0 and spike 10; the level is generated 13 by 13 with more spike than basic tiles, and
+    // J12: on the generated level's page the host leaves the time as shown, picks size 13, basic 0
+    // and spike 10; the level is generated 13 by 13 with more spike than basic tiles, and
     // the match uses the shown time rather than the one left by the hand-made level.
     [Fact]
     public void CustomMatchGeneratedLevelTakesShownTimeChosenSizeAndTileChances()
@@ -507,10 +507,7 @@ public class MatchSetupTests
             for (int i = 0; i < 3; i++) PreStartScene.Push(0, 1);
             PreStartScene.Press(0, "UIConfirm");          // basic
             for (int i = 0; i < 10; i++) PreStartScene.Push(0, -1);
-            // Teleports are left out: the boot's teleport type has no parameters for the legality check.
-            for (int i = 0; i < 3; i++) PreStartScene.Press(0, "UIConfirm");
-            PreStartScene.Push(0, -1);
-            for (int i = 0; i < 5; i++) PreStartScene.Press(0, "UIConfirm");
+            for (int i = 0; i < 8; i++) PreStartScene.Press(0, "UIConfirm");
             Assert.Equal("PCG-spike", scene.Selected(0).name);
             for (int i = 0; i < 9; i++) PreStartScene.Push(0, 1);
             // The level's seed is drawn from Unity's generator, so a fixed state gives the same board every run.
