@@ -58,11 +58,7 @@ public class SettingsTests
             using (new World())
             {
                 BootToTitle();
-                var page = CreatePage<VideoSubMenuListener>("Video", holder =>
-                {
-                    AddConfigurable<ConfigurableInt>(holder, "Video", "Resolution", -1);
-                    AddConfigurable<ConfigurableBoolean>(holder, "Video", "Fullscreen", false);
-                }, ("m_ResolutionSelector", 1), ("m_FullscreenSelector", 1));
+                var page = CreateVideoPage();
                 var resolution = Selector(page, "m_ResolutionSelector");
                 Assert.Equal(6, resolution.MaxValue);
                 Assert.Equal(6, resolution.value);
@@ -211,11 +207,7 @@ public class SettingsTests
         using (new World())
         {
             BootToTitle();
-            var page = CreatePage<VideoSubMenuListener>("Video", holder =>
-            {
-                AddConfigurable<ConfigurableInt>(holder, "Video", "Resolution", -1);
-                AddConfigurable<ConfigurableBoolean>(holder, "Video", "Fullscreen", false);
-            }, ("m_ResolutionSelector", 1), ("m_FullscreenSelector", 1));
+            var page = CreateVideoPage();
             var resolution = Selector(page, "m_ResolutionSelector");
             Step(resolution, KeyCode.A);
             Assert.Equal(resolution.MaxValue - 1, resolution.value);
@@ -331,6 +323,15 @@ public class SettingsTests
             AddConfigurable<ConfigurableInt>(holder, "Audio", "MusicVolume", 2);
             AddConfigurable<ConfigurableInt>(holder, "Audio", "SoundVolume", 5);
         }, ("m_MainVolumeSelector", 10), ("m_BgmVolumeSelector", 10), ("m_SfxVolumeSelector", 10));
+    }
+
+    private static OptionSubMenuState CreateVideoPage()
+    {
+        return CreatePage<VideoSubMenuListener>("Video", holder =>
+        {
+            AddConfigurable<ConfigurableInt>(holder, "Video", "Resolution", -1);
+            AddConfigurable<ConfigurableBoolean>(holder, "Video", "Fullscreen", false);
+        }, ("m_ResolutionSelector", 1), ("m_FullscreenSelector", 1));
     }
 
     private static OptionSubMenuState CreateGamePage()
