@@ -540,6 +540,8 @@ public class CustomMatchSettingsState : PreStartState
             // would go out of range.
             var index = (int)m_LevelSelector.Selector.value;
             m_LevelSetup.ReferenceLevel = LevelDataManager.GetLevelDetail(LevelDataManager.FilteredLevelIds[index].Key);
+            // The hand-made level's time is the one its own page shows.
+            m_LevelSetup.Time = (int)m_TimeSelector.Selector.value;
 
             //Change Navigation
             (m_CustomMatchPageSelector).navigation = m_CustomMatchPageSelector.navigation.GetModifiedNavigation(NavigationDirection.Down, m_CustomLevelPage.FirstSelectable);

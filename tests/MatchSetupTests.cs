@@ -524,6 +524,32 @@ public class MatchSetupTests
         }
     }
 
+    // J12: the host looks at the generated level's page and goes back to the hand-made level; the match
+    // takes the time the hand-made page shows, not the generated page's.
+    [Fact]
+    public void CustomMatchBackOnHandMadeLevelTakesItsShownTime()
+    {
+        using (new World())
+        {
+            var scene = PreStartScene.Load(roundMatch: false);
+            JoinAndReady(0);
+            PreStartScene.Press(0, "AddAI");
+            EngineHost.RunFrames(15);
+            PreStartScene.Press(0, "UIConfirm");
+            PreStartScene.Press(0, "UIConfirm");          // page selector
+            PreStartScene.Push(0, 1);
+            PreStartScene.Push(0, -1);
+            var reference = LevelDataManager.GetLevelDetail(LevelDataManager.FilteredLevelIds[0].Key);
+            Assert.NotEqual(reference.Settings.TimeId, (int)scene.Field<Selector>(scene.Field<object>(scene.Custom, "m_PCGTimeSelector"), "Selector").value);
+            for (int i = 0; i < 20 && scene.Selected(0).name != "GameStart"; i++) PreStartScene.Press(0, "UIConfirm");
+            Assert.Equal("GameStart", scene.Selected(0).name);
+
+            Level level = MatchManager.Instance.CurrentLevel;
+            Assert.Equal(reference.RawLevelName, level.RawLevelName);
+            Assert.Equal(reference.Settings.TimeId, level.Settings.TimeId);
+        }
+    }
+
     // Rule: "all ready" needs at least one occupied slot and every occupied slot ready; losing it stops the
     // count-down, so the round page is never reached.
     [Fact]
