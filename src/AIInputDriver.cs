@@ -546,8 +546,9 @@ public class AIInputDriver : BaseInputDriver
                 if (alpha < tempScore)
                 {
                     alpha = tempScore;
-                    // bestMove is shared by reference with every recursion level.
-                    bestMove = (Direction)i;
+                    // bestMove is shared by reference with every recursion level; only the root sets it.
+                    if (depth == mapData.maxSearchLevel)
+                        bestMove = (Direction)i;
                 }
                 gameState.playerPosition[currentPlayer] = originalPosition;
                 gameState.gridOwner[index] = preOwnerIndex;
@@ -607,7 +608,8 @@ public class AIInputDriver : BaseInputDriver
                 if (beta > tempScore)
                 {
                     beta = tempScore;
-                    bestMove = (Direction)i;
+                    if (depth == mapData.maxSearchLevel)
+                        bestMove = (Direction)i;
                 }
 
                 gameState.playerPosition[currentPlayer] = originalPosition;
@@ -675,7 +677,7 @@ public class AIInputDriver : BaseInputDriver
                 // restored for the next exit.
                 int preOwnerIndex = gameState.gridOwner[positionIndex];
                 gameState.playerPosition[currentPlayer] = finalTargetList[i].Grid.Position;
-                sum += AlphaBetaPruning(ref bestMove, tempScore, depth, alpha, beta, (currentPlayer % mapData.playerNum));
+                sum += AlphaBetaPruning(ref bestMove, tempScore, depth, alpha, beta, ((currentPlayer + 1) % mapData.playerNum));
                 gameState.playerPosition[currentPlayer] = tempPosition;
                 gameState.gridOwner[positionIndex] = preOwnerIndex;
             }
@@ -686,7 +688,7 @@ public class AIInputDriver : BaseInputDriver
         }
         else
         {
-            teleportScoreSum = AlphaBetaPruning(ref bestMove, tempScore, depth, alpha, beta, (currentPlayer % mapData.playerNum));
+            teleportScoreSum = AlphaBetaPruning(ref bestMove, tempScore, depth, alpha, beta, ((currentPlayer + 1) % mapData.playerNum));
         }
         return teleportScoreSum;
     }
