@@ -58,7 +58,7 @@ public class AnimatedPointerInteractable : MonoBehaviour,
     // The pop shrinks from the clicked multiple back to the hover or rest size; e.g. hovered 0.18
     // with multiplier 1.6 starts at 0.288.
     m_PopTwner = TweenManager.Instance.Tween(
-        EasingFunction.Ease.EaseOutSine, /*time=*/6f,
+        EasingFunction.Ease.EaseOutSine, /*time=*/m_ShirnkTime,
         (float progress) => {
           m_Transform.localScale =
               Vector3.LerpUnclamped(scale * m_ClickedMultiplier, scale,
