@@ -93,6 +93,10 @@ public class AudioManager : MonoBehaviour
 			var req = m_SfxQueue[i];
 
 			var clip = Instance.m_SoundTable.GetRandomSfxClipFromName(req.Name);
+			if (clip == null)
+			{
+				continue;
+			}
 			var position = m_Listener.transform.position;
 			var source = PlayClipAtPointWithPitch(clip, position, req.Volume, req.Pitch);
 			// Parenting to the listener keeps the sound at the listener as it moves.
@@ -310,6 +314,10 @@ public class AudioManager : MonoBehaviour
 		if (Instance.m_Listener != null)
 		{
 			var clip = Instance.m_SoundTable.GetRandomSfxClipFromName(soundName);
+			if (clip == null)
+			{
+				return;
+			}
 			var position = Instance.m_Listener.transform.position;
 			var source = PlayClipAtPointWithPitch(clip, position, Instance.SfxVolumePercent * Instance.MasterVolumePercent, pitch);
 			source.transform.SetParent(Instance.m_Listener.transform);
