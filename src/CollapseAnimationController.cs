@@ -78,6 +78,8 @@ public class CollapseAnimationController : GridComponent
     {
         if (currNum > c_MaxScrewCount)
             currNum = c_MaxScrewCount;
+        if (currNum < 0)
+            currNum = 0;
         if (prevNum > c_MaxScrewCount)
             prevNum = c_MaxScrewCount;
 
