@@ -72,6 +72,7 @@ public class EffectOnInvincible : MonoBehaviour
           }
         }
       }
+      m_PlayerController.MeshColor = Color.Lerp(m_PlayerController.PlayerColor, m_FlickringColor, m_FlickringTimer);
     }
   }
 }

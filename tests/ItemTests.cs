@@ -274,10 +274,14 @@ public class ItemTests
             Assert.Equal(5.2f, a.PhysicalSpeed, 3);
             Assert.Equal(-9999, a.AdditionalPriority);
             Assert.Equal(3f, Object.FindObjectOfType<InvincibleEffect>().DestroyDelay);
+            // The invincible player's mesh flickers away from its colour.
+            EngineHost.RunFrames(3);
+            Assert.NotEqual(a.PlayerColor, a.MeshColor);
             Assert.False(a.ChangeStatus(StatusManager.StatusIdentity.Slow));
             Assert.False(a.ChangeStatus(StatusManager.StatusIdentity.Dead));
             Assert.True(EngineHost.RunUntil(() => a.CurrStatus is Alive, 110));
             Assert.Equal(0, a.AdditionalPriority);
+            Assert.Equal(a.PlayerColor, a.MeshColor);
             Assert.Equal(4f, a.PhysicalSpeed, 3);
 
             Assert.True(b.ChangeStatus(StatusManager.StatusIdentity.Confused));
