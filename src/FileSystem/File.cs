@@ -26,15 +26,15 @@ namespace FileSystem
 
         public static string ReadAllText(string path, Encoding encoding)
         {
-            // The encoding argument is not passed on; the default reader encoding is used.
-            return System.IO.File.ReadAllText(path);
+            // The encoding argument is passed on to the reader.
+            return System.IO.File.ReadAllText(path, encoding);
         }
 
 
         public static void WriteAllText(string path, string text, Encoding encoding)
         {
-            // The encoding argument is not passed on; the default writer encoding is used.
-            System.IO.File.WriteAllText(path, text);
+            // The encoding argument is passed on to the writer.
+            System.IO.File.WriteAllText(path, text, encoding);
         }
 
         /// <summary>
