@@ -190,9 +190,8 @@ public class GameOverAnimation : MonoBehaviour {
     public void _Update(float timeStep) {
         float fNumGrid = (float) numGrid;
         // Completion means every grid counted as finished. Winner grids are hidden and never reach
-        // END, so whether completeCount can reach numGrid depends on how many winner grids there
-        // are.
-        if (!isComplete && completeCount >= fNumGrid) {
+        // END, so they are left out of the count needed for completion.
+        if (!isComplete && completeCount >= fNumGrid - numWinner) {
             Debug.Log("complete!!!");
             isComplete = true;
         }
