@@ -307,6 +307,7 @@ public class Ghost : MonoBehaviour
                     }
 
                     justifyMoveDir();
+                    initMove();
                 }
 
                 m_ChasingTimer += timeStep;
