@@ -189,7 +189,7 @@ public class GhostMode : ModeParent
         }
 
         // The first entry in the path is the neighbouring cell, so this gives a unit step. When
-        // start equals end, the path holds only zero, so the result is minus the position.
+        // start equals end, the path holds only that cell, so the result is zero.
         return minPath[0] - m_Ghosts[index].Position;
     }
 
@@ -243,7 +243,7 @@ public class GhostMode : ModeParent
         if (start.x == end.x && start.y == end.y)
         {
             List<Vector2Int> l = new List<Vector2Int>();
-            l.Add(Vector2Int.zero);
+            l.Add(start);
             return l;
         }
         bool isFound = false;
