@@ -13,6 +13,7 @@ public class ImageLoadingTask : ILoadingTask
 
     private string m_FilePath;
     private Texture2D m_OutputTexture;
+    private volatile byte[] m_Bytes;
 
     public bool IsComplete
     {
@@ -46,13 +47,15 @@ public class ImageLoadingTask : ILoadingTask
 
     public IEnumerator Work()
     {
-        // Texture2D.LoadImage is a Unity API being called off the main thread.
+        // Only the file read runs off the main thread; Texture2D.LoadImage is a Unity API and runs here.
         new Thread(() => { performLoadingImage(); }).Start();
-        while (!IsComplete)
+        while (m_Bytes == null)
         {
-            // Polls once per frame until the worker sets Progress.
+            // Polls once per frame until the worker has read the file.
             yield return 0;
         }
+        m_OutputTexture.LoadImage(m_Bytes);
+        Progress = 1.0f;
     }
 
     private void performLoadingImage()
@@ -61,9 +64,8 @@ public class ImageLoadingTask : ILoadingTask
         // If the read throws, Progress never reaches 1 and Work waits forever.
         var bytes = FileSystem.File.ReadAllBytes(m_FilePath);
         Debug.Log("Work");
-        m_OutputTexture.LoadImage(bytes);
+        m_Bytes = bytes;
         Debug.Log("Work");
-        Progress = 1.0f;
     }
 
     public Texture2D OutputTexture
