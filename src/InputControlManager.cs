@@ -74,6 +74,22 @@ public class InputControlManager : MonoBehaviour
             m_InputSets[i].OnLastActiveInputDeviceChanged += (InputDevice device, JoystickType joystickType) => { OnLastActiveInputDeviceChanged(id, device, joystickType); };
         }
 
+        foreach (Joystick joystick in ReInput.controllers.Joysticks)
+        {
+            int joystickId = joystick.id;
+            m_JoystickIds.Add(joystickId);
+            bool addToPlayer = false;
+            foreach (Player player in ReInput.players.Players)
+            {
+                if (player.controllers.ContainsController(ControllerType.Joystick, joystickId))
+                {
+                    m_InputSets[player.id].AutoUseJoystick(joystickId);
+                    addToPlayer = true;
+                }
+            }
+            if (!addToPlayer) m_IdleJoystickIds.Add(joystickId);
+        }
+
         m_InputModule = FindObjectOfType<RewiredStandaloneInputModule>();
         // Only the PC glyph table is loaded here; the NX table is not read in this class.
         m_ActionGlyphTable = m_PC_ActionGlyphData.GetTable();

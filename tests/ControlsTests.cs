@@ -147,6 +147,25 @@ public class ControlsTests
         }
     }
 
+    // J8: joysticks plugged in before the game starts are counted: one held by a player is used by that player, a
+    // free one waits to be handed out.
+    [Fact]
+    public void JoysticksConnectedBeforeStartAreCounted()
+    {
+        using (new World())
+        {
+            Boot.CreatePreLoadScene();
+            ReInput.Host.ConnectJoystick(5, "Pad");
+            ReInput.Host.ConnectJoystick(6, "Pad", 2);
+            Assert.True(Boot.RunToTitle());
+            var input = InputControlManager.Instance;
+            Assert.Equal(2, input.NumOfJoysticks);
+            Assert.Equal(6, input.GetPlayerInputSet(2).JoystickId);
+            Assert.True(input.AllocateJoystickForPlayer(1, out int id));
+            Assert.Equal(5, id);
+        }
+    }
+
     // J8: an action glyph shows the keyboard or joystick glyph of the device the player last used.
     [Fact]
     public void ActionGlyphFollowsLastActiveDevice()

@@ -26,7 +26,7 @@ namespace Rewired
         }
 
         public ControllerType type { get; }
-        internal int id { get; }
+        public int id { get; }
         internal string name { get; }
         internal bool isConnected { get; set; } = true;
 

@@ -1,5 +1,5 @@
 // Stand-in for Rewired's Rewired.ReInput (the input library is not available here): the static entry to the
-// players, the actions, the user data store and the controller connection events.
+// players, the actions, the user data store, the connected joysticks and the controller connection events.
 // What Rewired reads from its editor data (players, actions, keyboard maps) and from the devices is given by the
 // host's part, ReInput.Host (Host.cs).
 using System;
@@ -18,6 +18,7 @@ namespace Rewired
 
         static readonly PlayerHelper s_PlayerHelper = new PlayerHelper();
         static readonly MappingHelper s_MappingHelper = new MappingHelper();
+        static readonly ControllerHelper s_ControllerHelper = new ControllerHelper();
         static readonly Data.UserDataStore s_UserDataStore = new Data.UserDataStore();
 
         static ReInput()
@@ -31,6 +32,7 @@ namespace Rewired
 
         public static PlayerHelper players { get { return s_PlayerHelper; } }
         public static MappingHelper mapping { get { return s_MappingHelper; } }
+        public static ControllerHelper controllers { get { return s_ControllerHelper; } }
         public static Data.UserDataStore userDataStore { get { return s_UserDataStore; } }
 
         internal static IList<Player> AllPlayerList { get { return s_Players; } }
@@ -90,6 +92,14 @@ namespace Rewired
 
             /// <summary>The action with this name; null when none is defined.</summary>
             public InputAction GetAction(string actionName) { return FindAction(actionName); }
+        }
+
+        public sealed class ControllerHelper
+        {
+            internal ControllerHelper() { }
+
+            /// <summary>The connected joysticks, in connection order.</summary>
+            public IList<Joystick> Joysticks { get { return s_Joysticks.AsReadOnly(); } }
         }
     }
 
