@@ -62,11 +62,14 @@ public class InstantCameraAdapter : MonoBehaviour
     }
 
     /// <summary>
-    /// One-shot framing with no easing. The size is scaled by the box's pixel height over 1080 or
-    /// width over 1920, so a box 540 pixels tall at size 5 gives size 2.5.
+    /// One-shot framing with no easing. The size is scaled by the box's pixel height over the camera's
+    /// pixel height or width over its pixel width, so a box half the view tall at size 5 gives size 2.5.
     /// </summary>
     public void UpdateCameraPosition()
     {
+        if (m_Targets.Count == 0)
+            return;
+
         // original world width and height (assume aspect width 1920 and height 1080)
         float originHeight = 2f * m_Camera.orthographicSize;
         float originWidth = m_Camera.aspect * originHeight;
@@ -85,11 +88,11 @@ public class InstantCameraAdapter : MonoBehaviour
         // A box relatively taller than the view is limited by height, otherwise by width.
         if (targetAspect > rectAspect)
         {
-            newOrthographicSize = m_Camera.orthographicSize * (rectHeight / 1080f);
+            newOrthographicSize = m_Camera.orthographicSize * (rectHeight / m_Camera.pixelHeight);
         }
         else
         {
-            newOrthographicSize = m_Camera.orthographicSize * (rectWidth / 1920f);
+            newOrthographicSize = m_Camera.orthographicSize * (rectWidth / m_Camera.pixelWidth);
         }
 
         m_Camera.orthographicSize = newOrthographicSize;

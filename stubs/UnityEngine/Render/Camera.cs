@@ -47,6 +47,7 @@ namespace UnityEngine
         private int TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         private int TargetHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
 
+        public int pixelWidth { get { return TargetWidth; } }
         public int pixelHeight { get { return TargetHeight; } }
 
         public float aspect
