@@ -402,14 +402,22 @@ public class Level
 
             void performDeserialization(object stateInfo)
             {
-                var formatedData = JsonConvert.DeserializeObject<LevelFileData>(m_JsonData);
-                m_OutputLevel = new Level(new Guid(formatedData.UniqueId));
-                m_OutputLevel.IsRandomlyGenerated = false;
+                try
+                {
+                    var formatedData = JsonConvert.DeserializeObject<LevelFileData>(m_JsonData);
+                    m_OutputLevel = new Level(new Guid(formatedData.UniqueId));
+                    m_OutputLevel.IsRandomlyGenerated = false;
 
-                m_OutputLevel.FileName = m_FileName;
-                m_OutputLevel.FileFolder = m_Folder;
+                    m_OutputLevel.FileName = m_FileName;
+                    m_OutputLevel.FileFolder = m_Folder;
 
-                m_OutputLevel.loadFromLevelFileData(formatedData.Data);
+                    m_OutputLevel.loadFromLevelFileData(formatedData.Data);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                    m_OutputLevel = null;
+                }
 
                 Progress = 1.0f;
             }
