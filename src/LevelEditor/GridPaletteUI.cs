@@ -71,8 +71,8 @@ namespace LevelEditor
             paletteItemUI.OnClickCallback += handleOnClickGridPaletteItemUI;
 
             // Only single-cell items get a parameter panel, keyed by grid type name; a second
-            // single-cell item of the same type would make Add throw on the duplicate key.
-            if (item.Size == Vector2Int.one)
+            // single-cell item of the same type shares the panel already made for that type.
+            if (item.Size == Vector2Int.one && !m_ParameterPanelUIs.ContainsKey(item.GridData.TypeName))
             {
                 GridType type = GridTypeManager.GridTable.GetGridTypeByName(item.GridData.TypeName);
                 PaletteParameterPanelUI parameterPanel = Instantiate(m_ParameterPanelUIPrefab, m_ParameterPanelRoot).GetComponent<PaletteParameterPanelUI>();
@@ -263,13 +263,13 @@ namespace LevelEditor
         }
 
         /// <summary>
-        /// Returns the first item whose type matches, or null.
+        /// Returns the first single-cell item whose type matches, or null.
         /// </summary>
         private GridPaletteItemUI getPaletteItemUIOfType(string gridType)
         {
             foreach (var item in ItemUIs)
             {
-                if (item.Item.GridData.TypeName == gridType)
+                if (item.Item.Size == Vector2Int.one && item.Item.GridData.TypeName == gridType)
                     return item;
             }
             return null;
