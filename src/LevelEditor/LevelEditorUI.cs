@@ -296,6 +296,8 @@ namespace LevelEditor
 
         private void openGridList()
         {
+            if (State == UIState.ParameterPanel)
+                closeParameterUI();
             State = UIState.GridList;
             toggleUIMode(IsUIOn);
         }
