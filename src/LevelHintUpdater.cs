@@ -70,6 +70,9 @@ public class LevelHintUpdater : BaseHintUpdater
         m_hintInGame.gameObject.SetActive(false);
 
         m_cameraAdapter.SetTargets(new List<GameObject>());
+        for (int i = 0; i < m_cornersCameraAdapterDummies.Count; i++)
+            Destroy(m_cornersCameraAdapterDummies[i]);
+        m_cornersCameraAdapterDummies.Clear();
         // Removes the map by its object name, then removes the player objects from last to first.
         Destroy(GameObject.Find("LevelMap"));
 
