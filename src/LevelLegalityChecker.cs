@@ -400,6 +400,8 @@ public static class LevelLegalityChecker
             //test if tp groups connect
             List<List<int>> isConnectedTo = new List<List<int>>();
             List<List<int>> canConnectTo = new List<List<int>>();
+            List<List<int>> InIslands = InGroups.Select(g => new List<int>(g)).ToList();
+            List<List<int>> OutIslands = OutGroups.Select(g => new List<int>(g)).ToList();
 
             for(int i = 0; i < IslandsWithBEntryTP.Count; i++)
             {
@@ -411,7 +413,7 @@ public static class LevelLegalityChecker
                     {
                         // From here the island ids in InGroups and OutGroups are replaced with
                         // component indices.
-                        int index = IslandsWithBEntryTP[i].FindIndex(g => g == InGroups[TP][j]);
+                        int index = IslandsWithBEntryTP[i].FindIndex(g => g == InIslands[TP][j]);
                         if(index != -1)
                         {
                             InGroups[TP][j] = i;
@@ -420,7 +422,7 @@ public static class LevelLegalityChecker
                     }
                     for(int j = 0; j < OutGroups[TP].Count; j++)
                     {
-                        int index = IslandsWithBEntryTP[i].FindIndex(g => g == OutGroups[TP][j]);
+                        int index = IslandsWithBEntryTP[i].FindIndex(g => g == OutIslands[TP][j]);
                         if(index != -1)
                         {
                             OutGroups[TP][j] = i;
