@@ -195,6 +195,15 @@ public class MapGenerator
                 {
                     isEligible = false;
 
+                    guard++;
+
+                    if (guard == total)
+                    {
+                        Debug.Log("no more space, give up master slave pairs");
+                        giveUp = true;
+                        break;
+                    }
+
                     continue;
                 }
 
