@@ -423,7 +423,7 @@ public class MasterAnimationController : GridComponent
         {
             // Corner indices become world positions measured from the lower-left tile edge at
             // height 0.1.
-            vertices.Add(new Vector3(currentVertex[i].x, 0, currentVertex[i].y) + boundVertex);
+            vertices.Add(new Vector3(currentVertex[i].x, 0, currentVertex[i].y) * worldOffset + boundVertex);
         }
 
         return vertices;
