@@ -166,7 +166,9 @@ public class MessageMgr : MonoBehaviour
     public void OnClose()
     {
         AudioManager.Play2dSound(m_CancelSound);
-        Close();
+        Action endAction = FEndAction;
+        FEndAction = null;
+        if (endAction != null) { endAction(); } else { Close(); }
     }
 
     public void Close()

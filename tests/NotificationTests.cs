@@ -125,14 +125,17 @@ public class NotificationTests
         }
     }
 
-    /// <summary>The message box as a scene holds it: a message panel and a question panel with Yes and No.</summary>
-    private static MessageMgr CreateMessageMgr(out Button yes)
+    /// <summary>The message box as a scene holds it: a message panel with a close button and a question panel with
+    /// Yes and No.</summary>
+    private static MessageMgr CreateMessageMgr(out Button yes, out Button close)
     {
         var go = new GameObject("MessageMgr");
         go.SetActive(false);
         var mgr = go.AddComponent<MessageMgr>();
         var message = Boot.Add<CanvasGroup>("MessageUI", go.transform).gameObject;
         var ask = Boot.Add<CanvasGroup>("AskUI", go.transform).gameObject;
+        close = Boot.Add<Button>("Close", message.transform);
+        close.onClick.AddListener(mgr.OnClose);
         var dummy = Boot.Add<Selectable>("AskDummy", ask.transform);
         yes = Boot.Add<Button>("Yes", ask.transform);
         var no = Boot.Add<Button>("No", ask.transform);
@@ -161,7 +164,8 @@ public class NotificationTests
         EngineHost.RunFrame();
     }
 
-    // J6: a message shows its text and OK (confirm) runs the action given with it, once, after closing.
+    // J6: a message shows its text and OK (confirm) runs the action given with it, once, after closing; so does
+    // its close button.
     [Fact]
     public void MessageOkRunsTheGivenAction()
     {
@@ -169,7 +173,7 @@ public class NotificationTests
         {
             Boot.CreatePreLoadScene();
             Assert.True(Boot.RunToTitle());
-            var mgr = CreateMessageMgr(out _);
+            var mgr = CreateMessageMgr(out _, out Button close);
             Assert.Same(mgr, MessageMgr.Ins);
             Assert.False(mgr.IsShow());
 
@@ -183,6 +187,11 @@ public class NotificationTests
 
             Assert.Equal(1, runs);
             Assert.False(shownWhenRun);
+            Assert.False(mgr.IsShow());
+
+            mgr.ShowMessageKey("Cross-Name", () => runs++);
+            TitleScene.Click(close);
+            Assert.Equal(2, runs);
             Assert.False(mgr.IsShow());
         }
     }
@@ -202,7 +211,7 @@ public class NotificationTests
             module.DummySelectable = fallback;
             var lobby = Boot.Add<SteamLobbyController>("SteamLobbyController");
             Boot.Set(lobby, "FContent", "2,MyRoom");
-            var mgr = CreateMessageMgr(out Button yes);
+            var mgr = CreateMessageMgr(out Button yes, out _);
 
             Assert.True(mgr.ShowInviteAsk());
             Assert.Same(yes.gameObject, EventSystem.current.currentSelectedGameObject);
