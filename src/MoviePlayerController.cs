@@ -93,9 +93,8 @@ public class MoviePlayerController : MonoBehaviour
 
         if (moveCondition) {
             // Reserves the target cell and updates Position at once; the cube then rolls there
-            // visually. The return value is ignored, so the cube rolls even when the cell is
-            // refused.
-            PreLoadMovieManager.Depart(Position + direction * m_DirectionMultiplier, this);
+            // visually. The cube rolls only when the cell is accepted.
+            moveCondition = PreLoadMovieManager.Depart(Position + direction * m_DirectionMultiplier, this);
         }
 
         if (moveCondition) {
