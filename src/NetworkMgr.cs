@@ -87,7 +87,7 @@ public class NetworkMgr : IOnEventCallback, IMatchmakingCallbacks, IInRoomCallba
     public int P2RoundsWon;
     public int currentRound;
     public InGameState NowAllGameState { get; private set; }
-    public int RandomSeed_GameStartLoadScene { get; set; }
+    public int RandomSeed_GameStartLoadScene { get; set; } = -1;
     
     public int RoomState { get; private set; } = 0;
     public bool IsGetStageInfo = false;
@@ -601,9 +601,10 @@ public class NetworkMgr : IOnEventCallback, IMatchmakingCallbacks, IInRoomCallba
         Debug.Log("OnPlayerConnectedToMatch " + tActorSN);
         // Once the room has left state 0, the host tells a late joiner to leave instead of giving
         // it a slot.
-        if (IsActorHost() && RoomState != 0)
+        if (RoomState != 0)
         {
-            SendRevMessage.SendLeaveRoom(tActorSN);
+            if (IsActorHost())
+                SendRevMessage.SendLeaveRoom(tActorSN);
             return;
         }
         // The slot is taken before anything is sent, so the host's actor list sent next already
@@ -672,7 +673,7 @@ public class NetworkMgr : IOnEventCallback, IMatchmakingCallbacks, IInRoomCallba
         {
             // In CustomMatchSettingsState, a departing host is not turned into AI, because that
             // path resets the room to state 0 below.
-            if (!(PreStartStateMachine.Ins.CurrState is CustomMatchSettingsState) || tActorSN != ActorHostID)
+            if (PreStartStateMachine.Ins == null || !(PreStartStateMachine.Ins.CurrState is CustomMatchSettingsState) || tActorSN != ActorHostID)
             {
                 Ins.SetPlayerDisconnectSettings(tPlayerNum);
             }
