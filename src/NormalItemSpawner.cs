@@ -73,9 +73,9 @@ public class NormalItemSpawner : MonoBehaviour
     }
     private void spawnRandomItem()
     {
-        // Draws from 1 to the weight total and subtracts weights until it reaches zero; weights 2
+        // Draws from 0 to the weight total and subtracts weights until it reaches zero; weights 2
         // and 3 with a draw of 4 pick the second item.
-        float randomIndex = UnityEngine.Random.Range(1f, m_TotalProbability);
+        float randomIndex = UnityEngine.Random.Range(0f, m_TotalProbability);
         int idx = -1;
         int tempIdx = 0;
         if (m_ItemManager.EnabledItems.Count > 0)

@@ -122,6 +122,33 @@ public class ItemTests
         }
     }
 
+    // J15: the spawner draws among the enabled items by their weights; with equal weights the first kind comes too.
+    [Fact]
+    public void SpawnerDrawsEveryEnabledItem()
+    {
+        using (new World())
+        {
+            Boot();
+            Level level = RoundScene.MakeLevel(new[,] { { "spawn" }, { "basic" }, { "basic" }, { "basic" }, { "basic" }, { "basic" }, { "spawn" } }, 30);
+            level.Settings.ItemEnable = new List<bool> { true, true, false, false, false };
+            level.Settings.ItemSpawnInterval = 0.2f;
+            level.Settings.NumOfItemPerSpawn = 4;
+            level.Settings.MaxSpawnedItemCount = 4;
+            RoundScene.Start(level, 2, root =>
+            {
+                Items(root);
+                global::Boot.Set(root.AddComponent<NormalItemSpawner>(), "m_ItemManager", root.GetComponent<ItemManager>());
+            });
+            RoundScene.RunToPlay();
+            // The draws come from Unity's generator, so a fixed state gives the same items every run.
+            Random.InitState(3);
+            ItemManager items = Manager();
+            Assert.True(EngineHost.RunUntil(() => items.SpawnedItemCount == 4, 100));
+            var kinds = items.ItemHolders.Where(h => h.OnGridItem).Select(h => h.OnGridItem.GetType()).Distinct();
+            Assert.Equal(new[] { typeof(Ice), typeof(Wind) }, kinds.OrderBy(t => t.Name));
+        }
+    }
+
     // Each item reaches the right players: Wind and Star the eater, Ice, Holy, Dark and the death wave the others,
     // never a player immune to items (Idle); Dark and the wave credit the eater with the kill.
     [Theory]
