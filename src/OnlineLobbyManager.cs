@@ -840,7 +840,10 @@ public class OnlineLobbyManager : MonoBehaviourPunCallbacks
                 continue;
             }
 
-            isFind[(int)player.CustomProperties[c_PlayerIdentityKey]] = false;
+            if (player.CustomProperties[c_PlayerIdentityKey] is int identity)
+            {
+                isFind[identity] = false;
+            }
         }
 
         for (int i = 0; ; i++)
