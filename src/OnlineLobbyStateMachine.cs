@@ -354,6 +354,7 @@ public class OnlineLobbyStateMachine : MonoBehaviourPunCallbacks
                 {
                     Debug.Log(r.Key);
                 }
+                ToggleLoadingHint(false);
                 return;
             }
 
@@ -361,6 +362,7 @@ public class OnlineLobbyStateMachine : MonoBehaviourPunCallbacks
             if (state != 0)
             {
                 Debug.LogError("Room status is no available: " + state);
+                ToggleLoadingHint(false);
                 return;
             }
         }
@@ -368,6 +370,7 @@ public class OnlineLobbyStateMachine : MonoBehaviourPunCallbacks
         if (PhotonNetwork.NetworkingClient.Server != ServerConnection.MasterServer || !PhotonNetwork.IsConnectedAndReady)
         {
             Debug.LogError("Phton Server" + PhotonNetwork.NetworkingClient.Server + " with connection state ready " + PhotonNetwork.IsConnectedAndReady);
+            ToggleLoadingHint(false);
             return;
         }
 
@@ -480,7 +483,8 @@ public class OnlineLobbyStateMachine : MonoBehaviourPunCallbacks
         {
             if (player.UserId != PhotonNetwork.LocalPlayer.UserId)
             {
-                availableList[(int)player.CustomProperties[c_PlayerIdentityKey]] = false;
+                if (player.CustomProperties[c_PlayerIdentityKey] is int identity)
+                    availableList[identity] = false;
             }
         }
         int playerIdentity = 0;

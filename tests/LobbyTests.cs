@@ -372,6 +372,26 @@ public class LobbyTests
         }
     }
 
+    // A private room that goes while its PIN is typed is not joined, and the loading hint shown for the join goes.
+    [Fact]
+    public void PrivateRoomGoneBeforeItsPinHidesTheLoadingHint()
+    {
+        using (new World())
+        using (var lobby = LobbyScene.Open())
+        {
+            var rin = LobbyScene.RemoteRoom("Rin", 0, MatchManager.MatchType.RoundMatch, 10, "1234");
+            lobby.Connect(0);
+            lobby.Enter(0);
+            rin.Leave();
+            LobbyScene.RunUntil(() => !lobby.Active(0));
+            LobbyScene.SetPin(lobby.JoinPin, "1234");
+            TitleScene.Click(lobby.Buttons["PinConfirm"]);
+            EngineHost.RunFrames(5);
+            Assert.False(PhotonNetwork.InRoom);
+            Assert.False(Boot.Get<GameObject>(lobby.Fsm, "m_LoadingHint").activeSelf);
+        }
+    }
+
     // Pages hold as many rooms as there are panels; the page buttons stop at the ends. A room in play shows
     // "Playing" and its button joins nothing.
     [Fact]
