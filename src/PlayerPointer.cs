@@ -188,8 +188,8 @@ public class PlayerPointer : MonoBehaviour
   #region [Unity Defaults]
 
   /// <summary>
-  /// Subscription is made only when in a room, and OnDestroy unsubscribes under the same condition,
-  /// so both must see the same InRoom value.
+  /// Subscription is made only when in a room; OnDestroy always unsubscribes, which is harmless
+  /// when no subscription was made.
   /// </summary>
   void Start()
   {
@@ -200,8 +200,7 @@ public class PlayerPointer : MonoBehaviour
 
   void OnDestroy()
   {
-    if (NetworkMgr.Ins.InRoom)
-      NetworkMgr.Ins.OnPlayerInAndOutEvent -= doSetName;
+    NetworkMgr.Ins.OnPlayerInAndOutEvent -= doSetName;
   }
 
   #endregion
@@ -222,7 +221,8 @@ public class PlayerPointer : MonoBehaviour
     PointerInstance.transform.localScale = Vector3.one * m_OriginalScale;
 
     foreach (var emoji in Emojis)
-      emoji.Init(this);
+      if (emoji != null)
+        emoji.Init(this);
 
     registerCallback(m_Player);
 
