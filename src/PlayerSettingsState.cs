@@ -391,6 +391,7 @@ public class PlayerSettingsState : PreStartState
     {
         if (IsCountingDown == false) return;
         terminateCountingDown();
+        m_IsAllReady = false;
     }
 
     private void terminateCountingDown()
@@ -526,6 +527,7 @@ public class PlayerSettingsState : PreStartState
 
         if (MatchManager.Instance.IsRoundMatch == false)
         {
+            m_CustomMatchPageHeadSelector.OnSelectorSelected -= onSelectCustomMatchPageFirstSelector;
             m_CustomMatchPageHeadSelector.OnSelectorSelected += onSelectCustomMatchPageFirstSelector;
             if (m_IsAllReady)
             {
