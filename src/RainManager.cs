@@ -44,6 +44,8 @@ public class RainManager : MonoBehaviour
         }
     }
     private float m_RainRateMultiplier = 0.5f;
+    private float m_RainBaseRate;
+    private bool m_RainBaseRateCaptured;
     public float RainRateMultiplier
     {
         get { return m_RainRateMultiplier; }
@@ -51,17 +53,23 @@ public class RainManager : MonoBehaviour
         {
             m_RainRateMultiplier = value;
             var emissionModule = m_RainParticles.emission;
+            if (!m_RainBaseRateCaptured)
+            {
+                m_RainBaseRate = emissionModule.rateOverTime.constantMax;
+                m_RainBaseRateCaptured = true;
+            }
             // The rate scales with the area relative to a 20-unit plane, so the default scale of
-            // 20 gives a factor of 1. The base is the current constantMax, which already includes
-            // earlier multipliers. Setting this twice therefore compounds: at 0.5 each time, a
-            // base of 100 becomes 50 and then 25.
+            // 20 gives a factor of 1. The base is the constantMax read on the first assignment,
+            // so repeated assignments do not compound.
             var rate = Mathf.Pow(m_RainPlaneScale / 20.0f, 2.0f)
-                        * emissionModule.rateOverTime.constantMax
+                        * m_RainBaseRate
                         * m_RainRateMultiplier;
             emissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(rate);
         }
     }
     private float m_RippleRateMultiplier = 0.5f;
+    private float m_RippleBaseRate;
+    private bool m_RippleBaseRateCaptured;
     public float RippleRateMultiplier
     {
         get { return m_RippleRateMultiplier; }
@@ -69,10 +77,15 @@ public class RainManager : MonoBehaviour
         {
             m_RippleRateMultiplier = value;
             var emissionModule = m_RippleParticles.emission;
-            // Uses the same area-relative scaling as the rain rate, and compounds in the same way
-            // because it reads the current constantMax.
+            if (!m_RippleBaseRateCaptured)
+            {
+                m_RippleBaseRate = emissionModule.rateOverTime.constantMax;
+                m_RippleBaseRateCaptured = true;
+            }
+            // Uses the same area-relative scaling as the rain rate, from the constantMax read on
+            // the first assignment.
             var rate = Mathf.Pow(m_RipplePlaneScale / 20.0f, 2.0f)
-                        * emissionModule.rateOverTime.constantMax
+                        * m_RippleBaseRate
                         * m_RippleRateMultiplier;
             emissionModule.rateOverTime = new ParticleSystem.MinMaxCurve(rate);
         }
@@ -88,8 +101,7 @@ public class RainManager : MonoBehaviour
             var shape = m_RainParticles.shape;
             shape.shapeType = ParticleSystemShapeType.Circle;
             shape.scale = new Vector3(m_RainPlaneScale, 1.0f, m_RainPlaneScale);
-            // Self-assignment re-runs the rate setter so emission follows the new plane area. This
-            // applies the multiplier to the current rate once more.
+            // Self-assignment re-runs the rate setter so emission follows the new plane area.
             RainRateMultiplier = RainRateMultiplier;
         }
     }
