@@ -54,8 +54,15 @@ public class ReadBinaryFromFileTask : ILoadingTask
 
     private void performReadingTask(System.Object stateInfo)
     {
-        // An exception here leaves Progress at 0, so Work never finishes.
-        m_Data = FileSystem.File.ReadAllBytes(m_FilePath);
+        // A failed read leaves Data null, and the task still completes.
+        try
+        {
+            m_Data = FileSystem.File.ReadAllBytes(m_FilePath);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+        }
         // Data is assigned before Progress, but without a memory barrier on the field.
         Progress = 1.0f;
     }
