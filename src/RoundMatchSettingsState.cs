@@ -78,7 +78,7 @@ public class RoundMatchSettingsState : PreStartState
     /// 实例化关卡Item
     /// </summary>
     private void InitSelectLevelItem() {
-        if (MatchManager.Instance.IsRoundMatch) {
+        if (MatchManager.Instance.IsRoundMatch && m_LevelItems == null) {
 
             GridTypeTable gridTable = GridTypeManager.GridTable;
 
