@@ -36,16 +36,17 @@ public class ScorePanelState : GameOverState {
         } else if (m_State == GameOverPanelState.Run) {
             // The fill speed scales with the top score, so a full run takes about 15 / 7.5 = 2 s
             // whatever that score is.
+            float previousCounter = m_ScoreBarAddUpCounter;
             m_ScoreBarAddUpCounter += timeStep * m_ScoreBarAddUpSpeed * m_MaxScore / 15f;
             for (int i = 0; i < m_StateMachine.MatchStatsHandler.CurrGameStats.PlayerStats.Count; i++) {
                 StaticsBarUI targetBar = m_StateMachine.GameOverUIManager.PlayerScoreBars[i];
                 int gridCount = m_StateMachine.MatchStatsHandler.CurrGameStats.PlayerStats[i].GridCount;
 
                 if (targetBar.IsFull() && targetBar.IconState == StaticsBarUI.PopIconState.None) {
-                    // A bar that fills before the counter reaches the top score belongs to a
+                    // A bar whose grid count is below the top score belongs to a
                     // player with less than the top score; bars that fill at the top score,
                     // including ties, get the crown.
-                    if (m_ScoreBarAddUpCounter < m_MaxScore) {
+                    if (gridCount < m_MaxScore) {
                         AudioManager.Play3dSoundAtCamera("PoopPop0", 1f + UnityEngine.Random.Range(-0.2f, 0.8f));
                         targetBar.PopIcon(GameObject.Instantiate(m_StateMachine.GameOverUIManager.LoserIconPrefab, 
                                     m_StateMachine.GameOverUIManager.ScorePanel.transform).GetComponent<RectTransform>());
@@ -80,9 +81,10 @@ public class ScorePanelState : GameOverState {
                 }              
             }
 
-            // The extra 1 keeps Run going past m_MaxScore, so the top bars still reach the crown
-            // branch before the state changes.
-            if (m_ScoreBarAddUpCounter > m_MaxScore + 1) {
+            // The extra 1 keeps Run going past m_MaxScore, and testing the counter from before this
+            // frame's step gives one more pass, so the top bars still reach the crown branch before
+            // the state changes.
+            if (previousCounter > m_MaxScore + 1) {
                 m_State = GameOverPanelState.Stay;
                 // Stay reuses m_ShowTime as its length; m_StayTime is not read.
                 m_Timer = m_ShowTime;
