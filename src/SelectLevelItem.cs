@@ -91,6 +91,8 @@ public class SelectLevelItem : Selectable
     /// </summary>
     protected override void OnEnable()
     {
+        base.OnEnable();
+
         // Create and add confirm menu event listener
         var entry = new EventTrigger.Entry
         {
@@ -102,6 +104,8 @@ public class SelectLevelItem : Selectable
 
     protected override void OnDisable()
     {
+        base.OnDisable();
+
         m_ConfirmSelectableEventTrigger.triggers.Clear();
     }
 
