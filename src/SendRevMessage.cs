@@ -440,22 +440,23 @@ public class SendRevMessage
     }
     static void _RevGetSelectData(BinaryReader reader)
     {
-        var aMyPlayerData = NetworkMgr.Ins.PlayerData[NetworkMgr.Ins.PlayerNum];
-
         SendPlayerData(SendActorID);
 
         if (NetworkMgr.Ins.IsActorHost())
         {
             int aPlayerNum = SendPlayerNum;
-            if (!MatchManager.Instance.IsIdAvailiable(aPlayerNum))
+            if (IsValidPlayerNum(aPlayerNum))
             {
-                MatchManager.Instance.LeavePlayer(aPlayerNum);
-            }
-            MatchManager.Instance.JoinPlayer(aPlayerNum, false);
-            NetworkMgr.Ins.DoSelectState(aPlayerNum, 1, false);
-            NetworkMgr.Ins.DoPlayerInAndOutEvent();
+                if (!MatchManager.Instance.IsIdAvailiable(aPlayerNum))
+                {
+                    MatchManager.Instance.LeavePlayer(aPlayerNum);
+                }
+                MatchManager.Instance.JoinPlayer(aPlayerNum, false);
+                NetworkMgr.Ins.DoSelectState(aPlayerNum, 1, false);
+                NetworkMgr.Ins.DoPlayerInAndOutEvent();
 
-            SendPlayerData(SendActorID, SendPlayerNum); //只需發送給申請的ActorID，不用對所有人都送
+                SendPlayerData(SendActorID, SendPlayerNum); //只需發送給申請的ActorID，不用對所有人都送
+            }
 
             for (int i = 0; i < NetworkMgr.Ins.PlayerData.Length; ++i)
             {
