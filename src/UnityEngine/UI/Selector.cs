@@ -61,7 +61,7 @@ namespace UnityEngine.UI
         {
             // Set with false raises no onValueChanged, so the display is refreshed here directly.
             Set(set, false);
-            internalOnValueChangedCallback(set);
+            internalOnValueChangedCallback(value);
         }
 
         public void SetValueWithCallback(float set)
@@ -69,7 +69,7 @@ namespace UnityEngine.UI
             // The display is also refreshed directly, because the listener is only registered
             // while the component is enabled.
             Set(set, true);
-            internalOnValueChangedCallback(set);
+            internalOnValueChangedCallback(value);
         }
 
         protected override void Awake()
