@@ -61,9 +61,9 @@ public class VideoSettingsManager : MonoBehaviour
     {
         if (!IsInitialized)
             return;
-        // A screen size that no longer matches the stored display size rebuilds the resolution
-        // lists from scratch.
-        if (DisplayResolution.width != Screen.width || DisplayResolution.height != Screen.height)
+        // In fullscreen, a screen size that no longer matches the stored display size rebuilds the
+        // resolution lists from scratch.
+        if (Screen.fullScreen && (DisplayResolution.width != Screen.width || DisplayResolution.height != Screen.height))
         {
             // something weird is happening in fullscreen mode, the screen resolution got screwed
             IsInitialized = false;

@@ -82,6 +82,34 @@ public class SettingsTests
         }
     }
 
+    // J2: a smaller windowed resolution keeps the display's size and the resolution list.
+    [Fact]
+    public void VideoWindowedResolutionKeepsDisplaySize()
+    {
+        Screen.HostSetDisplay(1920, 1080);
+        try
+        {
+            using (new World())
+            {
+                BootToTitle();
+                var page = CreateVideoPage();
+                var resolution = Selector(page, "m_ResolutionSelector");
+                Step(resolution, KeyCode.A);
+                Click(Button(page, "m_ApplyButton"));
+                EngineHost.RunFrames(5);
+
+                Assert.Equal(1600, Screen.width);
+                Assert.False(Screen.fullScreen);
+                Assert.Equal(1920, VideoSettingsManager.Instance.DisplayResolution.width);
+                Assert.Equal(7, VideoSettingsManager.Instance.CurrentResolutions.Count);
+            }
+        }
+        finally
+        {
+            Screen.HostSetDisplay(1920, 1080);
+        }
+    }
+
     // J2: the Game page switches the language (LocalizationManager and shown text follow) and a rule; both are read back next launch.
     [Fact]
     public void GameLanguageAndRuleAppliedAndReadBackAtNextLaunch()
