@@ -26,7 +26,7 @@ public class AITests
 
     private static AIInputDriver Driver(int id) { return RoundScene.Player(id).GetComponent<AIInputDriver>(); }
 
-    // J17: AI players (random, greedy, min-max) play a whole round on a board with holes: every step is to a
+    // AI players (random, greedy, min-max) play a whole round on a board with holes: every step is to a
     // neighbouring tile that exists, each takes tiles, and the countdown ends the round with winners.
     [Fact]
     public void AIPlayersPlayAWholeRoundAlongLegalTiles()

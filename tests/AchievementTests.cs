@@ -22,7 +22,7 @@ public class AchievementTests
         return EngineHost.Log.Count(e => e.ToString().Contains(text));
     }
 
-    // J28: with Steam running, the stats arrive at boot, clearing the last lesson unlocks and stores the achievement
+    // With Steam running, the stats arrive at boot, clearing the last lesson unlocks and stores the achievement
     // once; the Steam manager pumps the callbacks every frame.
     [Fact]
     public void ClearingTheTutorialUnlocksAndStoresTheAchievementOnce()

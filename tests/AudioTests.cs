@@ -36,7 +36,7 @@ public class AudioTests
         return audio;
     }
 
-    // J5: the boot preloads the sound table's clips, plays the title music and named sounds at the
+    // The boot preloads the sound table's clips, plays the title music and named sounds at the
     // volumes configured in config.ini; a volume change reaches the music at once.
     [Fact]
     public void BootPreloadsClipsAndPlaysAtConfiguredVolumes()

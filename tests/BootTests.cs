@@ -5,7 +5,7 @@ using Xunit;
 
 public class BootTests
 {
-    // J1: the boot from the PreLoad scene reaches the Title scene with settings, save file and levels.
+    // The boot from the PreLoad scene reaches the Title scene with settings, save file and levels.
     [Fact]
     public void BootReachesTitleWithConfigSaveFileAndLevels()
     {

@@ -27,7 +27,7 @@ public class ControlsTests
 
     private static string Shown(TitleScene title, string remapper) { return title.Part<Text>(remapper + "Text").text; }
 
-    // J8: a remapped key drives the action; Apply stores the bindings; leaving without applying restores them.
+    // A remapped key drives the action; Apply stores the bindings; leaving without applying restores them.
     [Fact]
     public void RemapKeyboardActionApplyAndDiscard()
     {
@@ -69,7 +69,7 @@ public class ControlsTests
         }
     }
 
-    // J8: only one remapper listens (a new one cancels the old), listening times out, Reset restores default keys.
+    // Only one remapper listens (a new one cancels the old), listening times out, Reset restores default keys.
     [Fact]
     public void OneRemapperListensTimeoutAndReset()
     {
@@ -97,7 +97,7 @@ public class ControlsTests
         }
     }
 
-    // J8: the controller button switches a player between keyboard and a free joystick; joysticks are handed out
+    // The controller button switches a player between keyboard and a free joystick; joysticks are handed out
     // on connect and taken back on disconnect; with none free the allocation fails and the player keeps the keyboard.
     [Fact]
     public void SwitchPlayersBetweenKeyboardAndJoystick()
@@ -147,7 +147,7 @@ public class ControlsTests
         }
     }
 
-    // J8: joysticks plugged in before the game starts are counted: one held by a player is used by that player, a
+    // Joysticks plugged in before the game starts are counted: one held by a player is used by that player, a
     // free one waits to be handed out.
     [Fact]
     public void JoysticksConnectedBeforeStartAreCounted()
@@ -166,7 +166,7 @@ public class ControlsTests
         }
     }
 
-    // J8: an action glyph shows the keyboard or joystick glyph of the device the player last used.
+    // An action glyph shows the keyboard or joystick glyph of the device the player last used.
     [Fact]
     public void ActionGlyphFollowsLastActiveDevice()
     {

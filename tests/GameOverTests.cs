@@ -140,7 +140,7 @@ public class GameOverTests
 {
     private static readonly Vector2Int Right = new Vector2Int(1, 0);
 
-    // J18: a custom-match round ends; the score panel shows a bar per player (grid counts, crown for the top, poop for
+    // A custom-match round ends; the score panel shows a bar per player (grid counts, crown for the top, poop for
     // the other), the kill and death columns and a preview camera per player, then the queue rests on FinishedState.
     [Fact]
     public void RoundEndShowsScorePanelWithEachPlayersGridsAndRanking()

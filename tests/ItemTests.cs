@@ -63,7 +63,7 @@ public class ItemTests
 
     private static PlayerController At(int x) { return MapManager.GetPlayers().Single(p => p.Position.x == x); }
 
-    // J15: in a round the game's spawners put an Ice and a coin on the board; the player who rolls over them slows
+    // In a round the game's spawners put an Ice and a coin on the board; the player who rolls over them slows
     // the other player for the Slow time (not itself) and earns the coin for the match and for its progress.
     [Fact]
     public void SpawnedItemsEatenInARound()
@@ -122,7 +122,7 @@ public class ItemTests
         }
     }
 
-    // J15: the spawner draws among the enabled items by their weights; with equal weights the first kind comes too.
+    // The spawner draws among the enabled items by their weights; with equal weights the first kind comes too.
     [Fact]
     public void SpawnerDrawsEveryEnabledItem()
     {

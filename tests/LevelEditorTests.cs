@@ -169,7 +169,7 @@ public class LevelEditorTests
         Assert.Equal(GridInputAction.Paint, GridInputAction.ChangeCurrentPaletteItem);
     }
 
-    // J22: open a level, pick a palette item, paint a stroke, erase, copy a block and stamp it, undo and redo by
+    // Open a level, pick a palette item, paint a stroke, erase, copy a block and stamp it, undo and redo by
     // the Rewired actions; the legality of what is on the canvas follows.
     [Fact]
     public void EditorPaintsErasesCopiesUndoesAndRedoes()
@@ -252,7 +252,7 @@ public class LevelEditorTests
         }
     }
 
-    // J22: a right click opens a cell's parameter popup; slider edits apply at once and close as one undo step;
+    // A right click opens a cell's parameter popup; slider edits apply at once and close as one undo step;
     // the palette's own panel edits the item that later paints clone.
     [Fact]
     public void ParameterPopupEditsCellAsOneUndoStep()
@@ -339,7 +339,7 @@ public class LevelEditorTests
         }
     }
 
-    // J22: the camera pans by the Rewired axes with its look-at point held inside the level's corner cells, zooms
+    // The camera pans by the Rewired axes with its look-at point held inside the level's corner cells, zooms
     // within [5, max], and any camera operation closes the popup.
     [Fact]
     public void CameraPansWithinLevelAndZoomIsClamped()

@@ -26,7 +26,7 @@ public class LevelFileTests
         return Level.Factory.CreateLevel(name, grids, new Vector2Int(rows.Length, rows[0].Length), new LevelSettings(true));
     }
 
-    // J23: a level saved as a PNG and as a raw .map file is read back with the same content and id.
+    // A level saved as a PNG and as a raw .map file is read back with the same content and id.
     [Fact]
     public void LevelWrittenAsPngAndRawMapReadsBackEqual()
     {

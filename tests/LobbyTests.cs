@@ -289,7 +289,7 @@ internal sealed class LobbyScene : IDisposable
 
 public class LobbyTests
 {
-    // J24: from the title's Online button: connect to a region, see another player's room there, create a private
+    // From the title's Online button: connect to a region, see another player's room there, create a private
     // round-match room (the room and its properties on the server, the host's seat, the PreStart load), then leave it
     // from PreStart with back, which returns to the lobby and removes the room.
     [Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 public class LocalizationTests
 {
-    // J4: the configured language's global and Title text is shown by the labels; switching language refreshes them.
+    // The configured language's global and Title text is shown by the labels; switching language refreshes them.
     [Fact]
     public void ConfiguredLanguageIsShownAndSwitchingLanguageRefreshesLabels()
     {

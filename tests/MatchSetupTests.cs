@@ -350,7 +350,7 @@ public class MatchSetupTests
         PreStartScene.Press(player, "UIConfirm");
     }
 
-    // J10: players join from their own controllers, pick a colour (kept unique), add and remove an AI,
+    // Players join from their own controllers, pick a colour (kept unique), add and remove an AI,
     // leave, and when every joined player is ready the count-down starts.
     [Fact]
     public void PlayersJoinPickColoursAddAiAndReadyStartsCountdown()
@@ -398,7 +398,7 @@ public class MatchSetupTests
         }
     }
 
-    // J11: after the count-down the host picks a level card and the random card; the match starts with
+    // After the count-down the host picks a level card and the random card; the match starts with
     // those rounds, every player in game, the first level set, and the InGame load is requested.
     [Fact]
     public void RoundMatchLevelsPickedThenMatchStartsAndLoadsInGame()
@@ -435,7 +435,7 @@ public class MatchSetupTests
         }
     }
 
-    // J12: on the custom page the host picks the second level, the goal objective, a higher goal and the
+    // On the custom page the host picks the second level, the goal objective, a higher goal and the
     // first environment; the match starts on a copy of that level with those settings.
     [Fact]
     public void CustomMatchStartsWithChosenLevelObjectiveGoalAndEnvironment()
@@ -484,7 +484,7 @@ public class MatchSetupTests
         }
     }
 
-    // J12: on the generated level's page the host leaves the time as shown, picks size 13, basic 0
+    // On the generated level's page the host leaves the time as shown, picks size 13, basic 0
     // and spike 10; the level is generated 13 by 13 with more spike than basic tiles, and
     // the match uses the shown time rather than the one left by the hand-made level.
     [Fact]
@@ -524,7 +524,7 @@ public class MatchSetupTests
         }
     }
 
-    // J12: the host looks at the generated level's page and goes back to the hand-made level; the match
+    // The host looks at the generated level's page and goes back to the hand-made level; the match
     // takes the time the hand-made page shows, not the generated page's.
     [Fact]
     public void CustomMatchBackOnHandMadeLevelTakesItsShownTime()

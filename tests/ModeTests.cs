@@ -121,7 +121,7 @@ public class ModeTests
 
     private static readonly string[,] Strip = { { "spawn" }, { "basic" }, { "basic" }, { "spawn" } };
 
-    // J16: the level's flag picks one mode; in a running round it turns on (OnModeActivate), acts on the players and
+    // The level's flag picks one mode; in a running round it turns on (OnModeActivate), acts on the players and
     // tiles, and the round's end stops it: lights off and back on; the ghost appears, chases a player and kills it;
     // a bomb's warning mark shows, the blast kills the player off the spawn tiles and sets the tiles around but the
     // spawn tiles on fire that dies out, the player on a spawn tile living through it; the storm spawns an umbrella and strikes the player without one.

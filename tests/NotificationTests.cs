@@ -58,7 +58,7 @@ public class NotificationTests
         return system.NotificationCanvasGroup.GetComponent<RectTransform>().anchoredPosition;
     }
 
-    // J6: a named notification shows its text, icon and sound, tweens in, holds 3 s, then tweens out.
+    // A named notification shows its text, icon and sound, tweens in, holds 3 s, then tweens out.
     [Fact]
     public void NamedNotificationTweensInHoldsAndTweensOut()
     {
@@ -164,7 +164,7 @@ public class NotificationTests
         EngineHost.RunFrame();
     }
 
-    // J6: a message shows its text and OK (confirm) runs the action given with it, once, after closing; so does
+    // A message shows its text and OK (confirm) runs the action given with it, once, after closing; so does
     // its close button.
     [Fact]
     public void MessageOkRunsTheGivenAction()
@@ -196,7 +196,7 @@ public class NotificationTests
         }
     }
 
-    // J6: the invite question selects Yes; confirming it joins the invited room (loads the online lobby)
+    // The invite question selects Yes; confirming it joins the invited room (loads the online lobby)
     // and gives the input module back its own fallback selection.
     [Fact]
     public void InviteQuestionYesJoinsTheInvitedRoom()

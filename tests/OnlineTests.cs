@@ -231,7 +231,7 @@ internal static class OnlineRoom
 
 public class OnlineTests
 {
-    // J25: the game hosts a round-match room; a guest joins and gets a seat, its colour and skin reach the host's
+    // The game hosts a round-match room; a guest joins and gets a seat, its colour and skin reach the host's
     // settings, the host adds an AI, everyone readies, the room turns "Playing" and every client goes to the
     // level page; the levels and the seed are shared and the match starts with them in seat order.
     [Fact]
@@ -287,7 +287,7 @@ public class OnlineTests
         }
     }
 
-    // J25, custom match: once all are ready the host opens the custom page (the room turns "Playing"), its level
+    // Custom match: once all are ready the host opens the custom page (the room turns "Playing"), its level
     // choice is mirrored to the guest, and its start sends the seed it starts with on the level it chose.
     [Fact]
     public void HostedCustomMatchSharesLevelAndSeed()
@@ -323,7 +323,7 @@ public class OnlineTests
         }
     }
 
-    // J25, as a guest: the guest's PreStart shows the host's and its own choices, its skin and ready reach the host,
+    // As a guest: the guest's PreStart shows the host's and its own choices, its skin and ready reach the host,
     // and the host's page action, level choice and start bring it into the match on that level with the host's seed.
     [Fact]
     public void GuestPreStartShowsChoicesAndFollowsHostsCustomStart()
@@ -367,7 +367,7 @@ public class OnlineTests
         }
     }
 
-    // J26: in a round both seats' inputs go through the lock step: the game sends its input every tick, a step
+    // In a round both seats' inputs go through the lock step: the game sends its input every tick, a step
     // runs only when the guest's input for it has come, and the countdown waits until the guest reports it.
     [Fact]
     public void RoundStepsOnlyWithEveryPeersInputAndState()
@@ -472,7 +472,7 @@ public class OnlineTests
         }
     }
 
-    // J25/J11: names in the round. The game joins as guest under its Steam persona; the host's actor list gives
+    // Names in the round. The game joins as guest under its Steam persona; the host's actor list gives
     // each seat its actor, and every player's pointer shows that actor's room name.
     [Fact]
     public void RoundPointersShowActorListNames()

@@ -193,7 +193,7 @@ internal static class PauseScene
 
 public class PauseTests
 {
-    // J20: player 0 pauses with the back button (the round's time is held) and resumes; after the round the game-over
+    // Player 0 pauses with the back button (the round's time is held) and resumes; after the round the game-over
     // option "again" starts a new round on a freshly loaded InGame scene, and "title" returns to the Title scene.
     [Fact]
     public void PauseResumeThenPlayAgainAndBackToTitle()

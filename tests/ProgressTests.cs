@@ -31,7 +31,7 @@ public class ProgressTests
         return loaded;
     }
 
-    // J3: progress made in the title is written by the async save task of the next scene load and read
+    // Progress made in the title is written by the async save task of the next scene load and read
     // back equal; unlocking a level reaches the level list and the notification; quitting saves the rest.
     [Fact]
     public void ProgressIsSavedAndLoadedBackAndUnlockingALevelNotifies()

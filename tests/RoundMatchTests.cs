@@ -36,7 +36,7 @@ public class RoundMatchTests
         Assert.True(Boot.RunUntil(() => RoundScene.Manager != previous && RoundScene.Manager.GameState == InGameState.Play, 3000), RoundScene.Errors());
     }
 
-    // J19: a round of a match to 10 ends on a tie: both take the first place's points, the race shows their markers
+    // A round of a match to 10 ends on a tie: both take the first place's points, the race shows their markers
     // moving 0 -> 3, nobody has the goal, and the next round is played on a level from the picked list, its points
     // added to the match's.
     [Fact]

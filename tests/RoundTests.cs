@@ -151,7 +151,7 @@ internal static class RoundScene
 
 public class RoundTests
 {
-    // J13: a round on a level file; the human player rolls with its keys and takes tiles, the countdown ends it with winners.
+    // A round on a level file; the human player rolls with its keys and takes tiles, the countdown ends it with winners.
     [Fact]
     public void HumanTakesTilesAndCountdownEndsRoundWithWinner()
     {

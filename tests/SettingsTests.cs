@@ -13,7 +13,7 @@ public class SettingsTests
 {
     private static readonly string[] s_GameRules = { "LevelRule-Collapse", "LevelRule-MultiMasterSlave", "ShowPlayerNameInGame", "EnableJoystickVibration", "EnableAiReplacementInGame", "RandomlyChooseAllLevelsInRoundMatch" };
 
-    // J2: the Audio page changes a volume, Apply pushes it to AudioManager and writes config.ini; the next launch reads it back.
+    // The Audio page changes a volume, Apply pushes it to AudioManager and writes config.ini; the next launch reads it back.
     [Fact]
     public void AudioVolumesAppliedSavedAndReadBackAtNextLaunch()
     {
@@ -48,7 +48,7 @@ public class SettingsTests
         }
     }
 
-    // J2: the Video page picks a smaller resolution and fullscreen; Apply sets the Screen and saves both.
+    // The Video page picks a smaller resolution and fullscreen; Apply sets the Screen and saves both.
     [Fact]
     public void VideoResolutionAndFullscreenReachScreenAndConfig()
     {
@@ -82,7 +82,7 @@ public class SettingsTests
         }
     }
 
-    // J2: a smaller windowed resolution keeps the display's size and the resolution list.
+    // A smaller windowed resolution keeps the display's size and the resolution list.
     [Fact]
     public void VideoWindowedResolutionKeepsDisplaySize()
     {
@@ -110,7 +110,7 @@ public class SettingsTests
         }
     }
 
-    // J2: the Game page switches the language (LocalizationManager and shown text follow) and a rule; both are read back next launch.
+    // The Game page switches the language (LocalizationManager and shown text follow) and a rule; both are read back next launch.
     [Fact]
     public void GameLanguageAndRuleAppliedAndReadBackAtNextLaunch()
     {

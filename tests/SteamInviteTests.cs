@@ -14,7 +14,7 @@ using SceneID = SceneLoadingManager.SceneID;
 /// </summary>
 public class SteamInviteTests
 {
-    // J27, host side: the Steam ticket authenticates the connection and is cancelled once connected; the persona name
+    // Host side: the Steam ticket authenticates the connection and is cancelled once connected; the persona name
     // names the room; the room's invite creates a friends-only lobby and opens the overlay's invite dialog; the friend's
     // "IamJoin" in that lobby is answered with the region and the room.
     [Fact]
@@ -57,7 +57,7 @@ public class SteamInviteTests
         }
     }
 
-    // J27, friend side: at the title, the friend's lobby invite is joined and announced with "IamJoin"; its "RoomInfo"
+    // Friend side: at the title, the friend's lobby invite is joined and announced with "IamJoin"; its "RoomInfo"
     // asks whether to join; Yes opens the online lobby, connects to the host's region and joins the host's room under
     // the Steam persona name.
     [Fact]

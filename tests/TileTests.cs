@@ -11,7 +11,7 @@ public class TileTests
         return MapManager.GetGrid(new Vector2Int(x, y)).GetComponent<T>();
     }
 
-    // J14: one player walks a row of special tiles; each does what its component says.
+    // One player walks a row of special tiles; each does what its component says.
     [Fact]
     public void PlayerCrossesSpecialTiles()
     {

@@ -233,7 +233,7 @@ internal sealed class TitleScene : IDisposable
 
 public class TitleTests
 {
-    // J7: press to start opens the main menu; confirm opens local play, back returns, a round match is set up
+    // Press to start opens the main menu; confirm opens local play, back returns, a round match is set up
     // through the helper and the PreStart load is requested.
     [Fact]
     public void PressStartThenLocalRoundMatchRequestsPreStart()
@@ -271,7 +271,7 @@ public class TitleTests
         }
     }
 
-    // J7: the custom match button sets up a LocalCustomMatch, replacing a match set up before.
+    // The custom match button sets up a LocalCustomMatch, replacing a match set up before.
     [Fact]
     public void CustomMatchReplacesEarlierMatch()
     {
@@ -290,7 +290,7 @@ public class TitleTests
         }
     }
 
-    // J7: the first press when the tutorial was never played starts the basic lesson with player 0.
+    // The first press when the tutorial was never played starts the basic lesson with player 0.
     [Fact]
     public void FirstPressWithoutTutorialLoadsBasicLesson()
     {
@@ -306,7 +306,7 @@ public class TitleTests
         }
     }
 
-    // J7: a lesson opens once TutorialLevel >= lesson - 1; locked ones are dimmed, locked and do nothing.
+    // A lesson opens once TutorialLevel >= lesson - 1; locked ones are dimmed, locked and do nothing.
     [Theory]
     [InlineData(-1)]
     [InlineData(0)]
@@ -346,7 +346,7 @@ public class TitleTests
         }
     }
 
-    // J7: coming back from the tutorial skips press-to-start: the first time marks the tutorial played and shows
+    // Coming back from the tutorial skips press-to-start: the first time marks the tutorial played and shows
     // the unlock hint after the timer; later times open the tutorial menu directly.
     [Theory]
     [InlineData(false)]
@@ -374,7 +374,7 @@ public class TitleTests
         }
     }
 
-    // J7: options open their pages, online play requests its scene only when no load runs, exit quits.
+    // Options open their pages, online play requests its scene only when no load runs, exit quits.
     [Fact]
     public void MainMenuOptionsOnlineAndExit()
     {
@@ -404,7 +404,7 @@ public class TitleTests
         }
     }
 
-    // J9: the credits fade in (input ignored meanwhile), clear the input module's dummy, and return on the button.
+    // The credits fade in (input ignored meanwhile), clear the input module's dummy, and return on the button.
     [Fact]
     public void CreditsRollAndReturnOnInput()
     {

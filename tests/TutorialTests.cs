@@ -200,7 +200,7 @@ internal static class TutorialScene
 
 public class TutorialTests
 {
-    // J21: the basic lesson played with the keys: the target opens the number bridge, ten tiles owned open the next,
+    // The basic lesson played with the keys: the target opens the number bridge, ten tiles owned open the next,
     // the bot spawned in the kill part dies and opens the way on, and the last hint tile records the lesson and
     // returns to the title.
     [Fact]
@@ -241,7 +241,7 @@ public class TutorialTests
         }
     }
 
-    // J21: the grid lesson: the first target opens the spike part, the second the speed-up and master parts; the
+    // The grid lesson: the first target opens the spike part, the second the speed-up and master parts; the
     // speed-up tile speeds the player on leaving; taking the master opens the collapse part, collapsing it the
     // teleport part; the teleport carries the player to the last part, whose hint tile ends the lesson. Then the item
     // lesson: each part's bot spawns as the part is entered and its item appears on the part's item tile; each item
