@@ -70,7 +70,7 @@ public class InstantCameraAdapter : MonoBehaviour
         if (m_Targets.Count == 0)
             return;
 
-        // original world width and height (assume aspect width 1920 and height 1080)
+        // original world width and height
         float originHeight = 2f * m_Camera.orthographicSize;
         float originWidth = m_Camera.aspect * originHeight;
 
