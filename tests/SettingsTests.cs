@@ -48,7 +48,8 @@ public class SettingsTests
         }
     }
 
-    // The Video page picks a smaller resolution and fullscreen; Apply sets the Screen and saves both.
+    // The Video page picks a smaller resolution, which windowed keeps the display's size and the resolution list,
+    // then fullscreen; Apply sets the Screen and saves both.
     [Fact]
     public void VideoResolutionAndFullscreenReachScreenAndConfig()
     {
@@ -65,6 +66,13 @@ public class SettingsTests
                 Assert.Equal("1600x900", resolution.TextTable[5]);
 
                 Step(resolution, KeyCode.A);
+                Click(Button(page, "m_ApplyButton"));
+                EngineHost.RunFrames(5);
+                Assert.Equal(1600, Screen.width);
+                Assert.False(Screen.fullScreen);
+                Assert.Equal(1920, VideoSettingsManager.Instance.DisplayResolution.width);
+                Assert.Equal(7, VideoSettingsManager.Instance.CurrentResolutions.Count);
+
                 Step(Selector(page, "m_FullscreenSelector"), KeyCode.D);
                 Click(Button(page, "m_ApplyButton"));
 
@@ -74,34 +82,6 @@ public class SettingsTests
                 string ini = File.ReadAllText(ApplicationDataPath.ConfigDataPath);
                 Assert.Contains("Resolution=5", ini);
                 Assert.Contains("Fullscreen=True", ini);
-            }
-        }
-        finally
-        {
-            Screen.HostSetDisplay(1920, 1080);
-        }
-    }
-
-    // A smaller windowed resolution keeps the display's size and the resolution list.
-    [Fact]
-    public void VideoWindowedResolutionKeepsDisplaySize()
-    {
-        Screen.HostSetDisplay(1920, 1080);
-        try
-        {
-            using (new World())
-            {
-                BootToTitle();
-                var page = CreateVideoPage();
-                var resolution = Selector(page, "m_ResolutionSelector");
-                Step(resolution, KeyCode.A);
-                Click(Button(page, "m_ApplyButton"));
-                EngineHost.RunFrames(5);
-
-                Assert.Equal(1600, Screen.width);
-                Assert.False(Screen.fullScreen);
-                Assert.Equal(1920, VideoSettingsManager.Instance.DisplayResolution.width);
-                Assert.Equal(7, VideoSettingsManager.Instance.CurrentResolutions.Count);
             }
         }
         finally
