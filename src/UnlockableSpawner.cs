@@ -17,9 +17,6 @@ public class UnlockableSpawner : MonoBehaviour
     {
         // In online matches the spawner never subscribes, so it never spawns an unlockable.
         if (MatchManager.Instance.IsOnlineMatch) return;
-        // The draw happens at enable, before handleOnInitComplete has summed the weights, so it
-        // uses whatever total is set at that moment.
-        m_randomIndex = UnityEngine.Random.Range(1f, m_TotalProbability);
         m_ItemManager.OnInitComplete += handleOnInitComplete;
         m_ItemManager.OnUpdate += _Update;
     }
@@ -42,6 +39,8 @@ public class UnlockableSpawner : MonoBehaviour
         {
             m_TotalProbability += item.Probability;
         }
+        // The draw follows the sum, so it spans the weights of this match's unlockables.
+        m_randomIndex = UnityEngine.Random.Range(1f, m_TotalProbability);
 
         if (PlayerPersistentData.PlayerProgress.Instance.AvailableUnlockableCount > 0)        
         {

@@ -191,7 +191,8 @@ public class ItemTests
     }
 
     // The unlockable spawner puts the level item on the board once, 5 to 12.5 s into the round, only while the
-    // player has unlockables available; eating it unlocks the easiest locked built-in level and spends one.
+    // player has unlockables available, drawn by weight; eating it unlocks the easiest locked built-in level and
+    // spends one.
     [Theory]
     [InlineData(1)]
     [InlineData(0)]
@@ -205,14 +206,18 @@ public class ItemTests
             LevelDataManager.AllLevels[LevelDataManager.AllBuiltInLevels["Cross"]].Settings.Difficulty = 3;
             LevelDataManager.AllLevels[LevelDataManager.AllBuiltInLevels["Small"]].Settings.Difficulty = 1;
             var unlocked = new List<string>();
+            LevelItem levelItem = null;
             RoundScene.Start(RoundScene.MakeLevel(Row, 30), 2, root =>
             {
                 Items(root);
-                ItemType type = NewItem<LevelItem>();
-                var levelItem = (LevelItem)type.ItemPrefab;
+                // A light first entry: the draw must span both weights, so the heavy one is drawn.
+                ItemType type = NewItem<LevelItem>(1000f);
+                levelItem = (LevelItem)type.ItemPrefab;
                 levelItem.OnUnlockNewLevel = new LevelItem.UnlockLevelEvent();
                 levelItem.OnUnlockNewLevel.AddListener(unlocked.Add);
-                global::Boot.Get<ItemTable>(root.GetComponent<ItemManager>(), "m_UnlockableDatabase").ItemTypeTable.Add(type);
+                var table = global::Boot.Get<ItemTable>(root.GetComponent<ItemManager>(), "m_UnlockableDatabase").ItemTypeTable;
+                table.Add(NewItem<LevelItem>(1f));
+                table.Add(type);
                 global::Boot.Set(root.AddComponent<UnlockableSpawner>(), "m_ItemManager", root.GetComponent<ItemManager>());
             });
             RoundScene.RunToPlay();
@@ -220,12 +225,12 @@ public class ItemTests
             int start = Time.frameCount;
             bool spawned = EngineHost.RunUntil(() => items.ItemHolders.Any(h => h.OnGridItem), 700);
             Assert.Equal(available > 0, spawned);
-            Assert.Single(items.Unlockables);
+            Assert.Equal(2, items.Unlockables.Count);
             if (spawned)
             {
                 Assert.InRange(Time.frameCount - start, 250, 626);
                 ItemHolder holder = items.ItemHolders.Single(h => h.OnGridItem);
-                Assert.IsType<LevelItem>(holder.OnGridItem);
+                Assert.Same(levelItem, holder.OnGridItem);
                 EngineHost.RunFrames(400);
                 Assert.Single(items.ItemHolders, h => h.OnGridItem);
                 PlayerController eater = At(0);
