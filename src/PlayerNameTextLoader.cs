@@ -34,12 +34,10 @@ public class PlayerNameTextLoader : MonoBehaviour {
     }
 
     /// <summary>
-    /// Unsubscribes only when still in a room, mirroring Start.
+    /// Always unsubscribes, which is harmless when Start made no subscription.
     /// </summary>
     void OnDestroy() {
-        if (NetworkMgr.Ins.InRoom) {
-            NetworkMgr.Ins.OnPlayerInAndOutEvent -= Load;
-        }
+        NetworkMgr.Ins.OnPlayerInAndOutEvent -= Load;
     }
 
     public void Load() {
