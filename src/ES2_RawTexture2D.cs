@@ -16,6 +16,10 @@ public sealed class ES2_RawTexture2D : ES2Type
         Texture2D sprite = (Texture2D)data;
         writer.writer.Write((byte)6);
 
+        // The size and format come first, so Read can shape the texture to fit the raw data.
+        writer.writer.Write(sprite.width);
+        writer.writer.Write(sprite.height);
+        writer.writer.Write((int)sprite.format);
         byte[] bytes = sprite.GetRawTextureData();
         // The length prefix lets Read pull exactly this many bytes back with ReadBytes.
         writer.writer.Write(bytes.Length);
@@ -30,7 +34,7 @@ public sealed class ES2_RawTexture2D : ES2Type
 
     public override object Read(ES2Reader reader)
     {
-        // A 0 by 0 texture is created here and then filled by the overload below.
+        // A 0 by 0 texture is created here and then sized and filled by the overload below.
         Texture2D sprite = new Texture2D(0, 0);
         Read(reader, sprite);
         return sprite;
@@ -54,6 +58,7 @@ public sealed class ES2_RawTexture2D : ES2Type
                     }
                 case 0:
                     {
+                        sprite.Resize(reader.reader.ReadInt32(), reader.reader.ReadInt32(), (TextureFormat)reader.reader.ReadInt32(), false);
                         sprite.LoadRawTextureData(reader.reader.ReadBytes(reader.reader.ReadInt32()));
                         // Apply uploads the loaded pixels to the GPU so the texture can be
                         // rendered.

@@ -133,4 +133,18 @@ public class LevelFileTests
         Assert.Throws<ArgumentException>(() => Steganography.Encode(new Texture2D(2, 2), "longer than twelve bits"));
         Assert.Equal("ok", Steganography.Decode(Steganography.Encode(blank, "ok")));
     }
+
+    // A texture saved through Easy Save's raw texture type loads back with its size, format and pixels.
+    [Fact]
+    public void RawTextureSavedThroughEasySaveLoadsBack()
+    {
+        var image = new Texture2D(3, 2, TextureFormat.RGB24, false);
+        image.SetPixel(2, 1, new Color32(10, 20, 30, 255));
+        var stream = new MemoryStream();
+        new ES2Writer { writer = new BinaryWriter(stream) }.Write(image);
+        stream.Position = 0;
+        Texture2D loaded = new ES2Reader { reader = new BinaryReader(stream) }.Read<Texture2D>();
+        Assert.Equal((3, 2, TextureFormat.RGB24), (loaded.width, loaded.height, loaded.format));
+        Assert.Equal(image.GetPixels32(), loaded.GetPixels32());
+    }
 }

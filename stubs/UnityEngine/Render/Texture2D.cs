@@ -37,6 +37,18 @@ namespace UnityEngine
                 for (int i = 0; i < m_Pixels.Length; i++) m_Pixels[i].a = 255;
         }
 
+        public TextureFormat format { get { return m_Format; } }
+
+        // Gives the texture a new size and format; its pixels start cleared until data is loaded.
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            m_Width = width;
+            m_Height = height;
+            m_Format = format;
+            m_Pixels = new Color32[width * height];
+            return true;
+        }
+
         private static bool HasAlpha(TextureFormat f) { return f != TextureFormat.RGB24; }
 
         private Color32 Store(Color32 c)
